@@ -1,0 +1,11 @@
+namespace 进销存高级版.buy
+{
+    public partial class buy
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.WebControls.Literal Literal1;
+    }
+}

@@ -1,0 +1,9 @@
+namespace 进销存高级版.reports
+{
+    public partial class backfactory
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.DropDownList templateList;
+    }
+}

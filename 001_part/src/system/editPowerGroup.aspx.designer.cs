@@ -1,0 +1,15 @@
+namespace 进销存高级版.system
+{
+    public partial class editPowerGroup
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText powergroup;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText caption;
+
+        protected global::System.Web.UI.WebControls.Literal Literal1;
+    }
+}
