@@ -176,7 +176,7 @@ namespace 进销存高级版
                 else
                 {
                     LoginUser loginuser = new LoginUser();
-                    loginuser.Username = tb_user.Text;
+                    loginuser.Username = user;
                     loginuser.IP = GetClientIP();
                     conn.WriteLog(loginuser, "账号不允许登录!");
                     return "window.top.Dialog.alert('此账号不允许登录!');";
@@ -198,7 +198,7 @@ namespace 进销存高级版
             else
             {
                 LoginUser loginuser = new LoginUser();
-                loginuser.Username = tb_user.Text;
+                loginuser.Username = user;
                 loginuser.IP = GetClientIP();
                 conn.WriteLog(loginuser, "登录失败!");
                 return "window.top.Dialog.alert('账号或密码错误!!')";
