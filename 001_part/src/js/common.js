@@ -94,7 +94,8 @@
         var stack = [], seq = 0;
         var ready = function (fn) { if (doc.body) { fn(); } else { $(fn); } };
         var place = function (box) {
-            box.css({ marginLeft: -Math.round(box.outerWidth() / 2), marginTop: -Math.round(box.outerHeight() / 2) });
+            var vh = $(W).height();
+            box.css({ marginLeft: -Math.round(box.outerWidth() / 2), marginTop: -Math.round(Math.min(box.outerHeight(), vh) / 2) });
         };
         var layer = function (html) {
             var z = 1000 + stack.length * 2;
