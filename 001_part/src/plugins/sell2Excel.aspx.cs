@@ -6,179 +6,203 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using System.Text;
+using System.Data.OleDb;
 using org.in2bits.MyXls;
+using System.Text;
 
 namespace 进销存高级版.plugins
 {
-    public partial class sellback2Excel : System.Web.UI.Page
+    public partial class sell2Excel : System.Web.UI.Page
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (Session["login"] == null)//没有登录
+            if (Session["login"] == null)
             {
-                Response.Write("<script>" + msgbox.loginAlert("还没登录或登录超时!请重新登录!","../default.aspx") + "</script>");
+                Response.Write("<script>" + msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx") + "</script>");
                 Response.End();
             }
-            Context.Response.Cache.SetCacheability(HttpCacheability.NoCache);//禁用缓存
-            //判断是否有对应权限
-            bool isPower = power.get(((LoginUser)Session["login"]).UserID, "销售退货-导出Excel");
-            //没有这个权限
-            if (!isPower)
-            {
-                Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>");
-                Response.End();
-                return;
-            }
-            string id = Request.QueryString["id"];//ID
-            if (!isIdList(id))
-            {
-                id = "-1";
-            }
-            string tel = "receipts";
-            //创建Excel
-            //生成标题
+            // Stops the browser from caching the export, so each request reads the records again.
+            Response.Cache.SetCacheability(HttpCacheability.NoCache);
             
+            string ID = Request.QueryString["id"];//需要输出的单据ID
+            string tableName = "expense";//表名
+            string exportNmae = Request.QueryString["name"];//导出临时文件的名字及标题
+
+            // Only these two names pass the check, and the same name becomes the file name, so the
+            // file is always backfactory.xls or expense.xls.
+            if (exportNmae == "backfactory")
+            {
+                bool b = power.get(((LoginUser)Session["login"]).UserID, "采购退货-导出Excel");
+                if (b==false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
+            }
+            else if (exportNmae == "expense")
+            {
+               bool b = power.get(((LoginUser)Session["login"]).UserID, "销售-导出Excel");
+               if (b == false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
+            }
+            else
+            {
+                Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return;
+            }
+
+
             XlsDocument xls = new XlsDocument();
-            xls.FileName = "sellback.xls";
+            xls.FileName = exportNmae + ".xls";
             xls.SummaryInformation.Author = "company";
             xls.SummaryInformation.Subject = "company";
-            xls.DocumentSummaryInformation.Company = "www.company.example";
-            string strData = table.GetShowCor(tel);
-             strData = "id," + strData;
-            string[] strColumns = strData.Split(',');
-            StringBuilder headArr = new StringBuilder();
-            //循环替换特殊列
-                for (int i = 0; i < strColumns.Length; i++)
+            xls.DocumentSummaryInformation.Company = "www.vendor.example";
+
+            //头部
+            string corStr = table.GetShowCor(tableName);
+            // The id column is put first so that the SELECT list, the header row and the DataTable
+            // columns share one order; cells are read by position j, so this string and the SELECT
+            // list must stay in step.
+            string corSql = "id," + corStr;//SQL增加了ID列
+            string[] corArry = corSql.Split(',');//把字符串拆分成数组
+            StringBuilder tmpSql = new StringBuilder();
+            for (int i = 0; i < corArry.Length; i++)
+            {
+                // Key columns are swapped for the joined name or account, aliased back to the same
+                // column name so the header text still matches.
+                if (corArry[i] == "支付银行")
                 {
-                    if (strColumns[i] == "支付银行")
+                    tmpSql.Append("b.全称 支付银行,");
+                    continue;
+                }
+                if (corArry[i] == "往来单位")
+                {
+                    tmpSql.Append("c.全称 往来单位,");
+                    continue;
+                }
+                if (corArry[i] == "出货仓库")
+                {
+                    tmpSql.Append("d.全称 出货仓库,");
+                    continue;
+                }
+                if (corArry[i] == "制单人")
+                {
+                    tmpSql.Append("e.账号 制单人,");
+                    continue;
+                }
+                if (corArry[i] == "业务员")
+                {
+                    tmpSql.Append("e.账号 业务员,");
+                    continue;
+                }
+                tmpSql.Append("a." + corArry[i] + ",");
+            }
+            // Drops the trailing comma; the list is never empty because it always starts with id.
+            if (tmpSql.Length > 0)
+            {
+                tmpSql.Remove(tmpSql.Length - 1, 1);
+            }
+
+            //只保留数字ID,防止SQL注入
+            StringBuilder idList = new StringBuilder();
+            if (ID != null)
+            {
+                // Only parts that parse as long are kept, so "12, x,7" becomes "12,7"; blanks and
+                // text are dropped silently.
+                foreach (string idPart in ID.Split(','))
+                {
+                    long idValue;
+                    if (long.TryParse(idPart.Trim(), out idValue))
                     {
-                        headArr.Append("b.全称 支付银行,");
-                    }
-                    else if (strColumns[i] == "往来单位")
-                    {
-                        headArr.Append("c.全称 往来单位,");
-                    }
-                    else if (strColumns[i] == "入货仓库")
-                    {
-                        headArr.Append("d.全称 入货仓库,");
-                    }
-                    else if (strColumns[i] == "制单人")
-                    {
-                        headArr.Append("e.账号 制单人,");
-                    }
-                    else if (strColumns[i] == "业务员")
-                    {
-                        headArr.Append("e.账号 业务员,");
-                    }
-                    else 
-                    {
-                        headArr.Append("a." + strColumns[i] + ",");
+                        if (idList.Length > 0) idList.Append(",");
+                        idList.Append(idValue);
                     }
                 }
-            if (headArr.Length > 0)
-            {
-                headArr.Remove(headArr.Length - 1, 1);
             }
-            string sql = string.Format("select {0} from receipts a,bank b,supplier c,depot d,users e where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.入货仓库=d.id and a.业务员=e.id and a.制单人 = e.id and a.类型=1", headArr, id);
+            
+            string sql = string.Format("select {0} from expense a,bank b,supplier c,depot d,users e where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.出货仓库=d.id " +
+                "and a.业务员=e.id and a.制单人 = e.id"
+                , tmpSql, idList);
             DataTable dt = conn.ExDataTable(sql);
-            int sheetIndex=1;
-            string sheetName = "Sheet " + sheetIndex;
-            int row = sheetIndex;
-            int rowCount = dt.Rows.Count;
-            int col = sheetIndex;
-            Worksheet sheet = xls.Workbook.Worksheets.AddNamed(sheetName);
-            Cells cells = sheet.Cells;
-            string[] strarr = strData.Split(',');
-            int cols = strarr.Length;
-            //创建标题
-            for (int i = 0; i < cols; i++)
+
+            //工作表名
+            int sheet = 1;//表序号
+            int startRow = 1;//起始行(定义列名)
+            int startCel = 1;//起始列
+            string SheetNmae = "Sheet " + sheet;
+            int x = startRow;//Y轴开始
+            int y = dt.Rows.Count;//长度
+            int row = startCel;//X轴开始
+            // Only one sheet is written; every chosen record goes on it.
+            Worksheet worksheet = xls.Workbook.Worksheets.AddNamed(SheetNmae);//记住返回的Worksheet对象
+
+
+            Cells Cells = worksheet.Cells;//获取cell
+            string[] strGetCoulmn = corSql.Split(',');//把字符串拆分成数组
+            int count = strGetCoulmn.Length;
+            //设置列名
+            for (int i = 0; i < count; i++)
             {
-                cells.Add(row, col + i, strarr[i]).Font.Bold = true;
-                cells.Add(row, col + i, strarr[i]).Font.FontName = "黑体";
+                Cells.Add(x, row + i, strGetCoulmn[i]).Font.Bold = true;
+
+                Cells.Add(x, row + i, strGetCoulmn[i]).Font.FontName = "黑体";
             }
-            //创建数据
-            for (int i = 0; i < rowCount; i++)
+
+            //设置列值
+            for (int i = 0; i < y; i++)
             {
-                for (int j = 0; j < cols; j++)
+                for (int j = 0; j < count; j++)
                 {
                     Cell cell;
-                    if (strarr[j] == "状态")
+                    //转状态
+                    if (strGetCoulmn[j] == "状态")
                     {
-                        string state = "";
-                        if (dt.Rows[i][j].ToString() == "0")
+                        string returnS = "";
+                        switch (dt.Rows[i][j].ToString())
                         {
-                            state = "未审核";
+                            case "0": returnS = "未审核"; break;
+                            case "1": returnS = "已审核"; break;
+                            case "2": returnS = "已作废"; break;
+                            case "3": returnS = "已红冲"; break;
+                            default: break;
                         }
-                        else if (dt.Rows[i][j].ToString() == "1")
-                        {
-                            state = "已审核";
-                        }
-                        else if (dt.Rows[i][j].ToString() == "2")
-                        {
-                            state = "已作废";
-                        }
-                        else if (dt.Rows[i][j].ToString() == "3")
-                        {
-                            state = "已红冲";
-                        }
-                        cell = cells.Add(row + (i + 1), col + j, state);
+                        // Data rows start one row below the header (row 2 onward); a status code
+                        // outside 0 to 3 gives an empty cell.
+                        cell = Cells.Add(x + i + 1, row + j, returnS);
                     }
-                    else if (strarr[j] == "制单时间" || strarr[j] == "付款日期")
+                    else if (strGetCoulmn[j] == "制单时间" || strGetCoulmn[j] == "收款日期")
                     {
-                        cell = cells.Add(row + (i + 1), col + j, ((DateTime)dt.Rows[i][j]).ToString("yyyy-MM-dd"));
+                        // The value must be a non-null DateTime, or the cast throws and no file is
+                        // sent.
+                        cell = Cells.Add(x + i + 1, row + j, ((DateTime)dt.Rows[i][j]).ToString("yyyy-MM-dd"));
                     }
-                    else if (strarr[j] == "成交金额" || strarr[j] == "付款金额")
+                    else if (strGetCoulmn[j] == "成交金额" || strGetCoulmn[j] == "收款金额")
                     {
-                        double num = (double)dt.Rows[i][j];
-                        //大于0，正数
-                        if (num > 0)
+                        // The value must be a non-null Double, or the cast throws.
+                        Double tmp = (Double)dt.Rows[i][j];
+                        if (tmp > 0)
                         {
-                            cell = cells.Add(row + (i + 1), col + j, num.ToString("C"));
+                            // "C" formats with the server's current culture currency symbol and
+                            // decimals.
+                            cell = Cells.Add(x + i + 1, row + j, tmp.ToString("C"));
+                            // Positive amounts get colour index 4, negative ones get 2, and zero
+                            // keeps the default colour.
                             cell.Font.ColorIndex = 4;
                         }
-                        else if ((double)dt.Rows[i][j] == 0)
+                        else if ((Double)dt.Rows[i][j] == 0)
                         {
-                            cell = cells.Add(row + (i + 1), col + j, num.ToString("C"));
+                            cell = Cells.Add(x + i + 1, row + j, tmp.ToString("C"));
                         }
-                        else //小于0，负数
+                        else
                         {
-                            cell = cells.Add(row + (i + 1), col + j, num.ToString("C"));
+                            cell = Cells.Add(x + i + 1, row + j, tmp.ToString("C"));
                             cell.Font.ColorIndex = 2;
                         }
                     }
-
                     else
                     {
-                        cell = cells.Add(row + (i + 1), col + j, dt.Rows[i][j].ToString());
+                        cell = Cells.Add(x + i + 1, row + j, dt.Rows[i][j].ToString());
                     }
                     cell.Font.FontName = "宋体";
                 }
             }
-            //发送数据
-            xls.Send();
-        }
 
-        /// <summary>
-        /// 检查是否为逗号分隔的数字ID列表
-        /// </summary>
-        /// <param name="ids">ID列表</param>
-        /// <returns></returns>
-        private static bool isIdList(string ids)
-        {
-            if (String.IsNullOrEmpty(ids))
-            {
-                return false;
-            }
-            foreach (string part in ids.Split(','))
-            {
-                int value;
-                if (!int.TryParse(part.Trim(), out value))
-                {
-                    return false;
-                }
-            }
-            return true;
+            // Sends the workbook to the browser as the response, named by FileName.
+            xls.Send();//发送给浏览器
         }
     }
 }

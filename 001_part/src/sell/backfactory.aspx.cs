@@ -8,13 +8,10 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Linq;
-using BLL;
-using Model;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using ToExcel;
 
 namespace 进销存高级版.sell
 {

@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using Secure;
 namespace 进销存高级版.sell
 {
     public partial class sell : System.Web.UI.Page
