@@ -129,6 +129,9 @@ namespace Cassini {
                 using (NetworkStream stream = new NetworkStream(socket, false))
                     stream.Write(reply, 0, reply.Length);
                 socket.Shutdown(SocketShutdown.Both);
+            } catch (SocketException) {
+                // The client went away or sent nothing in time: nothing to answer.
+            } catch (IOException) {
             } catch (Exception e) {
                 OnLog("请求处理出错：" + e.Message);
             } finally {

@@ -33,7 +33,8 @@ namespace dorvaRen
             webRootArgument = webRoot;
             BuildControls();
             backup.LvLog = lvLog;
-            if (!ini.Exists())
+            // appINI.Exists looks for "<folder>\server.ini", a name that only MONO_IOMAP=all finds where '\' is no separator.
+            if (!ini.Exists() && !File.Exists(Path.Combine(Application.StartupPath, "server.ini")))
             {
                 ini.Create();
                 Log("已创建配置文件 server.ini");
