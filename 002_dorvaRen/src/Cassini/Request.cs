@@ -27,7 +27,6 @@ namespace Cassini {
         private int _status = 200;
         private string _statusText = "OK";
         private readonly StringBuilder _headers = new StringBuilder();
-        private bool _hasLength;
         private readonly MemoryStream _output = new MemoryStream();
         private readonly ManualResetEvent _ended = new ManualResetEvent(false);
 
@@ -104,8 +103,7 @@ namespace Cassini {
             head.Append("HTTP/1.1 ").Append(_status).Append(' ').Append(_statusText).Append("\r\n");
             head.Append("Server: dorvaRen\r\n");
             head.Append(_headers);
-            if (!_hasLength)
-                head.Append("Content-Length: ").Append(_output.Length).Append("\r\n");
+            head.Append("Content-Length: ").Append(_output.Length).Append("\r\n");
             head.Append("Connection: close\r\n\r\n");
             byte [] h = Encoding.UTF8.GetBytes(head.ToString());
             byte [] all = new byte [h.Length + _output.Length];
@@ -183,10 +181,11 @@ namespace Cassini {
         }
 
         private void AddHeader(string name, string value) {
-            if (string.Equals(name, "Connection", StringComparison.OrdinalIgnoreCase)) return;
-            if (string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase)
-                || string.Equals(name, "Transfer-Encoding", StringComparison.OrdinalIgnoreCase))
-                _hasLength = true;
+            // The whole reply is buffered and sent with its own Content-Length: an unbuffered page's
+            // chunked Transfer-Encoding would not match the body.
+            if (string.Equals(name, "Connection", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(name, "Transfer-Encoding", StringComparison.OrdinalIgnoreCase)) return;
             _headers.Append(name).Append(": ").Append(value).Append("\r\n");
         }
 
