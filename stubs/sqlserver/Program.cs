@@ -34,7 +34,12 @@ static class Program
         Directory.CreateDirectory(Databases.Dir);
         Databases.Schema = schema != null ? Path.GetFullPath(schema) : FindSchema();
 
-        Listen(IPAddress.Loopback, port, true);
+        try { Listen(IPAddress.Loopback, port, true); }
+        catch (SocketException e)
+        {
+            Console.Error.WriteLine($"cannot listen on 127.0.0.1:{port}: {e.Message}");
+            return 1;
+        }
         Listen(IPAddress.IPv6Loopback, port, false);
         Browser(IPAddress.Loopback, port);
         Browser(IPAddress.IPv6Loopback, port);

@@ -317,6 +317,7 @@ static class Types
         }
         else
         {
+            if (!Regex.IsMatch(c.Name, @"^[\p{L}_][\p{L}\p{N}_]*$")) c.Name = ""; // no alias: SQL Server leaves it unnamed
             bool text = false, real = false, big = false, any = false;
             foreach (var row in rows)
             {
