@@ -18,7 +18,7 @@ namespace Cassini {
         private readonly string _localAddress, _remoteAddress;
         private readonly int _localPort, _remotePort;
 
-        private string _verb = "GET", _protocol = "HTTP/1.0", _rawUrl = "/";
+        private string _verb = "GET", _rawUrl = "/";
         private string _path = "/", _filePath = "/", _pathInfo = "", _query = "";
         private readonly string [] _knownHeaders = new string [RequestHeaderMaximum];
         private readonly List<string []> _unknownHeaders = new List<string []>();
@@ -54,7 +54,6 @@ namespace Cassini {
             if (parts.Length < 2) return;
             _verb = parts[0].ToUpperInvariant();
             _rawUrl = parts[1];
-            _protocol = parts.Length > 2 ? parts[2] : "HTTP/1.0";
 
             int q = _rawUrl.IndexOf('?');
             string rawPath = q < 0 ? _rawUrl : _rawUrl.Substring(0, q);
@@ -114,7 +113,10 @@ namespace Cassini {
 
         // --- the request, as ASP.NET asks for it ---
         public override string GetHttpVerbName() { return _verb; }
-        public override string GetHttpVersion() { return _protocol; }
+        // Mono's HttpResponse chunks the body of an HTTP/1.1 request when a page flushes early, and leaves
+        // the chunk framing out of unbuffered writes. The reply is buffered whole and sent with its own
+        // Content-Length, so ASP.NET is told HTTP/1.0 and never chunks.
+        public override string GetHttpVersion() { return "HTTP/1.0"; }
         public override string GetProtocol() { return "http"; }
         public override bool IsSecure() { return false; }
         public override string GetRawUrl() { return _rawUrl; }
