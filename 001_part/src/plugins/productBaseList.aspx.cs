@@ -61,7 +61,7 @@ namespace 进销存高级版.plugins
                 }
                 else if (whereName == "编码")
                 {
-                    selectStr = "a.编码 like '%" + where + "%'";
+                    selectStr = "b.编码 like '%" + where + "%'";
                 }
                 else if (whereName == "条形码")
                 {
