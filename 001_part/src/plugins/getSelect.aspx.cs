@@ -18,7 +18,7 @@ namespace 进销存高级版.plugins
             string table = Request.QueryString["tableName"];
             if (!string.IsNullOrEmpty(table))
             {
-                DataTable dt = conn.ExDataTable("select 字段名,显示名称 from tableSet where 表名=@tableName", new SqlParameter("@tableName", table.Trim('\'')));
+                DataTable dt = conn.ExDataTable("select 字段名,显示名 from tableSet where 表名=@tableName", new SqlParameter("@tableName", table.Trim('\'')));
                 StringBuilder sb = new StringBuilder();
 
                 sb.Append("<option value=\"模糊\">模糊</option>");
@@ -26,7 +26,7 @@ namespace 进销存高级版.plugins
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
-                        sb.Append("<option value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(dr["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(dr["显示名称"])) + "</option>");
+                        sb.Append("<option value=\"" + HttpUtility.HtmlAttributeEncode(Convert.ToString(dr["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(dr["显示名"])) + "</option>");
                     }
                 }
                 else
