@@ -13,8 +13,8 @@ class Session
     readonly Packets io;
     string loginDb, dbName;
     SqliteConnection conn;
-    long txId;
-    bool inTx;
+    long txId, txChanges;
+    bool inTx, savepoint;
 
     public Session(Packets io) { this.io = io; }
 
@@ -134,6 +134,8 @@ class Session
                 if (inTx) { r.Error("A transaction is already open (nested transactions are not supported here)."); return; }
                 Exec("begin"); // deferred: the app reads and writes on other connections before its first write here
                 inTx = true;
+                savepoint = false;
+                txChanges = raw.sqlite3_total_changes(conn.Handle);
                 r.EnvBytes(8, BitConverter.GetBytes(++txId), Array.Empty<byte>());
                 break;
             case 7: // commit
@@ -148,6 +150,7 @@ class Session
                 r.EnvBytes(10, Array.Empty<byte>(), desc);
                 break;
             case 9: // save
+                savepoint = true;
                 Exec($"savepoint \"{Encoding.Unicode.GetString(rd.Bytes(rd.U8()))}\"");
                 break;
             default:
@@ -184,6 +187,18 @@ class Session
                 r.Error(e.Message);
                 return;
             }
+            finally { Unlock(); }
+        }
+    }
+
+    // SQLite locks the whole file where SQL Server locks rows. A transaction that has changed nothing yet
+    // starts afresh, so that it holds no lock: the app leaves some such transactions open and unclosed.
+    void Unlock()
+    {
+        if (inTx && !savepoint && raw.sqlite3_get_autocommit(conn.Handle) == 0 && raw.sqlite3_total_changes(conn.Handle) == txChanges)
+        {
+            Exec("rollback");
+            Exec("begin");
         }
     }
 
