@@ -13,6 +13,9 @@
  *   frames_refresh()                calls refresh() in the content frame and in every open dialog frame
  *   showPost(html)                  notice box in the top window's corner
  *   shenhenow(id)                   approves account entry id (account/account.aspx?type=shenhe)
+ *   Frames: main.aspx's content frame is window.top.frames[0], named "content"; a dialog frame is named by what
+ *   Dialog.open returned, so a picker opened with ?frames=' + window.name hands its rows back through
+ *   window.top.frames[name]. ROOT is the web root's address (ends with "/").
  *
  * Helpers:
  *   allchecked(box)       ticks/unticks every .checkbox in box's table
