@@ -70,7 +70,9 @@ static class Program
         {
             while (true)
             {
-                var client = listener.AcceptTcpClient();
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
+                catch (SocketException) { continue; }
                 client.NoDelay = true;
                 Background(() => { using (client) new Session(new Packets(client.GetStream())).Run(); });
             }
@@ -102,7 +104,7 @@ static class Program
                     var reply = new byte[] { 5, (byte)text.Length, (byte)(text.Length >> 8) }.Concat(text).ToArray();
                     udp.Send(reply, reply.Length, from);
                 }
-                catch (SocketException) { }
+                catch (Exception) { } // a request it cannot read goes unanswered
             }
         });
     }

@@ -44,14 +44,17 @@ class Session
                         default: r.Error($"TDS message type 0x{type:x2} is not supported by this stand-in"); break;
                     }
                 }
-                catch (Exception e) when (e is not IOException)
+                catch (Exception e)
                 {
                     r.Error(e.Message);
                 }
                 io.Write(r.Finish());
             }
         }
-        catch (IOException) { }
+        catch (Exception e)
+        {
+            if (e is not IOException) Console.Error.WriteLine($"connection dropped: {e.Message}");
+        }
         finally { conn?.Dispose(); }
     }
 
@@ -181,7 +184,7 @@ class Session
             {
                 Statement(stmt, prms, r);
             }
-            catch (Exception e) when (e is not IOException)
+            catch (Exception e)
             {
                 Console.Error.WriteLine($"error: {e.Message}\n  in: {stmt}");
                 r.Error(e.Message);
