@@ -65,7 +65,7 @@ namespace Tests
         {
             var session = web.Anonymous();
             Assert.Contains("default.aspx", session.Get("main.aspx"));
-            Assert.Contains("还没登录", session.Get("system/users.aspx"));
+            Assert.Contains("还没登录", session.Get("product/productBase.aspx"));
             Login(session, "admin", "admin");
             Assert.DoesNotContain("还没登录", session.Get("main.aspx"));
             session.Get("default.aspx?type=logout");
