@@ -73,7 +73,7 @@ namespace 进销存高级版.system
                 // With no depot categories the dialog is closed and the category page is opened in
                 // the top frame.
                 string str = "alert('请先添加仓库类别!现转到类别管理');";
-                str += "window.top.frames[0].location.href='../base/depotclass.aspx';";
+                str += "window.top.frames[0].location.href='../system/depotClass.aspx';";
                 str += "window.top.Dialog.close();";
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", str, true);
             }
