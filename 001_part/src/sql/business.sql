@@ -1,0 +1,14 @@
+delete from receiptsDetail;
+delete from receipts;
+delete from expenseDetail;
+delete from expense;
+delete from posDetail;
+delete from pos;
+delete from flittingDetail;
+delete from flitting;
+delete from stock;
+delete from account;
+delete from buyHistory;
+delete from history;
+delete from log;
+commit;
