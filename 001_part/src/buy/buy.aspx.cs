@@ -288,7 +288,7 @@ namespace 进销存高级版.buy
                 detailStr.Append(row["小计"]);
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["商品编码"]);
+                detailStr.Append(row["备注"]);
                 detailStr.Append("</td>");
 
                 detailStr.Append("</tr>");
@@ -712,6 +712,13 @@ namespace 进销存高级版.buy
 
             }
 
+            bool delDanhao = false;//避免重复获取单号，以下
+            if (table1.DataStr.IndexOf("单号") == -1)
+            {
+                table1.DataStr += ",单号";
+                delDanhao = true;
+            }
+
             DataTable dt = page.pagination(tbName, table1.DataStr, fldName, pageSize, pageIndex, orderType, strWhere, out pageCount);
 
 
@@ -720,13 +727,6 @@ namespace 进销存高级版.buy
             string[] strarr = table1.DataStr.Split(',');//去掉id
 
             int count = strarr.Length;
-
-            bool delDanhao = false;//避免重复获取单号，以下
-            if (table1.DataStr.IndexOf("单号") == -1)
-            {
-                table1.DataStr += ",单号";
-                delDanhao = true;
-            }
 
             str.Append(table1.ThStr);
             str.Remove(table1.ThStr.Length - 5, 5);

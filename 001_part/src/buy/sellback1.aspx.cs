@@ -342,7 +342,7 @@ namespace 进销存高级版.buy
                 sb.Append(dr["小计"]);
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dr["商品编码"])));
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dr["备注"])));
                 sb.Append("</td>");
                 sb.Append("</tr>");
                 // The footer total is the plain sum of 小计 over the shown lines. It is 0 when the

@@ -68,7 +68,7 @@ namespace 进销存高级版.reports
             listNum = listNum.Replace("'", "''");
             //*****单据主体
             dt.Clear();
-            DataTable dt2 = conn.ExDataTable("select a.[ID],a.[单号],d.[全称] [支付银行],b.全称 [往来单位],(select 账号 from users where id = a.[制单人]) [制单人],(select 账号 from users where id = a.[业务员]) [业务员],a.[收款日期],a.[制单时间],a.[成交金额],a.[收款金额],a.[备注],a.[状态],c.全称 [出货仓库],a.[整单折扣] from expense a,supplier b,depot c,bank d where c.ID=a.出货仓库 and b.ID = a.往来单位 and 单号='" + listNum + "'");
+            DataTable dt2 = conn.ExDataTable("select a.[ID],a.[单号],d.[全称] [支付银行],b.全称 [往来单位],(select 账号 from users where id = a.[制单人]) [制单人],(select 账号 from users where id = a.[业务员]) [业务员],a.[收款日期],a.[制单时间],a.[成交金额],a.[收款金额],a.[备注],a.[状态],c.全称 [出货仓库],a.[整单折扣] from expense a,supplier b,depot c,bank d where c.ID=a.出货仓库 and b.ID = a.往来单位 and d.ID=a.支付银行 and 单号='" + listNum + "'");
             if (dt2.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt2.Rows)

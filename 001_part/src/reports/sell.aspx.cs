@@ -75,7 +75,7 @@ namespace 进销存高级版.reports
 
 
             //读取销售单
-            DataTable dt = conn.ExDataTable("select a.[ID],a.[单号],d.[全称] [支付银行],b.全称 [往来单位],(select 账号 from users where id = a.[制单人]) [制单人],(select 账号 from users where id = a.[业务员]) [业务员],a.[收款日期],a.[制单时间],a.[成交金额],a.[收款金额],a.[备注],a.[状态],c.全称 [出货仓库],a.[整单折扣] from expense a,supplier b,depot c,bank d where c.ID=a.出货仓库 and b.ID = a.往来单位 and 单号='" + listNum.Replace("'", "''") + "'");
+            DataTable dt = conn.ExDataTable("select a.[ID],a.[单号],d.[全称] [支付银行],b.全称 [往来单位],(select 账号 from users where id = a.[制单人]) [制单人],(select 账号 from users where id = a.[业务员]) [业务员],a.[收款日期],a.[制单时间],a.[成交金额],a.[收款金额],a.[备注],a.[状态],c.全称 [出货仓库],a.[整单折扣] from expense a,supplier b,depot c,bank d where c.ID=a.出货仓库 and b.ID = a.往来单位 and d.ID=a.支付银行 and 单号='" + listNum.Replace("'", "''") + "'");
             //替换销售单里的标签
             if (dt.Rows.Count > 0)
             {

@@ -213,7 +213,7 @@ namespace 进销存高级版.sell
                 strb.Append(row["小计"]);
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["商品编码"]);
+                strb.Append(row["备注"]);
                 strb.Append("</td>");
                 strb.Append("</tr>");
                 je += (double)row["小计"];
@@ -538,15 +538,15 @@ namespace 进销存高级版.sell
                     }
                 }
             }
-            DataTable dtGoods = page.pagination(tbName, tableString.DataStr, fldName, pageSize, pageIndex, orderType, strWhere, out pageCount);
-            StringBuilder strTable = new StringBuilder();
-            string[] fieldStr = (tableString.DataStr).Split(',');
-            int fieldCount = fieldStr.Length;
             if (tableString.DataStr.IndexOf("单号") == -1)
             {
                 tableString.DataStr += ",单号";
                 need = true;
             }
+            DataTable dtGoods = page.pagination(tbName, tableString.DataStr, fldName, pageSize, pageIndex, orderType, strWhere, out pageCount);
+            StringBuilder strTable = new StringBuilder();
+            string[] fieldStr = (tableString.DataStr).Split(',');
+            int fieldCount = fieldStr.Length;
             strTable.Append(tableString.ThStr);
             strTable.Remove(tableString.ThStr.Length - 5, 5);//去除thend
             strTable.Append("<th class=\"thleftbg thleft\" style=\"width:60px\">操作</th></tr>");

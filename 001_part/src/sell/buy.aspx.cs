@@ -82,7 +82,7 @@ namespace 进销存高级版.sell
             #endregion
             #region 获取收条主表数据
             string deduceSql = "select a.[ID],a.[单号],d.[全称] [支付银行],b.全称 [往来单位],(select 账号 from users where id = a.[制单人]) [制单人],(select 账号 from users where id = a.[业务员]) [业务员],a.[付款日期],a.[制单时间],a.[成交金额],a.[付款金额],a.[备注],a.[状态],c.全称 [入货仓库],a.[整单折扣] from receipts a,supplier b,depot c,bank d "
-            + "where c.ID=a.入货仓库 and b.ID = a.往来单位 and 单号='" + listNum + "'";
+            + "where c.ID=a.入货仓库 and b.ID = a.往来单位 and d.ID=a.支付银行 and 单号='" + listNum + "'";
 
             DataTable table = conn.ExDataTable(deduceSql);
             if (table.Rows.Count > 0)
