@@ -24,7 +24,7 @@ namespace Tests
         [Fact]
         public void The_right_password_empties_the_business_tables_and_keeps_the_settings()
         {
-            Assert.Contains("id=\"pwd\"", web.Get(Page));
+            Assert.Contains("clearDataBase()", web.Get("main.aspx"));
             foreach (string row in Business) web.Exec("insert into " + row);
             int templates = Count("template"), fields = Count("TableSet");
             Assert.Contains("清空数据库成功", web.Get(Page + "?type=business&pwd=cleardatabase"));

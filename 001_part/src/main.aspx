@@ -68,7 +68,7 @@
             <li><a href="javascript:void(0)" onclick="Dialog.open('system/post1.aspx','滚动公告',520,300)">滚动公告</a></li>
             <li><a href="javascript:void(0)" onclick="Dialog.open('system/listSet.aspx','单据编号设置',560,380)">单据编号设置</a></li>
             <li><a href="javascript:void(0)" onclick="Dialog.open('system/editPwd.aspx','修改密码',420,260)">修改密码</a></li>
-            <li><a href="javascript:void(0)" onclick="Dialog.open('plugins/clearDataBase.aspx','清空数据库',480,300)">清空数据库</a></li>
+            <li><a href="javascript:void(0)" onclick="clearDataBase()">清空数据库</a></li>
         </ul>
     </div>
     <div id="foot"><asp:Literal ID="ll" runat="server"></asp:Literal></div>
@@ -77,6 +77,12 @@
         document.title = $.trim($('#title').text()) || document.title;
         function openPos() {
             window.open('sell/pos.aspx', 'pos', 'width=1024,height=700,resizable=yes,scrollbars=yes');
+        }
+        // runs sql/<type>.sql; business: empties slips, POS sales, transfers, stock, accounts, price history and the log
+        function clearDataBase() {
+            var type = prompt('清空数据库：要执行的脚本（business 为业务数据，保留设置、员工、权限、基础资料、打印模板）', 'business');
+            var pwd = type && prompt('请输入清空数据库的密码');
+            if (pwd && confirm('清空后数据不能恢复，确定要清空吗？')) { runScript('plugins/clearDataBase.aspx', { type: type, pwd: pwd }); }
         }
         $('#menu h3').click(function () { $(this).next('ul').toggle(); });
         $('#menu a[target=content]').click(function () { $('#menu a').removeClass('on'); $(this).addClass('on'); });

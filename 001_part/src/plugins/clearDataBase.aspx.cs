@@ -29,7 +29,6 @@ namespace 进销存高级版.plugins
             //****接收ajax
             string pwd = Request.QueryString["pwd"];
             string type = Request.QueryString["type"];
-            if (pwd == null) return; // opened without a password: the form in the markup
             if (pwd != "cleardatabase")
             {
                 Response.Write(msgbox.show("密码错误!"));
