@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using Xunit;
 
 namespace Tests
@@ -69,7 +68,8 @@ namespace Tests
     [CollectionDefinition("web")]
     public class WebCollection : ICollectionFixture<WebFixture> { }
 
-    /// <summary>A browser: keeps the cookies, sends GETs, form posts and postbacks.</summary>
+    /// <summary>A browser: keeps the cookies, sends GETs, form posts and postbacks. It uses no System.Web: under Mono that
+    /// would put the web configuration in place of the test's own, and conn would lose its connection string.</summary>
     public class WebSession
     {
         public string BaseUrl;
@@ -91,23 +91,23 @@ namespace Tests
                 string name = Attr(m.Value, "name"), type = (Attr(m.Value, "type") ?? "text").ToLower();
                 if (name == null || type == "submit" || type == "image" || type == "button") continue;
                 if ((type == "checkbox" || type == "radio") && !Regex.IsMatch(m.Value, "\\schecked", RegexOptions.IgnoreCase)) continue;
-                form[name] = HttpUtility.HtmlDecode(Attr(m.Value, "value") ?? (type == "checkbox" ? "on" : ""));
+                form[name] = WebUtility.HtmlDecode(Attr(m.Value, "value") ?? (type == "checkbox" ? "on" : ""));
             }
             foreach (Match m in Regex.Matches(page, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
-                form[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
+                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
             foreach (Match m in Regex.Matches(page, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
             {
                 Match option = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option[^>]*value=\"([^\"]*)\"[^>]*selected", RegexOptions.IgnoreCase);
                 if (!option.Success) option = Regex.Match(m.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"", RegexOptions.IgnoreCase);
-                if (option.Success) form[m.Groups[1].Value] = HttpUtility.HtmlDecode(option.Groups[1].Value + option.Groups[2].Value);
+                if (option.Success) form[m.Groups[1].Value] = WebUtility.HtmlDecode(option.Groups[1].Value + option.Groups[2].Value);
             }
             Match button = Regex.Match(page, "<input[^>]*name=\"" + Regex.Escape(buttonId) + "\"[^>]*>", RegexOptions.IgnoreCase);
             if (button.Success && (Attr(button.Value, "type") ?? "").ToLower() == "image") { form[buttonId + ".x"] = "1"; form[buttonId + ".y"] = "1"; }
-            else if (button.Success) form[buttonId] = HttpUtility.HtmlDecode(Attr(button.Value, "value") ?? "");
+            else if (button.Success) form[buttonId] = WebUtility.HtmlDecode(Attr(button.Value, "value") ?? "");
             else form["__EVENTTARGET"] = buttonId;
             if (fields != null) foreach (var field in fields) form[field.Key] = field.Value;
             var body = new StringBuilder();
-            foreach (var pair in form) body.Append(body.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(pair.Key)).Append('=').Append(HttpUtility.UrlEncode(pair.Value));
+            foreach (var pair in form) body.Append(body.Length == 0 ? "" : "&").Append(Uri.EscapeDataString(pair.Key)).Append('=').Append(Uri.EscapeDataString(pair.Value));
             return Post(path, body.ToString());
         }
 
