@@ -76,6 +76,17 @@ namespace Tests
             Assert.Contains("合计:", detail);
         }
 
+        [Fact]
+        public void DeleteOldRemovesSalesSlipsOlderThan90Days()
+        {
+            Slip old = Make("sell"), recent = Make("backfactory");
+            web.Exec("update expense set 制单时间='" + DateTime.Now.AddDays(-120).ToString("yyyy-MM-dd") + "' where id=" + old.Id);
+            Assert.Contains("删除成功", web.Get("sell/sell.aspx?type=delete"));
+            Assert.Equal(0, Convert.ToInt32(web.Scalar("select count(*) from expense where id=" + old.Id)));
+            Assert.Contains("没有超过90天的数据", web.Get("sell/backfactory.aspx?type=delete"));
+            Assert.Equal(1, Convert.ToInt32(web.Scalar("select count(*) from expense where id=" + recent.Id)));
+        }
+
         [Theory, InlineData("buy", -60, 48, 6), InlineData("sellback", -60, 48, 4), InlineData("sell", 60, -48, 3), InlineData("backfactory", 60, -48, 5)]
         public void ApproveMovesStockBankAndBalanceOnce(string kind, double paid, double stock, int category)
         {

@@ -176,6 +176,11 @@ namespace 进销存高级版.sell
                 Response.Write(loadDetail(id));
                 Response.End();
             }
+            else if (type == "delete")
+            {
+                Response.Write(delete());
+                Response.End();
+            }
 
 
             if (IsPostBack)
