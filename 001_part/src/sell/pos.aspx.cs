@@ -348,7 +348,7 @@ namespace 进销存高级版.sell
                                     posID = dt.Rows[0]["id"].ToString();
                                     returnStr += "$.ajax({";
                                     returnStr += "type: 'GET',";
-                                    returnStr += "url: 'pos.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
+                                    returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
                                     returnStr += "cache: false,";
                                     returnStr += "dataType: 'script'";
                                     returnStr += "});";
