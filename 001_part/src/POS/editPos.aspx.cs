@@ -48,7 +48,7 @@ namespace 进销存高级版.POS
                 if (usePower)
                 {
                     dt.Clear();
-                    dt = conn.ExDataTable("select b.仓库 from users a left join depotManager b on a.ID = b.管理员 where 管理员=62");
+                    dt = conn.ExDataTable("select b.仓库 from users a left join depotManager b on a.ID = b.管理员 where 管理员=" + ((LoginUser)Session["login"]).UserID);
                     if (dt.Rows.Count > 0)
                     {
                         StringBuilder sb = new StringBuilder();

@@ -23,7 +23,7 @@ namespace 进销存高级版.sell
                 return;
             }
             //判断权限
-            bool boo = power.get(((LoginUser)(Session["login"])).UserID, "库存查询-查询");
+            bool boo = power.get(((LoginUser)(Session["login"])).UserID, "POS端管理-查询");
             if (!boo)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "",
