@@ -312,7 +312,7 @@ namespace 进销存高级版.account
                             return strJs.ToString();
                         }
                     }
-                    else if (bigclass == "4")//采购退货单
+                    else if (bigclass == "4")//销售退货单
                     {
                         table = conn.ExDataTable("select id from receipts where 单号='" + safeStr(o) + "'");
                         if (table.Rows.Count > 0)
@@ -320,7 +320,7 @@ namespace 进销存高级版.account
                             StringBuilder strJs = new StringBuilder();
                             strJs.Append("$.ajax({");
                             strJs.Append("type: 'GET',");
-                            strJs.Append("url: '../buy/sellback.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
+                            strJs.Append("url: '../buy/sellback1.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
                             strJs.Append("cache: false,");
                             strJs.Append("dataType: 'script'");
                             strJs.Append("});");
@@ -371,7 +371,7 @@ namespace 进销存高级版.account
                             return strJs.ToString();
                         }
                     }
-                    else if (bigclass == "5")//销售退货单
+                    else if (bigclass == "5")//采购退货单
                     {
                         table = conn.ExDataTable("select id from expense where 单号='" + safeStr(o) + "'");
                         if (table.Rows.Count > 0)
@@ -379,7 +379,7 @@ namespace 进销存高级版.account
                             StringBuilder strJs = new StringBuilder();
                             strJs.Append("$.ajax({");
                             strJs.Append("type: 'GET',");
-                            strJs.Append("url: '../buy/backfactory.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
+                            strJs.Append("url: '../sell/backfactory.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
                             strJs.Append("cache: false,");
                             strJs.Append("dataType: 'script'");
                             strJs.Append("});");
@@ -394,7 +394,7 @@ namespace 进销存高级版.account
                             StringBuilder strJs = new StringBuilder();
                             strJs.Append("$.ajax({");
                             strJs.Append("type: 'GET',");
-                            strJs.Append("url: '../pos/pos.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
+                            strJs.Append("url: '../sell/pos1.aspx?type=hongchong&id=' + " + table.Rows[0][0] + ",");
                             strJs.Append("cache: false,");
                             strJs.Append("dataType: 'script'");
                             strJs.Append("});");
