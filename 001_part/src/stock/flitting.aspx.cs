@@ -549,24 +549,24 @@ namespace 进销存高级版.stock
             string str = "";
             //删除三个月前的数据
             DateTime date = DateTime.Now.AddDays(-90);
-            string sql = string.Format("delete from expense where 制单时间 <'" + date + "'");
+            string sql = string.Format("delete from flitting where 制单日期 <'" + date + "'");
             int result = conn.ExecuteSQL(sql);
             if (result > 0)
             {
                 str = msgbox.show("删除成功!受影响数据" + result + "条。");
                 str += js.frames_refresh();
-                conn.WriteLog((LoginUser)Session["login"], "删除了" + result + "条90天前的产品入库数据!");
+                conn.WriteLog((LoginUser)Session["login"], "删除了" + result + "条90天前的调拨单!");
             }
             else if (result == 0)
             {
                 str = msgbox.show("没有超过90天的数据!");
                 str += js.frames_refresh();
-                conn.WriteLog((LoginUser)Session["login"], "尝试删除90天前的产品入库数据,但没有超过90天的数据!");
+                conn.WriteLog((LoginUser)Session["login"], "尝试删除90天前的调拨单,但没有超过90天的数据!");
             }
             else
             {
                 str = msgbox.show("删除失败!");
-                conn.WriteLog((LoginUser)Session["login"], "删除90天前的产品入库数据失败!");
+                conn.WriteLog((LoginUser)Session["login"], "删除90天前的调拨单失败!");
             }
             return str;
         }

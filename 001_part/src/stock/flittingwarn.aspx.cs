@@ -213,7 +213,7 @@ namespace 进销存高级版.stock
                         else if (f[j] == "单位")
                         {
                             //显示切换单位列表
-                            strTD.Append(getUnit(dataTable1.Rows[i]["商品名称"].ToString(), dataTable1.Rows[i]["id"].ToString()));
+                            strTD.Append(getUnit(dataTable1.Rows[i]["商品名"].ToString(), dataTable1.Rows[i]["id"].ToString()));
                         }
                         else
                         {

@@ -1,0 +1,36 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="flitting.aspx.cs" Inherits="进销存高级版.stock.flitting" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server">
+    <meta charset="utf-8" />
+    <title>调拨查询</title>
+    <link rel="stylesheet" type="text/css" href="../css/style.css" />
+    <script type="text/javascript" src="../js/jquery.js"></script>
+    <script type="text/javascript" src="../js/common.js"></script>
+</head>
+<body>
+    <form id="form1" runat="server"><asp:Literal ID="Literal1" runat="server"></asp:Literal></form>
+    <h1>调拨查询</h1>
+    <div class="toolbar">
+        <select id="dateType"><option value="制单日期">制单日期</option></select>
+        <input type="date" id="startDate" /> 至 <input type="date" id="endDate" />
+        <select id="whereName"></select> <input type="text" id="where" />
+        <input type="button" class="button" value="查询" onclick="doSearch()" />
+        <select id="state" onchange="List.query('状态', this.value)">
+            <option value="all">全部状态</option><option value="0">未审核</option><option value="1">已审核</option><option value="2">已作废</option><option value="3">已红冲</option>
+        </select>
+        <input type="button" class="button" value="调拨开单" onclick="location.href='addflitting.aspx'" />
+        <input type="button" class="button" value="导出Excel" onclick="exportChecked('../plugins/flitting2Excel.aspx?name=flitting')" />
+        <input type="button" class="button" value="删除90天前的单据" onclick="if (confirm('确定要删除90天前的调拨单吗？')) runScript('flitting.aspx', { type: 'delete' })" />
+    </div>
+    <table id="list" class="list"></table>
+    <div id="pager" class="pager"></div>
+    <script type="text/javascript">
+        // the rows carry no checkbox of their own: put one before each detail button, for the export
+        function addTicks() {
+            $('#list img.Imgdetail').each(function () { $(this).before('<input type="checkbox" class="checkbox" dataID="' + $(this).attr('dataID') + '" /> '); });
+        }
+        List.init({ print: '../reports/flitting.aspx', loaded: addTicks });
+    </script>
+</body>
+</html>
