@@ -9,6 +9,8 @@ if [ ! -f 001_part/src/js/jquery.js ]; then
   cp 001_part/src/node_modules/jquery/tmp/jquery.js 001_part/src/js/jquery.js || exit 1
   rm -rf 001_part/src/node_modules
 fi
+# The LODOP print control's stand-in is served to the pages from the web root
+cp stubs/lodop/lodop.js 001_part/src/js/lodop.js || exit 1
 dotnet build all.sln -nologo -v q || exit 1
 rm -rf TestResults
 # The tests start their own database and web server on the default ports: a private network namespace (root only)
