@@ -24,6 +24,8 @@
  *   deleteChecked()       confirm, then ?type=delete&deleteID=<checkedIds>
  *   copyChecked()         ?type=copy&copyID=<checkedIds>
  *   exportChecked(url)    opens url + "id=<checkedIds>" (Excel download)
+ *   editChecked(url, title, w, h)   opens url + the one ticked id in a dialog (a list's 修改 button)
+ *   addTicks()            a tick box before each detail button of the rows (List.init's loaded, for the export)
  *
  * List pages: the markup
  *   <select id="whereName"></select> <input type="text" id="where" />
@@ -194,6 +196,14 @@
     };
     W.exportChecked = function (url) {
         withChecked('导出', function (ids) { W.location.href = url + (url.indexOf('?') < 0 ? '?' : '&') + 'id=' + ids; });
+    };
+    W.editChecked = function (url, title, w, h) {
+        var id = W.checkedIds();
+        if (!/^\d+$/.test(id)) { W.Dialog.alert('请勾选一条要修改的数据!'); return; }
+        W.Dialog.open(url + id, title, w, h);
+    };
+    W.addTicks = function () {
+        $('#list img.Imgdetail').each(function () { $(this).before('<input type="checkbox" class="checkbox" dataID="' + $(this).attr('dataID') + '" /> '); });
     };
 
     // ---- list pages ----

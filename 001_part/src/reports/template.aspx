@@ -26,11 +26,7 @@
     </form>
     <script type="text/javascript">
         List.init({ select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editTemplate.aspx?id=' + id, '修改模板', 760, 540);
-        }
+        function edit() { editChecked('editTemplate.aspx?id=', '修改模板', 760, 540); }
     </script>
 </body>
 </html>

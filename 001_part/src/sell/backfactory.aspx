@@ -25,10 +25,6 @@
     <table id="list" class="list"></table>
     <div id="pager" class="pager"></div>
     <script type="text/javascript">
-        // the rows carry no checkbox of their own: put one before each detail button, for the export
-        function addTicks() {
-            $('#list img.Imgdetail').each(function () { $(this).before('<input type="checkbox" class="checkbox" dataID="' + $(this).attr('dataID') + '" /> '); });
-        }
         List.init({ print: '../reports/backfactory.aspx', loaded: addTicks });
     </script>
 </body>

@@ -20,11 +20,7 @@
     <div id="pager" class="pager"></div>
     <script type="text/javascript">
         List.init({ select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('../POS/editPos.aspx?id=' + id, '修改POS终端', 460, 380);
-        }
+        function edit() { editChecked('../POS/editPos.aspx?id=', '修改POS终端', 460, 380); }
     </script>
 </body>
 </html>

@@ -22,11 +22,7 @@
     </form>
     <script type="text/javascript">
         List.init({ pageSizes: false, select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editDepartment.aspx?id=' + id, '修改部门', 420, 320);
-        }
+        function edit() { editChecked('editDepartment.aspx?id=', '修改部门', 420, 320); }
     </script>
 </body>
 </html>

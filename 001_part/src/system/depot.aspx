@@ -22,11 +22,7 @@
     </form>
     <script type="text/javascript">
         List.init({ pageSizes: false, select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editDepot.aspx?id=' + id, '修改仓库', 460, 460);
-        }
+        function edit() { editChecked('editDepot.aspx?id=', '修改仓库', 460, 460); }
     </script>
 </body>
 </html>

@@ -22,11 +22,7 @@
     </form>
     <script type="text/javascript">
         List.init({ pageSizes: false, select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editDepotClass.aspx?id=' + id, '修改仓库类别', 420, 240);
-        }
+        function edit() { editChecked('editDepotClass.aspx?id=', '修改仓库类别', 420, 240); }
     </script>
 </body>
 </html>

@@ -23,11 +23,7 @@
     </form>
     <script type="text/javascript">
         List.init({ pageSizes: false, select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editPowerGroup.aspx?id=' + id, '修改权限组', 760, 540);
-        }
+        function edit() { editChecked('editPowerGroup.aspx?id=', '修改权限组', 760, 540); }
     </script>
 </body>
 </html>

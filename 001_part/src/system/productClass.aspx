@@ -22,11 +22,7 @@
     </form>
     <script type="text/javascript">
         List.init({ pageSizes: false, select: false });
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editProductClass.aspx?id=' + id, '修改商品类别', 420, 240);
-        }
+        function edit() { editChecked('editProductClass.aspx?id=', '修改商品类别', 420, 240); }
     </script>
 </body>
 </html>

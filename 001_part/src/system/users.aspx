@@ -27,11 +27,7 @@
     </form>
     <script type="text/javascript">
         List.init({});
-        function edit() {
-            var id = checkedIds();
-            if (!/^\d+$/.test(id)) { Dialog.alert('请勾选一条要修改的数据!'); return; }
-            Dialog.open('editUsers.aspx?id=' + id, '修改员工', 620, 400);
-        }
+        function edit() { editChecked('editUsers.aspx?id=', '修改员工', 620, 400); }
     </script>
 </body>
 </html>
