@@ -5,7 +5,6 @@
     <meta charset="utf-8" />
     <title>打印销售单</title>
     <link rel="stylesheet" type="text/css" href="../css/style.css" />
-    <style type="text/css">@media print { .toolbar { display: none; } }</style>
     <script type="text/javascript" src="../js/jquery.js"></script>
     <script type="text/javascript" src="../js/common.js"></script>
 </head>
