@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The POS till (sell/pos.aspx), its sales list (sell/pos1.aspx) and the terminals (sell/posm.aspx, POS/editPos.aspx).</summary>
+    [Collection("web")]
+    public class PosTests
+    {
+        readonly WebFixture web;
+        public PosTests(WebFixture web) { this.web = web; }
+
+        readonly string U = Guid.NewGuid().ToString("N").Substring(0, 10);
+        int depot, cash, card, product, terminal;
+
+        int Insert(string table, string cols, string vals)
+        {
+            web.Exec("insert into " + table + " (" + cols + ") values (" + vals + ")");
+            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
+        }
+
+        // a depot, a cash and a card account, a product sold by the bottle (A+U) and by the case of 6 (A+U, B+U), a terminal T+U / pw
+        void Shop(bool audit = false)
+        {
+            depot = Insert("depot", "全称", "N'仓" + U + "'");
+            cash = Insert("bank", "全称", "N'现金" + U + "'");
+            card = Insert("bank", "全称", "N'银行" + U + "'");
+            product = Insert("product", "商品名称", "N'茶" + U + "'");
+            Insert("unit", "UID,单位名称,换算比率,条形码,规格,零售价", product + ",N'瓶',1,'A" + U + "','500ml',2.5");
+            Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'A" + U + "',14");
+            Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'B" + U + "',14");
+            terminal = Insert("posm", "POS机名称,编码,密码,出货仓库,现金支付方式,银行卡支付方式,默认业务员,立即审核",
+                "N'机" + U + "','T" + U + "','pw'," + depot + "," + cash + "," + card + ",1," + (audit ? 1 : 0));
+        }
+
+        static string Twice(string s) { return Uri.EscapeDataString(Uri.EscapeDataString(s)); }
+
+        // 2 bottles and 1 case: 19, paid 4 by card and 15 in cash
+        string Pay(WebSession till, bool audit = false)
+        {
+            string head = string.Join("θ", "19", "1", depot.ToString(), "null", "1", card.ToString(), cash.ToString(), "4", "15", terminal.ToString(), audit ? "True" : "False");
+            string items = product + "θ1θA" + U + "θ茶θ瓶θ500mlθ2.5θ2τ" + product + "θ6θB" + U + "θ茶θ箱θθ14θ1";
+            return till.Get("sell/pos.aspx?type=pay&addstr=" + Twice(head + "Φ" + items));
+        }
+
+        int LastSale() { return Convert.ToInt32(web.Scalar("select max(id) from pos where POS机ID=" + terminal)); }
+        object Stock() { return web.Scalar("select 数量 from stock where 商品ID=" + product + " and 仓库=" + depot); }
+        object Bank(int id) { return web.Scalar("select 金额 from bank where id=" + id); }
+
+        [Fact]
+        public void Till_logs_in_scans_a_barcode_and_pays_cash_and_card()
+        {
+            Shop();
+            var till = web.Anonymous();
+            Assert.Contains("id=\"posTable\"", till.Get("sell/pos.aspx"));
+            Assert.Contains("编码或密码错误", till.Get("sell/pos.aspx?type=login&code=T" + U + "&pwd=no"));
+            string login = till.Get("sell/pos.aspx?type=login&code=T" + U + "&pwd=pw");
+            Assert.Contains("$('#config').attr('posID','" + terminal + "');", login);
+            Assert.Contains("$('#posTable tbody').append('<tr data=\"" + product + "\" data1=\"6\">", till.Get("sell/pos.aspx?type=getProduct&code=B" + U));
+
+            Assert.Contains("交易成功!", Pay(till));
+            var sale = web.Table("select * from pos where id=" + LastSale()).Rows[0];
+            Assert.Matches(@"^POS-\d{8}-\d{4}$", (string)sale["单号"]);
+            Assert.Equal(new object[] { 19.0, 4.0, 15.0, 0, depot }, new[] { sale["销售金额"], sale["银行支付数"], sale["现金支付数"], sale["状态"], sale["出货仓库"] });
+            Assert.Equal(2, web.Scalar("select count(*) from posDetail where 单号='" + sale["单号"] + "'"));
+        }
+
+        [Fact]
+        public void Till_choice_list_unknown_barcode_numbering_and_bad_input()
+        {
+            Shop();
+            var till = web.Anonymous();
+            string several = till.Get("sell/pos.aspx?type=getProduct&code=A" + U);
+            Assert.Contains("class=\"TrSelect\"", several);
+            Assert.Contains("$('#multiProduct').show();showMask();", several);
+            Assert.Equal(2, Regex.Matches(several, "<tr ").Count);
+            Assert.Contains("没有这件商品", till.Get("sell/pos.aspx?type=getProduct&code=none" + U));
+            Assert.Contains("编码或密码错误", till.Get("sell/pos.aspx?type=login&code=&pwd="));
+
+            Pay(till); int first = LastSale();
+            Pay(till); int second = LastSale();
+            Func<int, int> serial = id => int.Parse(((string)web.Scalar("select 单号 from pos where id=" + id)).Substring(13));
+            Assert.Equal(serial(first) + 1, serial(second));
+
+            Assert.Equal("", till.Get("sell/pos.aspx?type=pay&addstr=" + Twice("19θ1Φ" + product + "θ1")));
+            Assert.Equal(second, LastSale());
+        }
+
+        [Fact]
+        public void Till_locks_and_unlocks_only_with_its_password()
+        {
+            var till = web.Anonymous();
+            Assert.Contains("解锁错误", till.Get("sell/pos.aspx?type=unlock&pwd=x"));
+            Assert.Equal("locked();", till.Get("sell/pos.aspx?type=lock&pwd=k" + U));
+            Assert.Contains("locked();", till.Get("sell/pos.aspx"));
+            Assert.Contains("密码错误", till.Get("sell/pos.aspx?type=unlock&pwd=wrong"));
+            Assert.Equal("unlocked();", till.Get("sell/pos.aspx?type=unlock&pwd=k" + U));
+            Assert.DoesNotContain("locked();", till.Get("sell/pos.aspx"));
+        }
+
+        [Fact]
+        public void Back_office_lists_details_approves_voids_and_reverses_sales()
+        {
+            Shop();
+            var till = web.Anonymous();
+            Pay(till); int sale = LastSale();
+            Pay(till); int other = LastSale();
+            string list = web.Get("sell/pos1.aspx?type=refresh&pagesize=1&page=2&startDate=&endDate=&dateType=&whereName=POS%E7%AB%AF%E7%BC%96%E7%A0%81&where=T" + U);
+            Assert.EndsWith("<RecordCount>2", list);
+            Assert.Contains("shenhe(" + sale + ");", list);
+            Assert.Contains("合计:</td><td>&nbsp;19&nbsp;", web.Get("sell/pos1.aspx?type=detail&id=" + sale));
+
+            Assert.Contains("审核成功!", web.Get("sell/pos1.aspx?type=shenhe&id=" + sale));
+            Assert.Equal(-8.0, Stock());
+            Assert.Equal(new object[] { 15.0, 4.0 }, new[] { Bank(cash), Bank(card) });
+            Assert.Equal(2, web.Scalar("select count(*) from account where 账务类别=10 and 状态=1 and 单号=(select 单号 from pos where id=" + sale + ")"));
+
+            Assert.Contains("红冲成功!", web.Get("sell/pos1.aspx?type=hongchong&id=" + sale));
+            Assert.Equal(new object[] { 0.0, 0.0, 0.0, 3 }, new[] { Stock(), Bank(cash), Bank(card), web.Scalar("select 状态 from pos where id=" + sale) });
+            Assert.Equal(2, web.Scalar("select count(*) from account where 状态=3 and 单号=(select 单号 from pos where id=" + sale + ")"));
+
+            Assert.Contains("作废成功!", web.Get("sell/pos1.aspx?type=zuofei&id=" + other));
+            Assert.Equal(2, web.Scalar("select 状态 from pos where id=" + other));
+        }
+
+        [Fact]
+        public void Back_office_rules_login_dates_and_a_second_approval()
+        {
+            Shop();
+            Pay(web.Anonymous()); int sale = LastSale();
+            Assert.Contains("还没登录", web.Anonymous().Get("sell/pos1.aspx?type=shenhe&id=" + sale));
+            string day = DateTime.Now.ToString("yyyy-MM-dd");
+            string q = "sell/pos1.aspx?type=refresh&pagesize=15&page=1&dateType=&whereName=POS%E7%AB%AF%E7%BC%96%E7%A0%81&where=T" + U;
+            Assert.EndsWith("<RecordCount>1", web.Get(q + "&startDate=" + day + "&endDate=" + day));
+            Assert.EndsWith("<RecordCount>0", web.Get(q + "&startDate=2000-01-01&endDate=2000-01-02"));
+            Assert.Contains("<option value=\"POS端编码\">", web.Get("sell/pos1.aspx?type=getSelect"));
+            web.Get("sell/pos1.aspx?type=shenhe&id=" + sale);
+            Assert.Contains("已经审核过了!", web.Get("sell/pos1.aspx?type=shenhe&id=" + sale));
+            Assert.Equal(-8.0, Stock());
+        }
+
+        [Fact]
+        public void A_terminal_that_approves_at_once_has_its_sale_approved_by_the_sales_page()
+        {
+            Shop(true);
+            string reply = Pay(web, true);
+            int sale = LastSale();
+            Assert.Contains("url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + sale + ",", reply);
+            Assert.Equal("", web.Get("sell/pos1.aspx?type=shenhe&auto=auto&id=" + sale));
+            Assert.Equal(1, web.Scalar("select 状态 from pos where id=" + sale));
+            Assert.Equal(15.0, Bank(cash));
+        }
+
+        [Fact]
+        public void Terminals_list_edit_and_delete()
+        {
+            Shop();
+            Assert.Contains("<td>T" + U + "</td><td>仓" + U + "</td>", web.Get("sell/posm.aspx?type=refresh&where=&whereName=&pagesize=100&page=1&startDate=&endDate=&dateType="));
+            string edit = "POS/editPos.aspx?id=" + terminal;
+            string page = web.Get(edit);
+            Assert.Contains("value=\"T" + U + "\"", page);
+            Assert.Contains("<option selected=\"selected\" value=\"" + card + "\">银行" + U, page);
+            string saved = web.PostBack(edit, "Button1", new Dictionary<string, string> { { "posName", "新" + U }, { "dr_print", "1" }, { "cb_shenhe", "on" } });
+            Assert.Contains("修改成功!", saved);
+            var row = web.Table("select * from posm where id=" + terminal).Rows[0];
+            Assert.Equal(new object[] { "新" + U, "pw", 1, true }, new[] { row["POS机名称"], row["密码"], row["打印方式"], row["立即审核"] });
+            Assert.Contains("删除成功!受影响数据1条。", web.Get("sell/posm.aspx?type=delete&deleteID=" + terminal));
+            Assert.Equal(0, web.Scalar("select count(*) from posm where id=" + terminal));
+        }
+
+        [Fact]
+        public void Terminal_rules_unique_code_own_permission_and_managed_depots()
+        {
+            Shop();
+            int other = Insert("posm", "编码,密码", "'O" + U + "','x'");
+            Assert.Contains("已经存在这个编码!", web.PostBack("POS/editPos.aspx?id=" + other, "Button1", new Dictionary<string, string> { { "code", "T" + U } }));
+            Assert.Equal("", web.Get("sell/posm.aspx?type=delete&deleteID=1;drop"));
+
+            var powers = web.Table("select PowerContent,PowerID from UserPower where GroupID=1 and PowerContent in ('库存查询-查询','POS端管理-查询')");
+            web.Exec("delete from UserPower where GroupID=1 and PowerContent='库存查询-查询'");
+            int depotManager = Insert("depotManager", "管理员,仓库", "1," + depot);
+            int rights = Convert.ToInt32(web.Scalar("select 仓库权限 from config"));
+            web.Exec("update config set 仓库权限=1");
+            try
+            {
+                Assert.Contains("<RecordCount>", web.Get("sell/posm.aspx?type=refresh&pagesize=15&page=1"));
+                string page = web.Get("POS/editPos.aspx?id=" + terminal);
+                Assert.Equal(web.Scalar("select count(*) from depotManager where 管理员=1"), Regex.Matches(Regex.Match(page, "id=\"dr_depot\".*?</select>", RegexOptions.Singleline).Value, "<option").Count);
+                web.Exec("delete from UserPower where GroupID=1 and PowerContent='POS端管理-查询'");
+                Assert.Contains("您没有这个权限", web.Get("sell/posm.aspx?type=refresh&pagesize=15&page=1"));
+            }
+            finally
+            {
+                web.Exec("update config set 仓库权限=" + rights);
+                web.Exec("delete from depotManager where id=" + depotManager);
+                web.Exec("delete from UserPower where GroupID=1 and PowerContent in ('库存查询-查询','POS端管理-查询')");
+                foreach (System.Data.DataRow p in powers.Rows) web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + p[0] + "'," + p[1] + ")");
+            }
+        }
+    }
+}
