@@ -29,13 +29,13 @@ namespace Tests
                 Assert.Contains("Start With Windows=true", File.ReadAllText(file));
 
                 ini.Port = 8123;
-                ini.BackupPath = "/tmp/备份 folder";
+                ini.BackupPath = "备份/自动 folder";
                 ini.StartsMin = false;
                 Assert.True(ini.Save());
                 appINI again = new appINI();
                 again.ReadAll();
                 Assert.Equal(8123, again.Port);
-                Assert.Equal("/tmp/备份 folder", again.BackupPath);
+                Assert.Equal("备份/自动 folder", again.BackupPath);
                 Assert.False(again.StartsMin);
 
                 again.Reset();
