@@ -86,6 +86,21 @@ namespace Tests
         }
 
         [Fact]
+        public void Depot_tree_and_quantity_search_a_row_with_no_history_and_transfer_search_by_depot()
+        {
+            int a = Depot("树出"), b = Depot("树入");
+            int p = Product("树", "d1", a, 4);
+            web.Exec("update stock set 历史数量=0,历史金额=0 where 商品ID=" + p);
+            string tree = List("stock/stock.aspx", "c", a.ToString());
+            Assert.Contains("树" + U, tree);
+            Assert.Contains("平均:", tree);
+            Assert.EndsWith("<RecordCount>2", tree);
+            Assert.EndsWith("<RecordCount>0", List("stock/stock.aspx", "cθ数量", a + "θ3"));
+            Add("false", "", "1", a, b, "树" + U, Row("Ad1", 1, 5, 5, 1, p));
+            Assert.Contains("onclick=\"shenhe(" + Slip("树" + U) + ");\"", List("stock/flitting.aspx", "调入仓库", "树入" + U));
+        }
+
+        [Fact]
         public void New_transfer_loads_products_saves_with_a_number_and_refuses_missing_depots_or_clerk()
         {
             int a = Depot("出"), b = Depot("入");

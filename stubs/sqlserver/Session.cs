@@ -246,6 +246,7 @@ class Session
             string verb = Regex.Match(sql, @"^\s*(\w+)").Groups[1].Value.ToLowerInvariant();
             if (raw.sqlite3_prepare_v2(db, sql, out sqlite3_stmt st, out string tail) != raw.SQLITE_OK)
                 throw new Exception(raw.sqlite3_errmsg(db).utf8_to_string());
+            var list = TSql.SelectList(sql.Substring(0, sql.Length - (tail ?? "").Length));
             sql = tail ?? "";
             if (st == null || st.IsInvalid) continue;
             using (st)
@@ -270,8 +271,10 @@ class Session
                 if (ncol > 0)
                 {
                     var cols = new List<Col>();
+                    if (list?.Count != ncol) list = null; // a * in it
+                    Dictionary<string, string> decls = null;
                     for (int i = 0; i < ncol; i++)
-                        cols.Add(Types.Of(raw.sqlite3_column_name(st, i).utf8_to_string(), raw.sqlite3_column_decltype(st, i).utf8_to_string(), rows, i));
+                        cols.Add(Types.Of(raw.sqlite3_column_name(st, i).utf8_to_string(), raw.sqlite3_column_decltype(st, i).utf8_to_string(), rows, i, list?[i], () => decls ??= Decls()));
                     r.Columns(cols);
                     foreach (var row in rows) r.Row(cols, row);
                     r.Done(0x10, 0xC1, rows.Count);
@@ -283,6 +286,15 @@ class Session
                 }
             }
         }
+    }
+
+    // Every table column's declared type, by name (the schema gives a name the same type in every table).
+    Dictionary<string, string> Decls()
+    {
+        var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        raw.sqlite3_prepare_v2(conn.Handle, "select p.name, p.type from sqlite_master m, pragma_table_info(m.name) p where m.type = 'table'", out sqlite3_stmt st);
+        using (st) while (raw.sqlite3_step(st) == raw.SQLITE_ROW) d[raw.sqlite3_column_text(st, 0).utf8_to_string()] = raw.sqlite3_column_text(st, 1).utf8_to_string();
+        return d;
     }
 
     static void Bind(sqlite3_stmt st, int i, object v)
@@ -310,29 +322,13 @@ class Session
 /// <summary>SQL Server column types: from a table column's declared type, or else from the values.</summary>
 static class Types
 {
-    public static Col Of(string name, string decl, List<object[]> rows, int i)
+    const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+    static readonly Kind[] Precedence = { Kind.Str, Kind.Bit, Kind.Int1, Kind.Int2, Kind.Int4, Kind.Int8, Kind.Money, Kind.Dec, Kind.Flt4, Kind.Flt8, Kind.Date };
+
+    public static Col Of(string name, string decl, List<object[]> rows, int i, string expr, Func<Dictionary<string, string>> decls)
     {
         var c = new Col { Name = name ?? "" };
-        if (decl != null)
-        {
-            var m = Regex.Match(decl.ToLowerInvariant(), @"^\s*(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?");
-            c.Kind = m.Groups[1].Value switch
-            {
-                "int" or "integer" => Kind.Int4,
-                "bigint" => Kind.Int8,
-                "smallint" => Kind.Int2,
-                "tinyint" => Kind.Int1,
-                "bit" => Kind.Bit,
-                "float" or "double" => Kind.Flt8,
-                "real" => Kind.Flt4,
-                "money" or "smallmoney" => Kind.Money,
-                "decimal" or "numeric" => Kind.Dec,
-                "datetime" or "smalldatetime" or "date" or "datetime2" => Kind.Date,
-                _ => Kind.Str
-            };
-            if (c.Kind == Kind.Dec && m.Groups[2].Success) c.Prec = byte.Parse(m.Groups[2].Value);
-            if (c.Kind == Kind.Dec && m.Groups[3].Success) c.Scale = byte.Parse(m.Groups[3].Value);
-        }
+        if (decl != null) Declared(c, decl);
         else
         {
             if (!Regex.IsMatch(c.Name, @"^[\p{L}_][\p{L}\p{N}_]*$")) c.Name = ""; // no alias: SQL Server leaves it unnamed
@@ -344,8 +340,42 @@ static class Types
                 else if (row[i] != null) text = true;
             }
             c.Kind = text || !any ? Kind.Str : real ? Kind.Flt8 : big ? Kind.Int8 : Kind.Int4;
+            // SQL Server types an expression by its operands, not its values: the highest-precedence declared type of the
+            // table columns it names, leaving out text in quotes, case/when conditions, calls that have their own type
+            // (count, convert), a subquery's from/where and the alias. One that names none keeps the type of its values.
+            if (expr != null)
+            {
+                expr = Regex.Replace(expr, @"'(?:[^']|'')*'|\b(case|when)\b.*?\bthen\b|\b(count|cast|strftime|substr)\s*\((?:[^()]|\([^()]*\))*\)|\bfrom\b[^()]*(?:\([^()]*\)[^()]*)*(?=\))", " ", I | RegexOptions.Singleline);
+                if (c.Name != "") expr = Regex.Replace(expr, @"(?<=\S)\s+(as\s+)?\[?" + Regex.Escape(c.Name) + @"\]?\s*$", "", I);
+                var named = Regex.Matches(expr, @"(?<!\w)[\p{L}_]\w*|\[([^\]]+)\]")
+                    .Select(m => decls().TryGetValue(m.Groups[1].Success ? m.Groups[1].Value : m.Value, out var d) ? Declared(new Col(), d) : null)
+                    .Where(o => o != null).MaxBy(o => Array.IndexOf(Precedence, o.Kind));
+                if (named != null) { c.Kind = named.Kind; c.Prec = named.Prec; c.Scale = named.Scale; }
+            }
         }
         if (c.Kind == Kind.Str && rows.Any(r => r[i] != null && Reply.Text(r[i]).Length > 4000)) c.Kind = Kind.StrMax;
+        return c;
+    }
+
+    static Col Declared(Col c, string decl)
+    {
+        var m = Regex.Match(decl.ToLowerInvariant(), @"^\s*(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?");
+        c.Kind = m.Groups[1].Value switch
+        {
+            "int" or "integer" => Kind.Int4,
+            "bigint" => Kind.Int8,
+            "smallint" => Kind.Int2,
+            "tinyint" => Kind.Int1,
+            "bit" => Kind.Bit,
+            "float" or "double" => Kind.Flt8,
+            "real" => Kind.Flt4,
+            "money" or "smallmoney" => Kind.Money,
+            "decimal" or "numeric" => Kind.Dec,
+            "datetime" or "smalldatetime" or "date" or "datetime2" => Kind.Date,
+            _ => Kind.Str
+        };
+        if (c.Kind == Kind.Dec && m.Groups[2].Success) c.Prec = byte.Parse(m.Groups[2].Value);
+        if (c.Kind == Kind.Dec && m.Groups[3].Success) c.Scale = byte.Parse(m.Groups[3].Value);
         return c;
     }
 }

@@ -76,12 +76,16 @@ static class TSql
             return "\u0001" + (literals.Count - 1) + "\u0002";
         });
 
+        // SQL Server reads "2and" as "2 and"; 1e5, 0x1F, a2 and names in brackets or double quotes stay.
+        sql = Regex.Replace(sql, @"\[[^\]]*\]|""[^""]*""|(?<![\w.@#$])(?>\d+(\.\d*)?(e[+-]?\d+)?)(?=[\p{L}_])(?!x)",
+            m => m.Value[0] is '[' or '"' ? m.Value : m.Value + " ", I);
         sql = Regex.Replace(sql, @"(\[dbo\]|\bdbo)\s*\.\s*", "", I);
         if (Regex.IsMatch(sql, @"^\s*create\b", I)) sql = CreateStatement(sql);
         sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", I);
         sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "datetime('now','localtime')", I);
         sql = Calls(sql, "convert", Convert);
         sql = Top(sql);
+        sql = OrderBy(sql);
 
         return Placeholder.Replace(sql, m =>
         {
@@ -183,6 +187,58 @@ static class TSql
                 else if (sql[i] == ')' && depth-- == 0) break;
             }
             sql = sql.Substring(0, i).TrimEnd() + " limit " + n + (i < sql.Length ? sql.Substring(i) : "");
+        }
+        return sql;
+    }
+
+    static readonly Regex SelectRx = new Regex(@"\bselect(\s+distinct)?\s", I);
+    static readonly Regex OrderRx = new Regex(@"\Gorder\s+by\s", I);
+    static readonly Regex ClauseRx = new Regex(@"\G(?<![\w@#$])(from|where|group|having|order|union|limit)\b", I);
+
+    /// <summary>The select list of a statement that begins with select (null if it does not).</summary>
+    public static List<string> SelectList(string sql)
+    {
+        var m = SelectRx.Match(sql);
+        return m.Success && sql.Substring(0, m.Index).Trim() == "" ? Items(sql, m.Index + m.Length, out _) : null;
+    }
+
+    /// <summary>The comma-separated items from i up to a clause word, a closing ')' or the end, where end stops.</summary>
+    static List<string> Items(string sql, int i, out int end)
+    {
+        var items = new List<string>();
+        int start = i, depth = 0;
+        for (; i < sql.Length; i++)
+        {
+            char c = sql[i];
+            if (c is '\'' or '"' or '[') { int j = sql.IndexOf(c == '[' ? ']' : c, i + 1); i = j < 0 ? sql.Length - 1 : j; }
+            else if (c == '(') depth++;
+            else if (c == ')' && depth-- == 0) break;
+            else if (depth == 0 && c == ',') { items.Add(sql.Substring(start, i - start)); start = i + 1; }
+            else if (depth == 0 && ClauseRx.IsMatch(sql, i)) break;
+        }
+        items.Add(sql.Substring(start, i - start));
+        end = i;
+        return items;
+    }
+
+    // SQL Server binds an ORDER BY name to the select list's column of that name ("order by id" to a.id), which
+    // SQLite finds ambiguous over a join: the name gets the column's qualifier.
+    static string OrderBy(string sql)
+    {
+        foreach (Match s in SelectRx.Matches(sql).Reverse())
+        {
+            var cols = Items(sql, s.Index + s.Length, out int end);
+            while (end < sql.Length && sql[end] != ')' && !OrderRx.IsMatch(sql, end)) Items(sql, end + 1, out end);
+            Match o = OrderRx.Match(sql, end);
+            if (!o.Success) continue;
+            var keys = Items(sql, o.Index + o.Length, out int stop);
+            for (int k = 0; k < keys.Count; k++)
+            {
+                var key = Regex.Match(keys[k], @"^\s*(\w+)(\s+(asc|desc))?\s*$", I);
+                string col = key.Success ? cols.FirstOrDefault(c => Regex.IsMatch(c, @"^\s*\w+\s*\.\s*" + key.Groups[1].Value + @"\s*$", I)) : null;
+                if (col != null) keys[k] = " " + col.Trim() + key.Groups[2].Value + " ";
+            }
+            sql = sql.Substring(0, o.Index + o.Length) + string.Join(",", keys) + sql.Substring(stop);
         }
         return sql;
     }
