@@ -14,16 +14,11 @@ namespace Tests
         public AccountTests(WebFixture web) { this.web = web; }
 
         static string U() { return Guid.NewGuid().ToString("N").Substring(0, 8); }
-        int Insert(string table, string cols, string values)
-        {
-            web.Exec("insert into " + table + " (" + cols + ") values (" + values + ")");
-            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
-        }
         double Num(string sql) { return Convert.ToDouble(web.Scalar(sql)); }
-        int Bank(string name) { return Insert("bank", "全称,金额", "'" + name + "',1000"); }
+        int Bank(string name) { return web.Insert("bank", "全称,金额", "'" + name + "',1000"); }
         int Entry(int cls, int bank, double m, string note, int state = 0, string no = "", int debt = 0, string day = "2003-03-08")
         {
-            return Insert("account", "大类,账务类别,银行账户,操作时间,金额,备注,状态,单号,欠款", "'" + (m > 0 ? "收入类" : "支出类") + "'," + cls + ","
+            return web.Insert("account", "大类,账务类别,银行账户,操作时间,金额,备注,状态,单号,欠款", "'" + (m > 0 ? "收入类" : "支出类") + "'," + cls + ","
                 + bank + ",'" + day + " 10:00:00'," + m + ",'" + note + "'," + state + ",'" + no + "'," + debt);
         }
         string Acc(string type, int id) { return web.Get("account/account.aspx?type=" + type + "&id=" + id); }
@@ -77,8 +72,8 @@ namespace Tests
         public void Approving_a_purchase_debt_moves_slip_and_supplier_and_reversing_moves_them_back()
         {
             string u = U();
-            int bank = Bank("银行" + u), sup = Insert("supplier", "全称,累计应付款", "'供" + u + "',500");
-            Insert("receipts", "单号,往来单位,成交金额,付款金额", "'CG" + u + "'," + sup + ",600,100");
+            int bank = Bank("银行" + u), sup = web.Insert("supplier", "全称,累计应付款", "'供" + u + "',500");
+            web.Insert("receipts", "单号,往来单位,成交金额,付款金额", "'CG" + u + "'," + sup + ",600,100");
             int e = Entry(9, bank, -200, "还款", 0, "CG" + u, 1);
             Assert.Contains("审核成功", Acc("shenhe", e));
             Assert.Equal(300, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
@@ -97,7 +92,7 @@ namespace Tests
                 "6 receipts ../buy/buy.aspx", "10 pos ../sell/pos1.aspx" })
             {
                 string[] k = c.Split(' ');
-                int slip = Insert(k[1], "单号", "'H" + k[0] + u + "'");
+                int slip = web.Insert(k[1], "单号", "'H" + k[0] + u + "'");
                 int e = Entry(int.Parse(k[0]), bank, k[1] == "receipts" ? -1 : 1, "r", 1, "H" + k[0] + u);
                 Assert.Contains("url: '" + k[2] + "?type=hongchong&id=' + " + slip + ",", Acc("hongchong", e));
             }
@@ -144,7 +139,7 @@ namespace Tests
         public void Account_classes_list_edit_and_delete()
         {
             string u = U();
-            int parent = Insert("accountclass", "全称,上级", "'类" + u + "',2"), child = Insert("accountclass", "全称,上级", "'子" + u + "'," + parent);
+            int parent = web.Insert("accountclass", "全称,上级", "'类" + u + "',2"), child = web.Insert("accountclass", "全称,上级", "'子" + u + "'," + parent);
             Assert.Contains("子" + u, web.Get("account/accountClass.aspx?type=refresh"));
             Assert.Contains("修改成功", web.PostBack("account/editaccountclass.aspx?id=" + parent, "add", F("tb_accounttclass", "办公用品", "tb_py", "")));
             Assert.Equal("BGYP", ((string)web.Scalar("select 拼音码 from accountclass where id=" + parent)).ToUpper());
@@ -156,8 +151,8 @@ namespace Tests
         public void Receivables_list_detail_and_collecting_a_debt()
         {
             string u = U(), no = "XS" + u;
-            int bank = Bank("银行" + u), sup = Insert("supplier", "全称,累计应收款", "'客" + u + "',300");
-            Insert("expense", "单号,往来单位,制单人,业务员,成交金额,收款金额", "'" + no + "'," + sup + ",1,1,500,200");
+            int bank = Bank("银行" + u), sup = web.Insert("supplier", "全称,累计应收款", "'客" + u + "',300");
+            web.Insert("expense", "单号,往来单位,制单人,业务员,成交金额,收款金额", "'" + no + "'," + sup + ",1,1,500,200");
             Assert.Contains("dataID=\"" + sup + "\"", List("account/collect.aspx", "客户名称", u));
             Assert.Contains("payMoney(\"" + no + "\"", web.Get("account/collect.aspx?type=loadDetail1&id=" + sup));
             string path = "account/collectMoney.aspx?listNum=" + no;

@@ -15,23 +15,18 @@ namespace Tests
         readonly string U = Guid.NewGuid().ToString("N").Substring(0, 10);
         int depot, cash, card, product, terminal;
 
-        int Insert(string table, string cols, string vals)
-        {
-            web.Exec("insert into " + table + " (" + cols + ") values (" + vals + ")");
-            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
-        }
 
         // a depot, a cash and a card account, a product sold by the bottle (A+U) and by the case of 6 (A+U, B+U), a terminal T+U / pw
         void Shop(bool audit = false)
         {
-            depot = Insert("depot", "全称", "N'仓" + U + "'");
-            cash = Insert("bank", "全称", "N'现金" + U + "'");
-            card = Insert("bank", "全称", "N'银行" + U + "'");
-            product = Insert("product", "商品名称", "N'茶" + U + "'");
-            Insert("unit", "UID,单位名称,换算比率,条形码,规格,零售价", product + ",N'瓶',1,'A" + U + "','500ml',2.5");
-            Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'A" + U + "',14");
-            Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'B" + U + "',14");
-            terminal = Insert("posm", "POS机名称,编码,密码,出货仓库,现金支付方式,银行卡支付方式,默认业务员,立即审核",
+            depot = web.Insert("depot", "全称", "N'仓" + U + "'");
+            cash = web.Insert("bank", "全称", "N'现金" + U + "'");
+            card = web.Insert("bank", "全称", "N'银行" + U + "'");
+            product = web.Insert("product", "商品名称", "N'茶" + U + "'");
+            web.Insert("unit", "UID,单位名称,换算比率,条形码,规格,零售价", product + ",N'瓶',1,'A" + U + "','500ml',2.5");
+            web.Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'A" + U + "',14");
+            web.Insert("unit", "UID,单位名称,换算比率,条形码,零售价", product + ",N'箱',6,'B" + U + "',14");
+            terminal = web.Insert("posm", "POS机名称,编码,密码,出货仓库,现金支付方式,银行卡支付方式,默认业务员,立即审核",
                 "N'机" + U + "','T" + U + "','pw'," + depot + "," + cash + "," + card + ",1," + (audit ? 1 : 0));
         }
 
@@ -174,13 +169,13 @@ namespace Tests
         public void Terminal_rules_unique_code_own_permission_and_managed_depots()
         {
             Shop();
-            int other = Insert("posm", "编码,密码", "'O" + U + "','x'");
+            int other = web.Insert("posm", "编码,密码", "'O" + U + "','x'");
             Assert.Contains("已经存在这个编码!", web.PostBack("POS/editPos.aspx?id=" + other, "Button1", new Dictionary<string, string> { { "code", "T" + U } }));
             Assert.Equal("", web.Get("sell/posm.aspx?type=delete&deleteID=1;drop"));
 
             var powers = web.Table("select PowerContent,PowerID from UserPower where GroupID=1 and PowerContent in ('库存查询-查询','POS端管理-查询')");
             web.Exec("delete from UserPower where GroupID=1 and PowerContent='库存查询-查询'");
-            int depotManager = Insert("depotManager", "管理员,仓库", "1," + depot);
+            int depotManager = web.Insert("depotManager", "管理员,仓库", "1," + depot);
             int rights = Convert.ToInt32(web.Scalar("select 仓库权限 from config"));
             web.Exec("update config set 仓库权限=1");
             try

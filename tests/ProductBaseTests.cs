@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace Tests
@@ -16,22 +14,17 @@ namespace Tests
         static readonly string U = DateTime.Now.Ticks.ToString("x");
         const string R = "type=refresh&startDate=&endDate=&dateType=";
 
-        int Insert(string table, string cols, string vals)
-        {
-            web.Exec("insert into " + table + " (" + cols + ") values (" + vals + ")");
-            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
-        }
 
         // units 瓶 (default, 编码 A+code) and 箱 (12, 编码 B+code)
         int Product(string name, int cls, string code)
         {
-            int id = Insert("product", "商品名称,拼音码,商品类别", "N'" + name + "','py" + code + "'," + cls);
-            Insert("unit", "UID,默认单位,单位名称,换算比率,条形码,编码", id + ",1,N'瓶',1,'T" + code + "','A" + code + "'");
-            Insert("unit", "UID,默认单位,单位名称,换算比率,条形码,编码", id + ",0,N'箱',12,'X" + code + "','B" + code + "'");
+            int id = web.Insert("product", "商品名称,拼音码,商品类别", "N'" + name + "','py" + code + "'," + cls);
+            web.Insert("unit", "UID,默认单位,单位名称,换算比率,条形码,编码", id + ",1,N'瓶',1,'T" + code + "','A" + code + "'");
+            web.Insert("unit", "UID,默认单位,单位名称,换算比率,条形码,编码", id + ",0,N'箱',12,'X" + code + "','B" + code + "'");
             return id;
         }
 
-        int Supplier(string name, int cls) { return Insert("supplier", "全称,拼音码,编码,类别", "N'" + name + "','PY','S" + U + "'," + cls); }
+        int Supplier(string name, int cls) { return web.Insert("supplier", "全称,拼音码,编码,类别", "N'" + name + "','PY','S" + U + "'," + cls); }
 
         string Refresh(string page, string whereName, object where, string paging = "pagesize=15&page=1")
         {
@@ -45,17 +38,12 @@ namespace Tests
             return new[] { id }.Concat(rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString())).ToArray();
         }
 
-        static string[][] Xls(byte[] file)
-        {
-            var sheet = new HSSFWorkbook(new MemoryStream(file)).GetSheetAt(0);
-            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r).Cells.Select(c => c.ToString()).ToArray()).ToArray();
-        }
 
         [Fact]
         public void Products_list_by_class_tree_search_and_pages_copy_and_delete()
         {
-            int top = Insert("productclass", "全称,上级", "N'类" + U + "',0");
-            int sub = Insert("productclass", "全称,上级", "N'子" + U + "'," + top);
+            int top = web.Insert("productclass", "全称,上级", "N'类" + U + "',0");
+            int sub = web.Insert("productclass", "全称,上级", "N'子" + U + "'," + top);
             int p1 = Product("甲" + U, sub, "1" + U), p2 = Product("乙" + U, top, "2" + U);
             Assert.Contains("treeSelect(" + sub + ")", web.Get("product/productBase.aspx"));
             string all = Refresh("product/productBase.aspx", "id", top);
@@ -96,7 +84,7 @@ namespace Tests
         [Fact]
         public void Edit_a_customer_or_supplier_loads_and_saves_the_28_fields()
         {
-            int cls = Insert("supplierclass", "全称,上级", "N'供" + U + "',-2");
+            int cls = web.Insert("supplierclass", "全称,上级", "N'供" + U + "',-2");
             int s = Supplier("丁" + U, cls);
             string form = web.Get("Base/editSupplier.aspx?id=" + s);
             Assert.Contains("value=\"丁" + U + "\"", form);
@@ -120,14 +108,14 @@ namespace Tests
         [Fact]
         public void Picker_dialogs_list_by_tree_and_search()
         {
-            int pc = Insert("productclass", "全称,上级", "N'选" + U + "',0");
+            int pc = web.Insert("productclass", "全称,上级", "N'选" + U + "',0");
             Product("己" + U, pc, "4" + U);
-            int dc = Insert("depotclass", "全称,上级", "N'仓类" + U + "',0");
-            int depot = Insert("depot", "全称,拼音码,编码,类别", "N'仓" + U + "','C','C1'," + dc);
+            int dc = web.Insert("depotclass", "全称,上级", "N'仓类" + U + "',0");
+            int depot = web.Insert("depot", "全称,拼音码,编码,类别", "N'仓" + U + "','C','C1'," + dc);
             web.Exec("insert into depotManager (管理员,仓库) values (1," + depot + ")");
-            int customers = Insert("supplierclass", "全称,上级", "N'客" + U + "',-1");
+            int customers = web.Insert("supplierclass", "全称,上级", "N'客" + U + "',-1");
             Supplier("客户" + U, customers);
-            int suppliers = Insert("supplierclass", "全称,上级", "N'厂" + U + "',-2");
+            int suppliers = web.Insert("supplierclass", "全称,上级", "N'厂" + U + "',-2");
             Supplier("厂家" + U, suppliers);
 
             Assert.Contains("treeSelect(" + pc + ")", web.Get("plugins/productBaseList.aspx?frames=content"));
@@ -171,16 +159,16 @@ namespace Tests
         [Fact]
         public void Excel_exports_of_the_ticked_rows_and_the_right_they_need()
         {
-            int cls = Insert("supplierclass", "全称,上级", "N'导" + U + "',-1");
+            int cls = web.Insert("supplierclass", "全称,上级", "N'导" + U + "',-1");
             int s1 = Supplier("壬" + U, cls), s2 = Supplier("癸" + U, cls);
-            string[][] rows = Xls(web.GetBytes("plugins/supplier2Excel.aspx?id=" + s1 + "," + s2));
+            string[][] rows = WebFixture.Xls(web.GetBytes("plugins/supplier2Excel.aspx?id=" + s1 + "," + s2));
             Assert.Equal(Fields("id", "supplier"), rows[0]);
             Assert.Equal(3, rows.Length);
             Assert.Contains(rows, r => r[0] == s1.ToString() && r.Contains("壬" + U) && r.Contains("导" + U));
-            rows = Xls(web.GetBytes("plugins/users2Excel.aspx?id=1"));
+            rows = WebFixture.Xls(web.GetBytes("plugins/users2Excel.aspx?id=1"));
             Assert.Equal(Fields("id", "users"), rows[0]);
             Assert.Contains("admin", rows[1]);
-            rows = Xls(web.GetBytes("plugins/table2excel.aspx?tableName=supplier&id=" + s2));
+            rows = WebFixture.Xls(web.GetBytes("plugins/table2excel.aspx?tableName=supplier&id=" + s2));
             Assert.Equal(Fields("ID", "supplier"), rows[0]);
             Assert.Equal(2, rows.Length);
             Assert.Equal(new[] { s2.ToString(), "癸" + U }, rows[1].Take(2));

@@ -29,23 +29,18 @@ namespace Tests
         {
             var s = new Slip { K = Kinds.First(k => k[0] == kind), U = Guid.NewGuid().ToString("N").Substring(0, 8) };
             s.No = kind + "-" + s.U;
-            s.Bank = Insert("bank", "全称,金额", "'银行" + s.U + "',1000");
-            s.Supplier = Insert("supplier", "全称", "'单位" + s.U + "'");
-            s.Depot = Insert("depot", "全称", "'仓库" + s.U + "'");
-            s.Product = Insert("product", "商品名称", "'商品" + s.U + "'");
+            s.Bank = web.Insert("bank", "全称,金额", "'银行" + s.U + "',1000");
+            s.Supplier = web.Insert("supplier", "全称", "'单位" + s.U + "'");
+            s.Depot = web.Insert("depot", "全称", "'仓库" + s.U + "'");
+            s.Product = web.Insert("product", "商品名称", "'商品" + s.U + "'");
             web.Exec("insert into unit (UID,单位名称,换算比率) values (" + s.Product + ",'箱',12)");
-            s.Id = Insert(s.K[2], "单号,类型,往来单位,支付银行," + s.K[5] + ",制单人,业务员,成交金额," + s.K[4] + "金额",
+            s.Id = web.Insert(s.K[2], "单号,类型,往来单位,支付银行," + s.K[5] + ",制单人,业务员,成交金额," + s.K[4] + "金额",
                 "'" + s.No + "'," + s.K[3] + "," + s.Supplier + "," + s.Bank + "," + s.Depot + ",1,1,100,60");
             web.Exec("insert into " + s.K[2] + "Detail (单据编号,商品ID,商品名称,单位比率,单价,数量,折后单价,小计,备注) values ('"
                 + s.No + "'," + s.Product + ",'商品" + s.U + "',12,25,4,25,100,'行备注" + s.U + "')");
             return s;
         }
 
-        int Insert(string table, string cols, string values)
-        {
-            web.Exec("insert into " + table + " (" + cols + ") values (" + values + ")");
-            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
-        }
 
         string Act(Slip s, string type, string id = null) { return web.Get(s.K[1] + "?type=" + type + "&id=" + (id ?? s.Id.ToString())); }
         double Num(string sql) { return Convert.ToDouble(web.Scalar(sql)); }
@@ -135,7 +130,7 @@ namespace Tests
             Assert.Contains("<td>行备注" + s.U + "</td>", sheet);
             Assert.Contains("结算账户：银行" + s.U, sheet);
             Assert.Contains("壹佰零拾零元", sheet);
-            int t = Insert("template", "单据类型,模板名称,模板内容", "'" + s.K[7] + "','试" + s.U + "','[{list_单号}]{start_读取数据}<{detail_数量}>{end_读取数据}{statistics_总金额}'");
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'" + s.K[7] + "','试" + s.U + "','[{list_单号}]{start_读取数据}<{detail_数量}>{end_读取数据}{statistics_总金额}'");
             try { Assert.Equal("[" + s.No + "]<4.00>￥100.00", web.Get(s.K[6] + "?type=refresh&template=" + t + "&listNum=" + s.No)); }
             finally { web.Exec("delete from template where id=" + t); }
         }

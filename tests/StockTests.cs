@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using NPOI.HSSF.UserModel;
 using Xunit;
 
 namespace Tests
@@ -16,22 +14,17 @@ namespace Tests
         static readonly string U = DateTime.Now.Ticks.ToString("x");
         const string R = "type=refresh&startDate=&endDate=&dateType=%E5%88%B6%E5%8D%95%E6%97%A5%E6%9C%9F";
 
-        int Insert(string table, string cols, string vals)
-        {
-            web.Exec("insert into " + table + " (" + cols + ") values (" + vals + ")");
-            return Convert.ToInt32(web.Scalar("select max(id) from " + table));
-        }
 
-        int Depot(string name) { return Insert("depot", "全称,编码", "N'" + name + U + "','D'"); }
+        int Depot(string name) { return web.Insert("depot", "全称,编码", "N'" + name + U + "','D'"); }
 
         // units 个 (default, 编码 A+code) and 箱 (12, 编码 B+code); stock in depot: 数量 and 历史 at 5 each
         int Product(string name, string code, int depot, double count)
         {
-            int cls = Insert("productclass", "全称,上级", "N'类" + U + "',0");
-            int id = Insert("product", "商品名称,拼音码,商品类别", "N'" + name + U + "','py'," + cls);
+            int cls = web.Insert("productclass", "全称,上级", "N'类" + U + "',0");
+            int id = web.Insert("product", "商品名称,拼音码,商品类别", "N'" + name + U + "','py'," + cls);
             web.Exec("insert into unit (UID,默认单位,单位名称,换算比率,条形码,编码,规格) values (" + id + ",1,N'个',1,'T" + code + U + "','A" + code + U + "',N'大'),("
                 + id + ",0,N'箱',12,'X" + code + U + "','B" + code + U + "',N'12个')");
-            Insert("stock", "商品ID,仓库,数量,历史数量,历史金额", id + "," + depot + "," + count + "," + count + "," + count * 5);
+            web.Insert("stock", "商品ID,仓库,数量,历史数量,历史金额", id + "," + depot + "," + count + "," + count + "," + count * 5);
             return id;
         }
 
@@ -54,11 +47,6 @@ namespace Tests
 
         int Slip(string remark) { return Convert.ToInt32(web.Scalar("select id from flitting where 备注='" + remark + "'")); }
 
-        static string[][] Xls(byte[] file)
-        {
-            var sheet = new HSSFWorkbook(new MemoryStream(file)).GetSheetAt(0);
-            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r).Cells.Select(c => c.ToString()).ToArray()).ToArray();
-        }
 
         [Fact]
         public void Stock_query_lists_per_depot_and_search_pages_shows_purchase_price_by_permission_and_deletes()
@@ -212,12 +200,12 @@ namespace Tests
             int p = Product("导", "x1", a, 2);
             int s = Convert.ToInt32(web.Scalar("select id from stock where 商品ID=" + p));
             Add("true", "XL" + U, "1", a, b, "导" + U, Row("Ax1", 1, 5, 5, 1, p));
-            var stock = Xls(web.GetBytes("plugins/stock.aspx?name=stock&id=" + s));
+            var stock = WebFixture.Xls(web.GetBytes("plugins/stock.aspx?name=stock&id=" + s));
             Assert.Equal("application/vnd.ms-excel", web.ContentType);
             Assert.Contains(stock, r => r.Contains("导" + U) && r.Contains("2.00") && r.Contains("导出" + U));
-            var flitting = Xls(web.GetBytes("plugins/flitting2Excel.aspx?name=flitting&id=" + Slip("导" + U)));
+            var flitting = WebFixture.Xls(web.GetBytes("plugins/flitting2Excel.aspx?name=flitting&id=" + Slip("导" + U)));
             Assert.Contains(flitting, r => r.Contains("XL" + U) && r.Contains("导出" + U) && r.Contains("未审核"));
-            var warn = Xls(web.GetBytes("plugins/flittingwarn.aspx?name=flittingwarn&id=" + s));
+            var warn = WebFixture.Xls(web.GetBytes("plugins/flittingwarn.aspx?name=flittingwarn&id=" + s));
             Assert.Equal(new[] { "id", "商品名", "条形码", "编码", "所在仓库", "数量" }, warn[0]);
             Assert.Equal(new[] { s.ToString(), "导" + U, "Tx1" + U, "Ax1" + U, "导出" + U, "2" }, warn[1]);
             Assert.Contains("您没有这个权限!", web.Get("plugins/stock.aspx?name=other&id=" + s));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -38,6 +39,20 @@ namespace Tests
         public int Exec(string sql) { return 进销存高级版.conn.ExecuteSQL(sql); }
         public object Scalar(string sql) { return 进销存高级版.conn.ExecuteScalarSQL(sql); }
         public DataTable Table(string sql) { return 进销存高级版.conn.ExDataTable(sql); }
+
+        /// <summary>Inserts a row and gives its id.</summary>
+        public int Insert(string table, string cols, string values)
+        {
+            Exec("insert into " + table + " (" + cols + ") values (" + values + ")");
+            return Convert.ToInt32(Scalar("select max(id) from " + table));
+        }
+
+        /// <summary>The first sheet of an .xls file, as the text of its cells.</summary>
+        public static string[][] Xls(byte[] file)
+        {
+            var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new MemoryStream(file)).GetSheetAt(0);
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r).Cells.Select(c => c.ToString()).ToArray()).ToArray();
+        }
 
         public static Process StartDatabase(string dataFolder)
         {
