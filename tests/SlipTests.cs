@@ -71,15 +71,15 @@ namespace Tests
             Assert.Contains("合计:", detail);
         }
 
-        [Fact]
-        public void DeleteOldRemovesSalesSlipsOlderThan90Days()
+        [Theory, InlineData("sell", "backfactory"), InlineData("buy", "sellback")]
+        public void DeleteOldRemovesSlipsOlderThan90Days(string oldKind, string recentKind)
         {
-            Slip old = Make("sell"), recent = Make("backfactory");
-            web.Exec("update expense set 制单时间='" + DateTime.Now.AddDays(-120).ToString("yyyy-MM-dd") + "' where id=" + old.Id);
-            Assert.Contains("删除成功", web.Get("sell/sell.aspx?type=delete"));
-            Assert.Equal(0, Convert.ToInt32(web.Scalar("select count(*) from expense where id=" + old.Id)));
-            Assert.Contains("没有超过90天的数据", web.Get("sell/backfactory.aspx?type=delete"));
-            Assert.Equal(1, Convert.ToInt32(web.Scalar("select count(*) from expense where id=" + recent.Id)));
+            Slip old = Make(oldKind), recent = Make(recentKind);
+            web.Exec("update " + old.K[2] + " set 制单时间='" + DateTime.Now.AddDays(-120).ToString("yyyy-MM-dd") + "' where id=" + old.Id);
+            Assert.Contains("删除成功", web.Get(old.K[1] + "?type=delete"));
+            Assert.Equal(0, Convert.ToInt32(web.Scalar("select count(*) from " + old.K[2] + " where id=" + old.Id)));
+            Assert.Contains("没有超过90天的数据", web.Get(recent.K[1] + "?type=delete"));
+            Assert.Equal(1, Convert.ToInt32(web.Scalar("select count(*) from " + recent.K[2] + " where id=" + recent.Id)));
         }
 
         [Theory, InlineData("buy", -60, 48, 6), InlineData("sellback", -60, 48, 4), InlineData("sell", 60, -48, 3), InlineData("backfactory", 60, -48, 5)]
@@ -139,6 +139,9 @@ namespace Tests
         public void ExportWritesTheTickedSlips(string kind)
         {
             Slip a = Make(kind), b = Make(kind);
+            // b's clerk is another user than its maker
+            int clerk = web.Insert("users", "账号", "'业务" + b.U + "'");
+            web.Exec("update " + b.K[2] + " set 业务员=" + clerk + " where id=" + b.Id);
             var sheet = new HSSFWorkbook(new MemoryStream(web.GetBytes(a.K[8] + a.Id + "," + b.Id))).GetSheetAt(0);
             var head = sheet.GetRow(0);
             Assert.Equal("id", head.GetCell(0).StringCellValue);

@@ -19,6 +19,7 @@
         <select id="state" onchange="this.value ? List.query('状态', this.value) : List.query('id', '')">
             <option value="">全部状态</option><option value="0">未审核</option><option value="1">已审核</option><option value="2">已作废</option><option value="3">已红冲</option>
         </select>
+        <input type="button" class="button" value="删除90天前的单据" onclick="if (confirm('确定删除90天前的单据？')) runScript('buy.aspx', { type: 'delete' })" />
         <input type="button" class="button" value="导出Excel" onclick="exportChecked('../plugins/buy2Excel.aspx?name=receipts')" />
     </div>
     <table id="list" class="list"></table>

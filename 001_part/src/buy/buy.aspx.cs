@@ -187,6 +187,12 @@ namespace 进销存高级版.buy
                 Response.End();
                 return;
             }
+            else if (action == "delete")
+            {
+                Response.Write(delete());
+                Response.End();
+                return;
+            }
         }
 
         private static string sqlStr(string str)

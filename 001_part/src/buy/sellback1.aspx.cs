@@ -207,6 +207,11 @@ namespace 进销存高级版.buy
                 Response.Write(loadDetail(id));
                 Response.End();
             }
+            else if (type == "delete")
+            {
+                Response.Write(delete());
+                Response.End();
+            }
         }
 
         /// <summary>

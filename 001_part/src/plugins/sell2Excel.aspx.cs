@@ -81,7 +81,7 @@ namespace 进销存高级版.plugins
                 }
                 if (corArry[i] == "制单人")
                 {
-                    tmpSql.Append("e.账号 制单人,");
+                    tmpSql.Append("f.账号 制单人,");
                     continue;
                 }
                 if (corArry[i] == "业务员")
@@ -114,8 +114,8 @@ namespace 进销存高级版.plugins
                 }
             }
             
-            string sql = string.Format("select {0} from expense a,bank b,supplier c,depot d,users e where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.出货仓库=d.id " +
-                "and a.业务员=e.id and a.制单人 = e.id"
+            string sql = string.Format("select {0} from expense a,bank b,supplier c,depot d,users e,users f where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.出货仓库=d.id " +
+                "and a.业务员=e.id and a.制单人 = f.id"
                 , tmpSql, idList);
             DataTable dt = conn.ExDataTable(sql);
 

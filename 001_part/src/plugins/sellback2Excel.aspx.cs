@@ -65,7 +65,7 @@ namespace 进销存高级版.plugins
                     }
                     else if (strColumns[i] == "制单人")
                     {
-                        headArr.Append("e.账号 制单人,");
+                        headArr.Append("f.账号 制单人,");
                     }
                     else if (strColumns[i] == "业务员")
                     {
@@ -80,7 +80,7 @@ namespace 进销存高级版.plugins
             {
                 headArr.Remove(headArr.Length - 1, 1);
             }
-            string sql = string.Format("select {0} from receipts a,bank b,supplier c,depot d,users e where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.入货仓库=d.id and a.业务员=e.id and a.制单人 = e.id and a.类型=2", headArr, id);
+            string sql = string.Format("select {0} from receipts a,bank b,supplier c,depot d,users e,users f where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.入货仓库=d.id and a.业务员=e.id and a.制单人 = f.id and a.类型=2", headArr, id);
             DataTable dt = conn.ExDataTable(sql);
             int sheetIndex=1;
             string sheetName = "Sheet " + sheetIndex;
