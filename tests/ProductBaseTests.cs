@@ -102,6 +102,11 @@ namespace Tests
             v[16] = "x";
             Assert.Contains("修改失败!", web.Get(edit + Uri.EscapeDataString(string.Join("θ", v))));
             Assert.Equal(1.5m, Convert.ToDecimal(web.Scalar("select 期初应收款 from supplier where id=" + s)));
+            // the menu's 往来单位 list: the picker's rows of the supplier root, with 修改 and 导出Excel
+            Assert.Contains("Base/supplier.aspx", web.Get("main.aspx"));
+            string list = web.Get("Base/supplier.aspx");
+            Assert.True(new[] { "plugins/supplierList.aspx", "editSupplier.aspx?id=", "plugins/supplier2Excel.aspx" }.All(list.Contains));
+            Assert.Contains("<td>" + s + "</td><td>戊" + U, web.Get("plugins/supplierList.aspx?type=refresh&whereName=id&where=-2&pagesize=15&page=1"));
             Assert.Contains("<form", web.Get("Base/LptExcel.aspx"));
         }
 

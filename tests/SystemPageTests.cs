@@ -107,6 +107,7 @@ namespace Tests
             string cols = "账号,密码,权限组,所属部门,允许登录,基本工资,加密狗";
             int u1 = Add("users", cols, "N'甲" + U + "','1',1," + sub + ",1,0,''"), u2 = Add("users", cols, "N'乙" + U + "','1',1," + dep + ",1,0,''");
             In("treeSelect(" + sub + ")", web.Get("system/users.aspx"));
+            In("exportChecked('../plugins/users2Excel.aspx')", web.Get("system/users.aspx"));
             string page2 = Q("users.aspx", "refresh", "where", dep, "whereName", "id", "pagesize", 1, "page", 2, "startDate", "", "endDate", "", "dateType", "");
             In("甲" + U, page2);
             Assert.EndsWith("<RecordCount>2", page2);

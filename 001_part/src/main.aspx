@@ -44,6 +44,7 @@
             <li><a href="product/productBase.aspx" target="content">商品资料</a></li>
             <li><a href="system/productClass.aspx" target="content">商品类别</a></li>
             <li><a href="system/addunit.aspx" target="content">计量单位</a></li>
+            <li><a href="Base/supplier.aspx" target="content">往来单位</a></li>
             <li><a href="system/supplierclass.aspx" target="content">往来单位类别</a></li>
             <li><a href="system/depot.aspx" target="content">仓库管理</a></li>
             <li><a href="system/depotClass.aspx" target="content">仓库类别</a></li>

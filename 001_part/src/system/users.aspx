@@ -18,6 +18,7 @@
                 <input type="button" class="button" value="查询" onclick="doSearch()" />
                 <input type="button" class="button" value="修改" onclick="edit()" />
                 <input type="button" class="button" value="删除" onclick="deleteChecked()" />
+                <input type="button" class="button" value="导出Excel" onclick="exportChecked('../plugins/users2Excel.aspx')" />
                 <input type="button" class="button" value="刷新" onclick="refresh()" />
             </div>
             <table id="list" class="list"></table>
