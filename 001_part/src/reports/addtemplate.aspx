@@ -14,7 +14,7 @@
         模板名称 <input type="text" id="templateName" runat="server" />
         <label><input type="checkbox" id="cb_default" runat="server" />默认</label></p>
     <p>模板内容 (HTML; 单据头 {list_单号} 等, 明细行放在 {start_读取数据} 与 {end_读取数据} 之间, 合计 {statistics_总金额} 等)<br />
-        <textarea id="templateContent" runat="server" rows="16" style="width: 100%; box-sizing: border-box"></textarea></p>
+        <textarea id="templateContent" runat="server" rows="16"></textarea></p>
     <p><asp:Button ID="Button1" runat="server" Text="添加" CssClass="button" OnClick="Button1_Click" />
         <input type="button" class="button" value="关闭" onclick="Dialog.close()" /></p>
     </form>

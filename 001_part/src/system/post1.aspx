@@ -11,7 +11,7 @@
 <body>
     <form id="form1" runat="server" onsubmit="return false;">
     <p>滚动公告内容(在系统参数设置里打开“滚动公告”后显示在主页面顶部):</p>
-    <textarea id="content" runat="server" rows="6" style="width: 100%; box-sizing: border-box"></textarea>
+    <textarea id="content" runat="server" rows="6"></textarea>
     <p><input type="button" class="button" value="保存" onclick="save()" />
         <input type="button" class="button" value="关闭" onclick="Dialog.close()" /></p>
     </form>
