@@ -20,6 +20,7 @@ namespace dorvaRen.Cassini
         private Timer timer = new Timer();
         private string backupTime = "12:00:00";
         private string backupPath = "C:\\";
+        private DateTime lastTick;
         public string BackupTime
         {
             get { return backupTime; }
@@ -70,7 +71,8 @@ namespace dorvaRen.Cassini
         /// </summary>
         private void autoBackupTimer()
         {
-            // A 1000 ms interval checks the clock string once for each wall-clock second.
+            // A 1000 ms interval checks the clock about once a second; a backup time passed while stopped is not caught up.
+            lastTick = DateTime.Now;
             timer.Interval = 1000;
             timer.Enabled = true;
             // The handler is removed before it is added, so calling start again does not attach it
@@ -84,10 +86,13 @@ namespace dorvaRen.Cassini
         /// </summary>
         private void autoBackupDatabase(Object sender, System.EventArgs eventArgs)
         {
-            DateTime t1 = System.DateTime.Now;
-            // The backup runs only on a tick whose time text equals backupTime exactly. The value
-            // must be in "HH:mm:ss" form, such as "02:30:00"; "2:30:00" never matches.
-            if (t1.ToString("HH:mm:ss") == backupTime)
+            DateTime t1 = System.DateTime.Now, last = lastTick, due;
+            lastTick = t1;
+            // The backup runs on the first tick at or after backupTime, so a late tick or a busy form
+            // does not lose the day's backup. The value must be in "HH:mm:ss" form, such as
+            // "02:30:00"; "2:30:00" never matches.
+            if (DateTime.TryParseExact(backupTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out due)
+                && (due <= t1 ? due : due.AddDays(-1)) > last)
             {
                 if (!Directory.Exists(backupPath))
                 {
