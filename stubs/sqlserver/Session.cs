@@ -15,6 +15,7 @@ class Session
     SqliteConnection conn;
     long txId, txChanges;
     bool inTx, savepoint;
+    string txName = "";
 
     public Session(Packets io) { this.io = io; }
 
@@ -136,6 +137,8 @@ class Session
             case 5: // begin
                 if (inTx) { r.Error("A transaction is already open (nested transactions are not supported here)."); return; }
                 Exec("begin"); // deferred: the app reads and writes on other connections before its first write here
+                rd.U8(); // isolation level
+                txName = Encoding.Unicode.GetString(rd.Bytes(rd.U8()));
                 inTx = true;
                 savepoint = false;
                 txChanges = raw.sqlite3_total_changes(conn.Handle);
@@ -146,9 +149,9 @@ class Session
                 inTx = false;
                 r.EnvBytes(9, Array.Empty<byte>(), desc);
                 break;
-            case 8: // rollback, or rollback to a savepoint
+            case 8: // rollback (named or not), or rollback to a savepoint
                 string save = rd.More ? Encoding.Unicode.GetString(rd.Bytes(rd.U8())) : "";
-                if (save != "") { Exec($"rollback to \"{save}\""); break; }
+                if (save != "" && save != txName) { Exec($"rollback to \"{save}\""); break; }
                 if (inTx) Rollback();
                 r.EnvBytes(10, Array.Empty<byte>(), desc);
                 break;
