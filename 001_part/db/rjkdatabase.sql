@@ -527,8 +527,8 @@ set identity_insert PowerBaseGroup off;
 set identity_insert PowerBase on;
 insert into PowerBase (id,[PowerName],[PowerGroupID],[index]) values
 (1,N'查询',8,1),
-(2,N'打印',8,2),
-(3,N'导出Excel',8,3),
+(2,N'打印',8,5),
+(3,N'导出Excel',8,6),
 (4,N'查询',9,1),
 (5,N'审核',9,2),
 (6,N'作废',9,3),
@@ -618,7 +618,10 @@ insert into PowerBase (id,[PowerName],[PowerGroupID],[index]) values
 (90,N'添加',34,2),
 (91,N'修改',34,3),
 (92,N'删除',34,4),
-(93,N'清空数据库',35,1);
+(93,N'清空数据库',35,1),
+(94,N'审核',8,2),
+(95,N'作废',8,3),
+(96,N'红冲',8,4);
 set identity_insert PowerBase off;
 
 insert into UserPower ([GroupID],[PowerContent],[PowerID]) values
@@ -714,7 +717,10 @@ insert into UserPower ([GroupID],[PowerContent],[PowerID]) values
 (1,N'权限组管理-添加',90),
 (1,N'权限组管理-修改',91),
 (1,N'权限组管理-删除',92),
-(1,N'数据库-清空数据库',93);
+(1,N'数据库-清空数据库',93),
+(1,N'采购-审核',94),
+(1,N'采购-作废',95),
+(1,N'采购-红冲',96);
 
 set identity_insert accountclass on;
 insert into accountclass (id,[全称],[拼音码],[编码],[上级],[删除],[修改]) values

@@ -358,6 +358,10 @@ namespace 进销存高级版.buy
                 conn.WriteLog(user, "将ID:" + id + " 的采购单审核失败!登录超时或未登录!");
                 return jsStr;
             }
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-审核"))
+            {
+                return msgbox.show("您没有这个权限!");
+            }
             id = sqlId(id);
 
             
@@ -515,6 +519,10 @@ namespace 进销存高级版.buy
                 conn.WriteLog(user, "将ID:" + id + " 的采购单红冲失败!登录超时或未登录!");
                 return jsStr;
             }
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-红冲"))
+            {
+                return msgbox.show("您没有这个权限!");
+            }
             id = sqlId(id);
 
 
@@ -615,6 +623,10 @@ namespace 进销存高级版.buy
 
         private string zuofei(string id)//作废
         {
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-作废"))
+            {
+                return msgbox.show("您没有这个权限!");
+            }
             id = sqlId(id);
 
             string sql = "update receipts set 状态=2 where id = " + id;
