@@ -218,5 +218,34 @@ namespace Tests
                 foreach (System.Data.DataRow r in powers.Rows) web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + r[0] + "'," + r[1] + ")");
             }
         }
+
+        [Theory, InlineData("buy"), InlineData("sellback")]
+        public void ReverseOnlyApprovedAndVoidOnlyUnapprovedSlips(string kind)
+        {
+            var s = Make(kind);
+            Act(s, "shenhe");
+            Act(s, "hongchong");
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(new double[] { 1000, 0, 0 }, new[] { Bank(s), Stock(s), Due(s) });
+
+            var u = Make(kind);
+            Assert.Contains("红冲失败!", Act(u, "hongchong"));
+            Assert.Equal(0, State(u));
+            Assert.Equal(1000, Bank(u));
+
+            var a = Make(kind);
+            Act(a, "shenhe");
+            Assert.Contains("作废失败!", Act(a, "zuofei"));
+            Assert.Equal(1, State(a));
+            Assert.Equal(940, Bank(a));
+
+            // paid more than the deal: the partner's balance goes below zero and back
+            var p = Make(kind);
+            web.Exec("update receipts set 付款金额=150 where id=" + p.Id);
+            Act(p, "shenhe");
+            Assert.Equal(-50, Due(p));
+            Assert.Contains("红冲成功!", Act(p, "hongchong"));
+            Assert.Equal(0, Due(p));
+        }
     }
 }

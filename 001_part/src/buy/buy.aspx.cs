@@ -567,9 +567,13 @@ namespace 进销存高级版.buy
             try
             {
                 //1、将采购单状态修改为：已红冲
-                sql = "update receipts set 状态=3 where id = " + id;
+                sql = "update receipts set 状态=3 where 状态=1 and id = " + id;
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)//只红冲已审核的单据
+                {
+                    tx.Rollback();
+                    return msgbox.show("红冲失败!");
+                }
 
 
 
@@ -597,7 +601,7 @@ namespace 进销存高级版.buy
                 //4、记录往来单位应付款
                 if (payzhaiwu != 0)
                 {
-                    sql = @"update supplier set 累计应付款=累计应付款-" + payzhaiwu + " where id=" + supplierid;
+                    sql = @"update supplier set 累计应付款=累计应付款-(" + payzhaiwu + ") where id=" + supplierid;
                     cmd.CommandText = sql;
                     cmd.ExecuteNonQuery();
                 }
@@ -629,7 +633,7 @@ namespace 进销存高级版.buy
             }
             id = sqlId(id);
 
-            string sql = "update receipts set 状态=2 where id = " + id;
+            string sql = "update receipts set 状态=2 where 状态=0 and id = " + id;
             int row = conn.ExecuteSQL(sql);
 
             DataTable dt = conn.ExDataTable("select 单号 from receipts where id=" + id);

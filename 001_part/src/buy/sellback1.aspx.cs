@@ -600,10 +600,14 @@ namespace 进销存高级版.buy
 
             try
             {
-                // Unlike shenhe, this update has no condition on the current 状态.
-                sql = "update receipts set 状态=3 where id = " + id;
+                // Like shenhe, the 状态=1 condition reverses only an approved slip, and at most once.
+                sql = "update receipts set 状态=3 where 状态=1 and id = " + id;
                 sqlComm.CommandText = sql;
-                sqlComm.ExecuteNonQuery();
+                if (sqlComm.ExecuteNonQuery() == 0)
+                {
+                    ts.Rollback();
+                    return msgbox.show("红冲失败!");
+                }
 
                 // This adds back what shenhe took from the same bank account.
                 sql = string.Format("update bank set 金额=金额+({0}) where id={1}", jine, bankID);
@@ -629,7 +633,7 @@ namespace 进销存高级版.buy
                 {
                     // heji is recomputed from the stored amounts, so it equals what shenhe added
                     // as long as the slip was not edited in between.
-                    sql = "update supplier set 累计应付款=累计应付款-" + heji + " where id=" + supplierID;
+                    sql = "update supplier set 累计应付款=累计应付款-(" + heji + ") where id=" + supplierID;
                     sqlComm.CommandText = sql;
                     sqlComm.ExecuteNonQuery();
                 }
@@ -651,7 +655,7 @@ namespace 进销存高级版.buy
             }
         }
         /// <summary>
-        /// Voids a slip by setting 状态=2. This branch reads Session["login"] without a null check.
+        /// Voids an unapproved slip by setting 状态=2. This branch reads Session["login"] without a null check.
         /// </summary>
         private string zuofei(string id)
         {
@@ -664,7 +668,7 @@ namespace 进销存高级版.buy
             {
                 return msgbox.show("作废失败!");
             }
-            string sql = "update receipts set 状态=2 where id = " + id;
+            string sql = "update receipts set 状态=2 where 状态=0 and id = " + id;
             int ret = conn.ExecuteSQL(sql);
             // The slip number is read after the update, only for the log message.
             DataTable dt = conn.ExDataTable("select 单号 from receipts where id="+id);
