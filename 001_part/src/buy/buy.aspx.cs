@@ -503,6 +503,10 @@ namespace 进销存高级版.buy
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + djbh + " 的采购单审核失败!");
                 return jsStr;
             }
+            finally
+            {
+                connection.Close();
+            }
         }
 
         private string hongchong(string id)//红冲
@@ -621,6 +625,10 @@ namespace 进销存高级版.buy
                 string jsStr = msgbox.show("红冲失败!");
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + djbh + " 的采购单红冲失败!");
                 return jsStr;
+            }
+            finally
+            {
+                connection.Close();
             }
         }
 

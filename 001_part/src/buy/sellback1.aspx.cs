@@ -535,6 +535,10 @@ namespace 进销存高级版.buy
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + danhao + " 的销售退货单审核失败!");
                 return r;
             }
+            finally
+            {
+                con.Close();
+            }
         }
         /// <summary>
         /// Reverses an approved slip by undoing each step of shenhe with the opposite sign, and
@@ -652,6 +656,10 @@ namespace 进销存高级版.buy
                 string r = msgbox.show("红冲失败!");
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + danhao + " 的销售退货单红冲失败!");
                 return r;
+            }
+            finally
+            {
+                con.Close();
             }
         }
         /// <summary>
