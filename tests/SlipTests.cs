@@ -247,5 +247,21 @@ namespace Tests
             Assert.Contains("红冲成功!", Act(p, "hongchong"));
             Assert.Equal(0, Due(p));
         }
+
+        [Fact]
+        public void PurchaseListDetailAndSearchFieldsShowStoredTextAsText()
+        {
+            var s = Make("buy");
+            web.Exec("update receipts set 备注='A<b>&' where id=" + s.Id);
+            web.Exec("update supplier set 全称='单位" + s.U + "<b>&' where id=" + s.Supplier);
+            web.Exec("update receiptsDetail set 商品名称='商品" + s.U + "<i>' where 单据编号='" + s.No + "'");
+            string list = List(s, "单号", s.No);
+            Assert.Contains(">A&lt;b&gt;&amp;<", list);
+            Assert.Contains(">单位" + s.U + "&lt;b&gt;&amp;<", list);
+            Assert.Contains("商品" + s.U + "&lt;i&gt;", Act(s, "detail"));
+            web.Exec("update TableSet set 显示名='备注<b>' where 表名='receipts' and 字段名='备注'");
+            try { Assert.Contains(">备注&lt;b&gt;</option>", web.Get(s.K[1] + "?type=getSelect")); }
+            finally { web.Exec("update TableSet set 显示名='备注' where 表名='receipts' and 字段名='备注'"); }
+        }
     }
 }

@@ -264,19 +264,19 @@ namespace 进销存高级版.buy
             {
                 detailStr.Append("<tr class=\"Detail\">");
                 detailStr.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                detailStr.Append(row["商品编码"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品编码"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["条形码"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["条形码"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["商品名称"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品名称"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["单位"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["单位"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["规格"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["规格"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
                 detailStr.Append(row["单价"]);
@@ -294,7 +294,7 @@ namespace 进销存高级版.buy
                 detailStr.Append(row["小计"]);
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["备注"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["备注"])));
                 detailStr.Append("</td>");
 
                 detailStr.Append("</tr>");
@@ -672,7 +672,7 @@ namespace 进销存高级版.buy
             SearchStr.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow row in dt.Rows)
             {
-                SearchStr.Append("<option value=\"" + row["字段名"] + "\">" + row["显示名"] + "</option>");
+                SearchStr.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(row["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(row["显示名"])) + "</option>");
             }
             return SearchStr.ToString();
         }
@@ -800,15 +800,15 @@ namespace 进销存高级版.buy
                         }
                         else if (strarr[k] == "往来单位")
                         {
-                            str.Append(getSupplier(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getSupplier(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "支付银行")
                         {
-                            str.Append(getbankName(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getbankName(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "制单人" || strarr[k] == "业务员")
                         {
-                            str.Append(getUsersName(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getUsersName(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "成交金额" || strarr[k] == "付款金额")
                         {
@@ -842,7 +842,7 @@ namespace 进销存高级版.buy
                         }
                         else if (strarr[k] == "入货仓库")
                         {
-                            str.Append(getDepot(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getDepot(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "补单")
                         {
@@ -875,7 +875,7 @@ namespace 进销存高级版.buy
                         }
                         else
                         {
-                            str.Append(dt.Rows[p][k]);
+                            str.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[p][k])));
                         }
                         str.Append("</div></td>");
                     }
