@@ -195,5 +195,73 @@ namespace Tests
             Assert.Contains("还没登录", stranger.Get(s.K[8] + s.Id));
             Assert.Equal(0, State(s));
         }
+
+        [Fact]
+        public void PurchaseApproveVoidAndReverseNeedTheirRights()
+        {
+            Slip s = Make("buy"), a = Make("buy");
+            Act(a, "shenhe");
+            var powers = web.Table("select PowerContent,PowerID from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
+            Assert.Equal(3, powers.Rows.Count);
+            web.Exec("delete from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
+            try
+            {
+                Assert.Contains("您没有这个权限!", Act(s, "shenhe"));
+                Assert.Contains("您没有这个权限!", Act(s, "zuofei"));
+                Assert.Contains("您没有这个权限!", Act(a, "hongchong"));
+                Assert.Equal(new[] { 0, 1 }, new[] { State(s), State(a) });
+                Assert.Equal(new double[] { 1000, 940 }, new[] { Bank(s), Bank(a) });
+            }
+            finally
+            {
+                web.Exec("delete from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
+                foreach (System.Data.DataRow r in powers.Rows) web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + r[0] + "'," + r[1] + ")");
+            }
+        }
+
+        [Theory, InlineData("buy"), InlineData("sellback")]
+        public void ReverseOnlyApprovedAndVoidOnlyUnapprovedSlips(string kind)
+        {
+            var s = Make(kind);
+            Act(s, "shenhe");
+            Act(s, "hongchong");
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(new double[] { 1000, 0, 0 }, new[] { Bank(s), Stock(s), Due(s) });
+
+            var u = Make(kind);
+            Assert.Contains("红冲失败!", Act(u, "hongchong"));
+            Assert.Equal(0, State(u));
+            Assert.Equal(1000, Bank(u));
+
+            var a = Make(kind);
+            Act(a, "shenhe");
+            Assert.Contains("作废失败!", Act(a, "zuofei"));
+            Assert.Equal(1, State(a));
+            Assert.Equal(940, Bank(a));
+
+            // paid more than the deal: the partner's balance goes below zero and back
+            var p = Make(kind);
+            web.Exec("update receipts set 付款金额=150 where id=" + p.Id);
+            Act(p, "shenhe");
+            Assert.Equal(-50, Due(p));
+            Assert.Contains("红冲成功!", Act(p, "hongchong"));
+            Assert.Equal(0, Due(p));
+        }
+
+        [Fact]
+        public void PurchaseListDetailAndSearchFieldsShowStoredTextAsText()
+        {
+            var s = Make("buy");
+            web.Exec("update receipts set 备注='A<b>&' where id=" + s.Id);
+            web.Exec("update supplier set 全称='单位" + s.U + "<b>&' where id=" + s.Supplier);
+            web.Exec("update receiptsDetail set 商品名称='商品" + s.U + "<i>' where 单据编号='" + s.No + "'");
+            string list = List(s, "单号", s.No);
+            Assert.Contains(">A&lt;b&gt;&amp;<", list);
+            Assert.Contains(">单位" + s.U + "&lt;b&gt;&amp;<", list);
+            Assert.Contains("商品" + s.U + "&lt;i&gt;", Act(s, "detail"));
+            web.Exec("update TableSet set 显示名='备注<b>' where 表名='receipts' and 字段名='备注'");
+            try { Assert.Contains(">备注&lt;b&gt;</option>", web.Get(s.K[1] + "?type=getSelect")); }
+            finally { web.Exec("update TableSet set 显示名='备注' where 表名='receipts' and 字段名='备注'"); }
+        }
     }
 }

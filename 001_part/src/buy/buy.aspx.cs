@@ -264,19 +264,19 @@ namespace 进销存高级版.buy
             {
                 detailStr.Append("<tr class=\"Detail\">");
                 detailStr.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                detailStr.Append(row["商品编码"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品编码"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["条形码"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["条形码"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["商品名称"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品名称"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["单位"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["单位"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["规格"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["规格"])));
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
                 detailStr.Append(row["单价"]);
@@ -294,7 +294,7 @@ namespace 进销存高级版.buy
                 detailStr.Append(row["小计"]);
                 detailStr.Append("</td>");
                 detailStr.Append("<td>&nbsp;");
-                detailStr.Append(row["备注"]);
+                detailStr.Append(HttpUtility.HtmlEncode(Convert.ToString(row["备注"])));
                 detailStr.Append("</td>");
 
                 detailStr.Append("</tr>");
@@ -357,6 +357,10 @@ namespace 进销存高级版.buy
                 user.UserID = "-1";
                 conn.WriteLog(user, "将ID:" + id + " 的采购单审核失败!登录超时或未登录!");
                 return jsStr;
+            }
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-审核"))
+            {
+                return msgbox.show("您没有这个权限!");
             }
             id = sqlId(id);
 
@@ -499,6 +503,10 @@ namespace 进销存高级版.buy
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + djbh + " 的采购单审核失败!");
                 return jsStr;
             }
+            finally
+            {
+                connection.Close();
+            }
         }
 
         private string hongchong(string id)//红冲
@@ -514,6 +522,10 @@ namespace 进销存高级版.buy
                 user.UserID = "-1";
                 conn.WriteLog(user, "将ID:" + id + " 的采购单红冲失败!登录超时或未登录!");
                 return jsStr;
+            }
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-红冲"))
+            {
+                return msgbox.show("您没有这个权限!");
             }
             id = sqlId(id);
 
@@ -559,9 +571,13 @@ namespace 进销存高级版.buy
             try
             {
                 //1、将采购单状态修改为：已红冲
-                sql = "update receipts set 状态=3 where id = " + id;
+                sql = "update receipts set 状态=3 where 状态=1 and id = " + id;
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)//只红冲已审核的单据
+                {
+                    tx.Rollback();
+                    return msgbox.show("红冲失败!");
+                }
 
 
 
@@ -589,7 +605,7 @@ namespace 进销存高级版.buy
                 //4、记录往来单位应付款
                 if (payzhaiwu != 0)
                 {
-                    sql = @"update supplier set 累计应付款=累计应付款-" + payzhaiwu + " where id=" + supplierid;
+                    sql = @"update supplier set 累计应付款=累计应付款-(" + payzhaiwu + ") where id=" + supplierid;
                     cmd.CommandText = sql;
                     cmd.ExecuteNonQuery();
                 }
@@ -610,14 +626,22 @@ namespace 进销存高级版.buy
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + djbh + " 的采购单红冲失败!");
                 return jsStr;
             }
+            finally
+            {
+                connection.Close();
+            }
         }
 
 
         private string zuofei(string id)//作废
         {
+            if (!power.get(((LoginUser)Session["login"]).UserID, "采购-作废"))
+            {
+                return msgbox.show("您没有这个权限!");
+            }
             id = sqlId(id);
 
-            string sql = "update receipts set 状态=2 where id = " + id;
+            string sql = "update receipts set 状态=2 where 状态=0 and id = " + id;
             int row = conn.ExecuteSQL(sql);
 
             DataTable dt = conn.ExDataTable("select 单号 from receipts where id=" + id);
@@ -648,7 +672,7 @@ namespace 进销存高级版.buy
             SearchStr.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow row in dt.Rows)
             {
-                SearchStr.Append("<option value=\"" + row["字段名"] + "\">" + row["显示名"] + "</option>");
+                SearchStr.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(row["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(row["显示名"])) + "</option>");
             }
             return SearchStr.ToString();
         }
@@ -776,15 +800,15 @@ namespace 进销存高级版.buy
                         }
                         else if (strarr[k] == "往来单位")
                         {
-                            str.Append(getSupplier(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getSupplier(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "支付银行")
                         {
-                            str.Append(getbankName(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getbankName(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "制单人" || strarr[k] == "业务员")
                         {
-                            str.Append(getUsersName(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getUsersName(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "成交金额" || strarr[k] == "付款金额")
                         {
@@ -818,7 +842,7 @@ namespace 进销存高级版.buy
                         }
                         else if (strarr[k] == "入货仓库")
                         {
-                            str.Append(getDepot(dt.Rows[p][k].ToString()));
+                            str.Append(HttpUtility.HtmlEncode(getDepot(dt.Rows[p][k].ToString())));
                         }
                         else if (strarr[k] == "补单")
                         {
@@ -851,7 +875,7 @@ namespace 进销存高级版.buy
                         }
                         else
                         {
-                            str.Append(dt.Rows[p][k]);
+                            str.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[p][k])));
                         }
                         str.Append("</div></td>");
                     }
