@@ -195,5 +195,21 @@ namespace Tests
             Assert.Contains("还没登录", stranger.Get(s.K[8] + s.Id));
             Assert.Equal(0, State(s));
         }
+
+        [Theory, InlineData("sell"), InlineData("backfactory")]
+        public void SalesAndReturnListsEncodeStoredText(string kind)
+        {
+            var s = Make(kind);
+            web.Exec("update expenseDetail set 商品名称='A<b>&',备注='A<b>&' where 单据编号='" + s.No + "'");
+            web.Exec("update expense set 备注='A<b>&' where id=" + s.Id);
+            web.Exec("update supplier set 全称='A<b>&" + s.U + "' where id=" + s.Supplier);
+            string detail = Act(s, "detail");
+            Assert.Contains("&nbsp;A&lt;b&gt;&amp;</td>", detail);
+            Assert.DoesNotContain("A<b>&", detail);
+            string list = List(s, "单号", s.No);
+            Assert.Contains("A&lt;b&gt;&amp;" + s.U, list);
+            Assert.Contains(">A&lt;b&gt;&amp;</div>", list);
+            Assert.DoesNotContain("A<b>&", list);
+        }
     }
 }

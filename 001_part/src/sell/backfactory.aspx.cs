@@ -188,19 +188,19 @@ namespace 进销存高级版.sell
             {
                 strb.Append("<tr class=\"Detail\">");
                 strb.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                strb.Append(row["商品编码"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品编码"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["条形码"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["条形码"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["商品名称"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品名称"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["单位"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["单位"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["规格"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["规格"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
                 strb.Append(row["单价"]);
@@ -218,7 +218,7 @@ namespace 进销存高级版.sell
                 strb.Append(row["小计"]);
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["备注"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["备注"])));
                 strb.Append("</td>");
                 strb.Append("</tr>");
                 je += (double)row["小计"];
@@ -486,7 +486,7 @@ namespace 进销存高级版.sell
             strOption.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow row in dt.Rows)
             {
-                strOption.Append("<option value=\"" + row["字段名"] + "\">" + row["显示名"] + "</option>");
+                strOption.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(row["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(row["显示名"])) + "</option>");
             }
             return strOption.ToString();
         }
@@ -583,15 +583,15 @@ namespace 进销存高级版.sell
                             }
                             else if (fieldStr[ih] == "往来单位")
                             {
-                                strTable.Append(getSupplier(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getSupplier(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "支付银行")
                             {
-                                strTable.Append(getbankName(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getbankName(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "制单人" || fieldStr[ih] == "业务员")
                             {
-                                strTable.Append(getUsersName(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getUsersName(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "成交金额" || fieldStr[ih] == "收款金额")
                             {
@@ -617,7 +617,7 @@ namespace 进销存高级版.sell
                             }
                             else if (fieldStr[ih] == "出货仓库")
                             {
-                                strTable.Append(getDepot(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getDepot(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "补单")
                             {
@@ -634,7 +634,7 @@ namespace 进销存高级版.sell
                             }
                             else
                             {
-                                strTable.Append(dtGoods.Rows[i][ih]);
+                                strTable.Append(HttpUtility.HtmlEncode(Convert.ToString(dtGoods.Rows[i][ih])));
                             }
                             strTable.Append("</div></td>");
                         }

@@ -283,19 +283,19 @@ namespace 进销存高级版.sell
             {
                 sb.Append("<tr class=\"Detail\">");
                 sb.Append("<td style=\"border-left:1px solid #B4B4B4;\">");
-                sb.Append("&nbsp;"+dr["商品编码"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["商品编码"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["条形码"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["条形码"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["商品名称"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["商品名称"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["单位"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["单位"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["规格"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["规格"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
                 sb.Append("&nbsp;" + dr["单价"]);
@@ -313,7 +313,7 @@ namespace 进销存高级版.sell
                 sb.Append("&nbsp;" + dr["小计"]);
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["备注"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["备注"])));
                 sb.Append("</td>");
                 sb.Append("</tr>");
                 hj += (double)dr["小计"];
@@ -639,7 +639,7 @@ namespace 进销存高级版.sell
             sb.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow dr in dt.Rows)
             {
-                sb.Append("<option value=\"" + dr["字段名"] + "\">" + dr["显示名"] + "</option>");
+                sb.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(dr["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(dr["显示名"])) + "</option>");
             }
             return sb.ToString();
         }
@@ -744,15 +744,15 @@ namespace 进销存高级版.sell
                             }
                             else if (arr[j] == "往来单位")
                             {
-                                strret.Append(getSupplier(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getSupplier(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "支付银行")
                             {
-                                strret.Append(getbankName(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getbankName(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "制单人" || arr[j] == "业务员")
                             {
-                                strret.Append(getUsersName(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getUsersName(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "成交金额" || arr[j] == "收款金额")
                             {
@@ -787,7 +787,7 @@ namespace 进销存高级版.sell
                             }
                             else if (arr[j] == "出货仓库")
                             {
-                                strret.Append(getDepot(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getDepot(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "补单")
                             {
@@ -816,7 +816,7 @@ namespace 进销存高级版.sell
                             }
                             else
                             {
-                                strret.Append(pageTable.Rows[i][j]);
+                                strret.Append(HttpUtility.HtmlEncode(Convert.ToString(pageTable.Rows[i][j])));
                             }
                             strret.Append("</div></td>");
                         }                    
