@@ -364,6 +364,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + sheetNo + " 的采购退货单审核失败!");
                 return message;
             }
+            finally
+            {
+                conn1.Close();
+            }
         }
 
         private string hongchong(string id)
@@ -450,6 +454,10 @@ namespace 进销存高级版.sell
                 string message = msgbox.show("红冲失败!");
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + sheetNo + " 的采购退货单红冲失败!");
                 return message;
+            }
+            finally
+            {
+                conn1.Close();
             }
 
         }

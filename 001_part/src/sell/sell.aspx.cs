@@ -503,6 +503,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单审核失败!");
                 return result3;
             }
+            finally
+            {
+                cnn.Close();
+            }
 
         }
         private string hongchong(string id)
@@ -600,6 +604,10 @@ namespace 进销存高级版.sell
                 string result3 = msgbox.show("红冲失败!");//红冲失败
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单红冲失败!");
                 return result3;
+            }
+            finally
+            {
+                cnn.Close();
             }
         }
         private string zuofei(string id)
