@@ -197,6 +197,26 @@ namespace Tests
         }
 
         [Theory, InlineData("sell"), InlineData("backfactory")]
+        public void SalesAndReturnSlipsReverseOnlyApprovedAndVoidOnlyNew(string kind)
+        {
+            var s = Make(kind);
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(0, State(s));
+            Assert.Equal(1000, Bank(s));
+            Act(s, "shenhe");
+            Assert.Contains("作废失败!", Act(s, "zuofei"));
+            Assert.Equal(1, State(s));
+            Assert.Contains("红冲成功!", Act(s, "hongchong"));
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(3, State(s));
+            Assert.Equal(1000, Bank(s));
+            Assert.Equal(0, Stock(s));
+            Assert.Equal(0, Due(s));
+            Assert.Equal(0, Num("select 历史数量 from stock where 商品ID=" + s.Product));
+            Assert.Equal(0, Num("select 历史金额 from stock where 商品ID=" + s.Product));
+        }
+
+        [Theory, InlineData("sell"), InlineData("backfactory")]
         public void SalesAndReturnListsEncodeStoredText(string kind)
         {
             var s = Make(kind);

@@ -416,9 +416,9 @@ namespace 进销存高级版.sell
 
             try
             {
-                strSql = "update expense set 状态=3 where id = " + id;
+                strSql = "update expense set 状态=3 where 状态=1 and id = " + id;//只有已审核的单据才能红冲
                 comm1.CommandText = strSql;
-                comm1.ExecuteNonQuery();
+                if (comm1.ExecuteNonQuery() == 0) return msgbox.show("红冲失败!");
                 //更新银行帐户余额
                 strSql = string.Format("update bank set 金额=金额-({0}) where id={1}", cash, bankID);
                 comm1.CommandText = strSql;
@@ -430,8 +430,8 @@ namespace 进销存高级版.sell
                 //更新库存数量
                 foreach (purchaseClass pc in pcClass)
                 {
-                    strSql = "update stock set 数量=数量+{0} where 商品ID={1} and 仓库={2}";
-                    strSql = string.Format(strSql, pc.数量 * pc.单位比率, pc.商品ID, depotID);
+                    strSql = "update stock set 数量=数量+{0},历史数量=历史数量+{0},历史金额=历史金额+{1} where 商品ID={2} and 仓库={3}";
+                    strSql = string.Format(strSql, pc.数量 * pc.单位比率, pc.单价 * pc.数量, pc.商品ID, depotID);
                     comm1.CommandText = strSql;
                     comm1.ExecuteNonQuery();
                 }
@@ -467,7 +467,7 @@ namespace 进销存高级版.sell
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "采购退货-作废");
             if (!hasPower) return msgbox.show("您没有这个权限!");
             if (!isNumber(id)) return msgbox.show("作废失败!");
-            string strSql = "update expense set 状态=2 where id = " + id;
+            string strSql = "update expense set 状态=2 where 状态=0 and id = " + id;//只有未审核的单据才能作废
             int a = conn.ExecuteSQL(strSql);
             DataTable dt = conn.ExDataTable("select 单号 from expense where id=" + id);
             string sheetNo = dt.Rows[0][0].ToString();

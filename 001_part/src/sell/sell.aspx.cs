@@ -565,9 +565,12 @@ namespace 进销存高级版.sell
             }
             try
             {
-                sql = "update expense set 状态=3 where id = " + id;
+                sql = "update expense set 状态=3 where 状态=1 and id = " + id;//只有已审核的订单才能红冲
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    return msgbox.show("红冲失败!");
+                }
 
                 sql = String.Format("update bank set 金额=金额-({0}) where id={1}", ddje, payBank);
                 cmd.CommandText = sql;
@@ -617,7 +620,7 @@ namespace 进销存高级版.sell
             {
                 return msgbox.show("您没有这个权限!");
             }
-            string sql = "update expense set 状态=2 where id = " + id;
+            string sql = "update expense set 状态=2 where 状态=0 and id = " + id;//只有未审核的订单才能作废
             int cs = conn.ExecuteSQL(sql);
 
             DataTable dt = conn.ExDataTable("select 单号 from expense where id=" + id);
