@@ -263,5 +263,41 @@ namespace Tests
             try { Assert.Contains(">备注&lt;b&gt;</option>", web.Get(s.K[1] + "?type=getSelect")); }
             finally { web.Exec("update TableSet set 显示名='备注' where 表名='receipts' and 字段名='备注'"); }
         }
+
+        [Theory, InlineData("sell"), InlineData("backfactory")]
+        public void SalesAndReturnSlipsReverseOnlyApprovedAndVoidOnlyNew(string kind)
+        {
+            var s = Make(kind);
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(0, State(s));
+            Assert.Equal(1000, Bank(s));
+            Act(s, "shenhe");
+            Assert.Contains("作废失败!", Act(s, "zuofei"));
+            Assert.Equal(1, State(s));
+            Assert.Contains("红冲成功!", Act(s, "hongchong"));
+            Assert.Contains("红冲失败!", Act(s, "hongchong"));
+            Assert.Equal(3, State(s));
+            Assert.Equal(1000, Bank(s));
+            Assert.Equal(0, Stock(s));
+            Assert.Equal(0, Due(s));
+            Assert.Equal(0, Num("select 历史数量 from stock where 商品ID=" + s.Product));
+            Assert.Equal(0, Num("select 历史金额 from stock where 商品ID=" + s.Product));
+        }
+
+        [Theory, InlineData("sell"), InlineData("backfactory")]
+        public void SalesAndReturnListsEncodeStoredText(string kind)
+        {
+            var s = Make(kind);
+            web.Exec("update expenseDetail set 商品名称='A<b>&',备注='A<b>&' where 单据编号='" + s.No + "'");
+            web.Exec("update expense set 备注='A<b>&' where id=" + s.Id);
+            web.Exec("update supplier set 全称='A<b>&" + s.U + "' where id=" + s.Supplier);
+            string detail = Act(s, "detail");
+            Assert.Contains("&nbsp;A&lt;b&gt;&amp;</td>", detail);
+            Assert.DoesNotContain("A<b>&", detail);
+            string list = List(s, "单号", s.No);
+            Assert.Contains("A&lt;b&gt;&amp;" + s.U, list);
+            Assert.Contains(">A&lt;b&gt;&amp;</div>", list);
+            Assert.DoesNotContain("A<b>&", list);
+        }
     }
 }

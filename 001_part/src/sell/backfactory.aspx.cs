@@ -188,19 +188,19 @@ namespace 进销存高级版.sell
             {
                 strb.Append("<tr class=\"Detail\">");
                 strb.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                strb.Append(row["商品编码"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品编码"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["条形码"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["条形码"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["商品名称"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["商品名称"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["单位"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["单位"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["规格"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["规格"])));
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
                 strb.Append(row["单价"]);
@@ -218,7 +218,7 @@ namespace 进销存高级版.sell
                 strb.Append(row["小计"]);
                 strb.Append("</td>");
                 strb.Append("<td>&nbsp;");
-                strb.Append(row["备注"]);
+                strb.Append(HttpUtility.HtmlEncode(Convert.ToString(row["备注"])));
                 strb.Append("</td>");
                 strb.Append("</tr>");
                 je += (double)row["小计"];
@@ -364,6 +364,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + sheetNo + " 的采购退货单审核失败!");
                 return message;
             }
+            finally
+            {
+                conn1.Close();
+            }
         }
 
         private string hongchong(string id)
@@ -412,9 +416,9 @@ namespace 进销存高级版.sell
 
             try
             {
-                strSql = "update expense set 状态=3 where id = " + id;
+                strSql = "update expense set 状态=3 where 状态=1 and id = " + id;//只有已审核的单据才能红冲
                 comm1.CommandText = strSql;
-                comm1.ExecuteNonQuery();
+                if (comm1.ExecuteNonQuery() == 0) return msgbox.show("红冲失败!");
                 //更新银行帐户余额
                 strSql = string.Format("update bank set 金额=金额-({0}) where id={1}", cash, bankID);
                 comm1.CommandText = strSql;
@@ -426,8 +430,8 @@ namespace 进销存高级版.sell
                 //更新库存数量
                 foreach (purchaseClass pc in pcClass)
                 {
-                    strSql = "update stock set 数量=数量+{0} where 商品ID={1} and 仓库={2}";
-                    strSql = string.Format(strSql, pc.数量 * pc.单位比率, pc.商品ID, depotID);
+                    strSql = "update stock set 数量=数量+{0},历史数量=历史数量+{0},历史金额=历史金额+{1} where 商品ID={2} and 仓库={3}";
+                    strSql = string.Format(strSql, pc.数量 * pc.单位比率, pc.单价 * pc.数量, pc.商品ID, depotID);
                     comm1.CommandText = strSql;
                     comm1.ExecuteNonQuery();
                 }
@@ -451,6 +455,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + sheetNo + " 的采购退货单红冲失败!");
                 return message;
             }
+            finally
+            {
+                conn1.Close();
+            }
 
         }
 
@@ -459,7 +467,7 @@ namespace 进销存高级版.sell
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "采购退货-作废");
             if (!hasPower) return msgbox.show("您没有这个权限!");
             if (!isNumber(id)) return msgbox.show("作废失败!");
-            string strSql = "update expense set 状态=2 where id = " + id;
+            string strSql = "update expense set 状态=2 where 状态=0 and id = " + id;//只有未审核的单据才能作废
             int a = conn.ExecuteSQL(strSql);
             DataTable dt = conn.ExDataTable("select 单号 from expense where id=" + id);
             string sheetNo = dt.Rows[0][0].ToString();
@@ -486,7 +494,7 @@ namespace 进销存高级版.sell
             strOption.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow row in dt.Rows)
             {
-                strOption.Append("<option value=\"" + row["字段名"] + "\">" + row["显示名"] + "</option>");
+                strOption.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(row["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(row["显示名"])) + "</option>");
             }
             return strOption.ToString();
         }
@@ -583,15 +591,15 @@ namespace 进销存高级版.sell
                             }
                             else if (fieldStr[ih] == "往来单位")
                             {
-                                strTable.Append(getSupplier(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getSupplier(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "支付银行")
                             {
-                                strTable.Append(getbankName(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getbankName(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "制单人" || fieldStr[ih] == "业务员")
                             {
-                                strTable.Append(getUsersName(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getUsersName(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "成交金额" || fieldStr[ih] == "收款金额")
                             {
@@ -617,7 +625,7 @@ namespace 进销存高级版.sell
                             }
                             else if (fieldStr[ih] == "出货仓库")
                             {
-                                strTable.Append(getDepot(dtGoods.Rows[i][ih].ToString()));
+                                strTable.Append(HttpUtility.HtmlEncode(getDepot(dtGoods.Rows[i][ih].ToString())));
                             }
                             else if (fieldStr[ih] == "补单")
                             {
@@ -634,7 +642,7 @@ namespace 进销存高级版.sell
                             }
                             else
                             {
-                                strTable.Append(dtGoods.Rows[i][ih]);
+                                strTable.Append(HttpUtility.HtmlEncode(Convert.ToString(dtGoods.Rows[i][ih])));
                             }
                             strTable.Append("</div></td>");
                         }

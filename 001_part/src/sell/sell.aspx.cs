@@ -283,19 +283,19 @@ namespace 进销存高级版.sell
             {
                 sb.Append("<tr class=\"Detail\">");
                 sb.Append("<td style=\"border-left:1px solid #B4B4B4;\">");
-                sb.Append("&nbsp;"+dr["商品编码"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["商品编码"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["条形码"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["条形码"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["商品名称"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["商品名称"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["单位"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["单位"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["规格"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["规格"])));
                 sb.Append("</td>");
                 sb.Append("<td>");
                 sb.Append("&nbsp;" + dr["单价"]);
@@ -313,7 +313,7 @@ namespace 进销存高级版.sell
                 sb.Append("&nbsp;" + dr["小计"]);
                 sb.Append("</td>");
                 sb.Append("<td>");
-                sb.Append("&nbsp;" + dr["备注"]);
+                sb.Append("&nbsp;" + HttpUtility.HtmlEncode(Convert.ToString(dr["备注"])));
                 sb.Append("</td>");
                 sb.Append("</tr>");
                 hj += (double)dr["小计"];
@@ -503,6 +503,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单审核失败!");
                 return result3;
             }
+            finally
+            {
+                cnn.Close();
+            }
 
         }
         private string hongchong(string id)
@@ -561,9 +565,12 @@ namespace 进销存高级版.sell
             }
             try
             {
-                sql = "update expense set 状态=3 where id = " + id;
+                sql = "update expense set 状态=3 where 状态=1 and id = " + id;//只有已审核的订单才能红冲
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    return msgbox.show("红冲失败!");
+                }
 
                 sql = String.Format("update bank set 金额=金额-({0}) where id={1}", ddje, payBank);
                 cmd.CommandText = sql;
@@ -601,6 +608,10 @@ namespace 进销存高级版.sell
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单红冲失败!");
                 return result3;
             }
+            finally
+            {
+                cnn.Close();
+            }
         }
         private string zuofei(string id)
         {
@@ -609,7 +620,7 @@ namespace 进销存高级版.sell
             {
                 return msgbox.show("您没有这个权限!");
             }
-            string sql = "update expense set 状态=2 where id = " + id;
+            string sql = "update expense set 状态=2 where 状态=0 and id = " + id;//只有未审核的订单才能作废
             int cs = conn.ExecuteSQL(sql);
 
             DataTable dt = conn.ExDataTable("select 单号 from expense where id=" + id);
@@ -639,7 +650,7 @@ namespace 进销存高级版.sell
             sb.Append("<option value=\"商品编码\">编码</option>");
             foreach (DataRow dr in dt.Rows)
             {
-                sb.Append("<option value=\"" + dr["字段名"] + "\">" + dr["显示名"] + "</option>");
+                sb.Append("<option value=\"" + HttpUtility.HtmlEncode(Convert.ToString(dr["字段名"])) + "\">" + HttpUtility.HtmlEncode(Convert.ToString(dr["显示名"])) + "</option>");
             }
             return sb.ToString();
         }
@@ -744,15 +755,15 @@ namespace 进销存高级版.sell
                             }
                             else if (arr[j] == "往来单位")
                             {
-                                strret.Append(getSupplier(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getSupplier(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "支付银行")
                             {
-                                strret.Append(getbankName(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getbankName(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "制单人" || arr[j] == "业务员")
                             {
-                                strret.Append(getUsersName(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getUsersName(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "成交金额" || arr[j] == "收款金额")
                             {
@@ -787,7 +798,7 @@ namespace 进销存高级版.sell
                             }
                             else if (arr[j] == "出货仓库")
                             {
-                                strret.Append(getDepot(pageTable.Rows[i][j].ToString()));
+                                strret.Append(HttpUtility.HtmlEncode(getDepot(pageTable.Rows[i][j].ToString())));
                             }
                             else if (arr[j] == "补单")
                             {
@@ -816,7 +827,7 @@ namespace 进销存高级版.sell
                             }
                             else
                             {
-                                strret.Append(pageTable.Rows[i][j]);
+                                strret.Append(HttpUtility.HtmlEncode(Convert.ToString(pageTable.Rows[i][j])));
                             }
                             strret.Append("</div></td>");
                         }                    
