@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="editPos.aspx.cs" Inherits="进销存高级版.POS.editPos" %>
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="editPos.aspx.cs" Inherits="进销存高级版.POS.editPos" ViewStateEncryptionMode="Always" %>
 <!DOCTYPE html>
 <html>
 <head runat="server" id="Head1">

@@ -13,6 +13,16 @@ namespace 进销存高级版.POS
     {
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (Session["login"] == null)
+            {
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
+                return;
+            }
+            if (!power.get(((LoginUser)Session["login"]).UserID, "POS端管理-查询"))
+            {
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
+                return;
+            }
             if (!IsPostBack)
             {
                 LoadDefault();
@@ -103,6 +113,7 @@ namespace 进销存高级版.POS
 
         protected void Button1_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "POS端管理-查询")) return;
             string posname = posName.Text;
             string _code = code.Text;
             string _pwd = pwd.Text;
