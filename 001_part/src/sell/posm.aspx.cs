@@ -207,11 +207,11 @@ namespace 进销存高级版.sell
                             depotId.Append(dr["仓库"] + ",");
                         }
                         depotId.Remove(depotId.Length - 1, 1);//去掉最后一个
-                        strWhere += " and e.id in (" + depotId + ") ";
+                        strWhere += " and a.出货仓库 in (" + depotId + ") ";
                     }
                     else
                     {
-                        strWhere += " and e.id in (-1) ";//刻意让他读取不到数据
+                        strWhere += " and a.出货仓库 in (-1) ";//刻意让他读取不到数据
                     }
                 }
             }
