@@ -209,16 +209,16 @@ namespace 进销存高级版.sell
             {
                 sb.Append("<tr class=\"Detail\">");
                 sb.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                sb.Append(dr["商品名称"]);
+                sb.Append(HttpUtility.HtmlEncode(dr["商品名称"].ToString()));
                 sb.Append("&nbsp;</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(dr["条形码"]);
+                sb.Append(HttpUtility.HtmlEncode(dr["条形码"].ToString()));
                 sb.Append("&nbsp;</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(dr["单位名称"]);
+                sb.Append(HttpUtility.HtmlEncode(dr["单位名称"].ToString()));
                 sb.Append("&nbsp;</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(dr["规格"]);
+                sb.Append(HttpUtility.HtmlEncode(dr["规格"].ToString()));
                 sb.Append("&nbsp;</td>");
                 sb.Append("<td>&nbsp;");
                 sb.Append(dr["单价"]);
@@ -455,9 +455,13 @@ namespace 进销存高级版.sell
             }
             try
             {
-                strSQL = "update pos set 状态=3 where id = " + id;
+                strSQL = "update pos set 状态=3 where 状态=1 and id = " + id;
                 SqlCmd.CommandText = strSQL;////要执行的语句
-                SqlCmd.ExecuteNonQuery();
+                if (SqlCmd.ExecuteNonQuery() == 0)//只有已审核的单子能红冲
+                {
+                    tran.Rollback();
+                    return msgbox.show("红冲失败!");
+                }
 
                 //银行账户处理 <<<<<<<<<<<<<<<<
                 if (Convert.ToDouble(现金支付数) != 0)
@@ -518,7 +522,7 @@ namespace 进销存高级版.sell
             {
                 return msgbox.show("您没有这个权限!");
             }
-            string strSQL = "update pos set 状态=2 where id = " + id;
+            string strSQL = "update pos set 状态=2 where 状态=0 and id = " + id;//只有未审核的单子能作废
             int k = conn.ExecuteSQL(strSQL);
             DataTable dt1 = conn.ExDataTable("select 单号 from pos where id=" + id);
             string danhao = dt1.Rows[0][0].ToString();
