@@ -137,13 +137,7 @@
             $('#unlockPwd').keydown(function (e) { if (e.keyCode === 13) { unlock(); return false; } });
             $('#cashInput,#bankInput').on('keyup change', change).keydown(function (e) { if (e.keyCode === 13) { pay(); return false; } });
             $('#posTable').on('click', 'tbody tr', function () { select($(this)); });
-            showMask(); $('#login').show(); $('#loginCode').focus();
-            // the terminal last logged in here (cookie code: code=…&pwd=…) logs in again by itself
-            var m = /(?:^|;\s*)code=([^;]*)/.exec(document.cookie), v = {};
-            if (m) {
-                $.each(m[1].split('&'), function (i, p) { p = p.split('='); try { v[p[0]] = decodeURIComponent(p[1] || ''); } catch (x) { } });
-                if (v.code && v.pwd) { $('#loginCode').val(v.code); $('#loginPwd').val(v.pwd); login(); }
-            }
+            showMask(); $('#login').show(); $('#loginCode').focus(); // a terminal logged in earlier in this session: the script the server adds logs it in again
         });
     </script>
 </head>

@@ -43,10 +43,7 @@ namespace 进销存高级版.sell
             if (type == "lock")
             {
                 string pwd = Request.QueryString["pwd"];
-                HttpCookie cookie = new HttpCookie("lock");
-                cookie.Values["lock"] = "1";
-                cookie.Values["pwd"] = pwd;
-                Response.Cookies.Add(cookie);
+                Session["lock"] = pwd;//锁定密码留在服务器
                 Response.Write("locked();");
                 Response.End();
                 return;
@@ -54,16 +51,15 @@ namespace 进销存高级版.sell
             if (type == "unlock")
             {
                 string pwd = Request.QueryString["pwd"];
-                if (Request.Cookies["lock"] == null)
+                if (Session["lock"] == null)
                 {
                     Response.Write("alert('解锁错误！');");
                     Response.End();
                     return;
                 }
-                HttpCookie cookie = Request.Cookies["lock"];
-                if (pwd == cookie.Values["pwd"])
+                if (pwd == (string)Session["lock"])
                 {
-                    Response.Cookies["lock"].Expires = DateTime.Now.AddDays(-1);//删除COOKIE值
+                    Session.Remove("lock");//解除锁定
                     Response.Write("unlocked();");
                     Response.End();
                     return;
@@ -77,7 +73,12 @@ namespace 进销存高级版.sell
             }
             if (type == "pay")
             {
-
+                if (Session["pos"] == null)//POS终端还没登录
+                {
+                    Response.Write("alert('还没登录或登录超时!请重新登录!');$('#accounts').hide();$('#login').show();$('#loginCode').focus();");
+                    Response.End();
+                    return;
+                }
                 string str = Server.UrlDecode(Request.QueryString["addstr"]);
                 Response.Write(pay(str));
                 Response.End();
@@ -87,13 +88,15 @@ namespace 进销存高级版.sell
             {
                 Context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
                 //加载的时候检查一下是否锁定
-                if (Request.Cookies["lock"] != null)
+                if (Session["lock"] != null)
                 {
-                    HttpCookie cookie = Request.Cookies["lock"];
-                    if (cookie.Values["lock"] == "1")
-                    {
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "", "locked();", true);
-                    }
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "", "locked();", true);
+                }
+                //已经登录的POS终端重新载入它的设置
+                if (Session["pos"] != null)
+                {
+                    string[] login = (string[])Session["pos"];
+                    ClientScript.RegisterStartupScript(this.GetType(), "login", "$(function(){" + getConfig(login[0], login[1]) + "});", true);
                 }
                 getDr();
             }
@@ -121,10 +124,7 @@ namespace 进销存高级版.sell
                 returnStr += "hideMask();";
                 returnStr += "$('#login').hide();";
                 returnStr += "$('#codeInput').focus();";
-                HttpCookie cookie = new HttpCookie("code");
-                cookie.Values["code"] = code;
-                cookie.Values["pwd"] = pwd;
-                Response.Cookies.Add(cookie);
+                Session["pos"] = new string[] { code, pwd };//终端登录留在服务器的会话里
                 return returnStr;
             }
             else
