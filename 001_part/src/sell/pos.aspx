@@ -50,7 +50,7 @@
         function multiHotKeys() { $('#multiTable tbody tr').click(function () { choose($(this)); }); }
         function closeMulti() { $('#multiProduct').hide(); hideMask(); $('#codeInput').select(); }
         function choose(tr) {
-            var td = $.map(['', '条形码', '商品名称', '单位', '规格', '零售价'], function (a) { return '<td>' + (a ? tr.attr(a) : '') + '</td>'; });
+            var td = $.map(['', '条形码', '商品名称', '单位', '规格', '零售价'], function (a) { return '<td>' + (a ? $('<i>').text(tr.attr(a)).html() : '') + '</td>'; });
             $('#posTable tbody').append('<tr data="' + tr.attr('data') + '" data1="' + tr.attr('data1') + '">' + td.join('') +
                 '<td class="_count">1</td><td></td></tr>');
             $('#multiProduct').hide(); hideMask();

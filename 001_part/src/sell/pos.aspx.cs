@@ -152,16 +152,16 @@ namespace 进销存高级版.sell
                             str.Append("<td>");//checkbox
                             str.Append("</td>");
                             str.Append("<td>");//条形码
-                            str.Append(dr["条形码"]);
+                            str.Append(html(dr["条形码"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//商品名称
-                            str.Append(dr["商品名称"].ToString() == "" ? "&nbsp;" : dr["商品名称"].ToString());
+                            str.Append(dr["商品名称"].ToString() == "" ? "&nbsp;" : html(dr["商品名称"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//单位
-                            str.Append(dr["单位名称"].ToString() == "" ? "&nbsp;" : dr["单位名称"].ToString());
+                            str.Append(dr["单位名称"].ToString() == "" ? "&nbsp;" : html(dr["单位名称"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//规格
-                            str.Append(dr["规格"].ToString() == "" ? "&nbsp;" : dr["规格"].ToString());
+                            str.Append(dr["规格"].ToString() == "" ? "&nbsp;" : html(dr["规格"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//单价
                             str.Append(dr["零售价"].ToString() == "" ? "&nbsp;" : dr["零售价"].ToString());
@@ -185,10 +185,10 @@ namespace 进销存高级版.sell
                         int count=0;
                         foreach (DataRow dr in dt.Rows)
                         {
-                            string code1 = dr["条形码"].ToString();
-                            string productName1 = dr["商品名称"].ToString();
-                            string unit1 = dr["单位名称"].ToString();
-                            string spec1 = dr["规格"].ToString();
+                            string code1 = html(dr["条形码"].ToString());
+                            string productName1 = html(dr["商品名称"].ToString());
+                            string unit1 = html(dr["单位名称"].ToString());
+                            string spec1 = html(dr["规格"].ToString());
                             string price1 = dr["零售价"].ToString();
                             string style = " class=\"TrSelect\" ";
                             if (count!=0)
@@ -381,6 +381,13 @@ namespace 进销存高级版.sell
                 }
             }
             return "";
+        }
+        /// <summary>
+        /// 商品的文字放进HTML,再放进回复脚本的字符串里
+        /// </summary>
+        private static string html(string value)
+        {
+            return HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(value));
         }
         private static string sqlText(string value)
         {
