@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -265,63 +266,114 @@ namespace 进销存高级版.sell
         /// <returns></returns>
         private string pay(string str)
         {
-            string returnStr = string.Empty;
-            //得到单据id
-            DataTable dt = conn.ExDataTable("select * from listSet where 单据类型='POS端'");
-            StringBuilder maxid = new StringBuilder();
-            if (dt.Rows.Count > 0)
+            SqlConnection SqlConn = conn.GetConnection();
+            SqlConn.Open();
+            SqlTransaction tran = SqlConn.BeginTransaction("transaction");//单号、主表和明细在一个事务里
+            try
             {
-                maxid.Append(dt.Rows[0]["单据标识"].ToString().Trim());//单据标识
-                maxid.Append(dt.Rows[0]["分隔符1"].ToString().Trim());//分割符1
-                if (dt.Rows[0]["日期格式"].ToString() != "")
-                {//日期格式
-                    maxid.Append(DateTime.Now.ToString(dt.Rows[0]["日期格式"].ToString()).Trim());
-                }
-                maxid.Append(dt.Rows[0]["分隔符2"].ToString().Trim());//分割符2
-                DateTime dateTemp1 = (DateTime)dt.Rows[0]["流水号日期"];//流水号最近一次更新时间
-                bool f = false;
-                DateTime dt1 = DateTime.Now;
-                f = fn._检测流水号(dateTemp1, dt.Rows[0]["流水号清零方式"].ToString());
-                if (f == true)//如果f等于true，说明是跨天了得把流水号清零了
+                string returnStr = string.Empty;
+                //得到单据id:先在事务里锁住POS端这一行,两台POS机不会同时取到同一个流水号
+                SqlCommand SqlCmd = new SqlCommand("update listSet set 流水号=流水号 where 单据类型='POS端'", SqlConn, tran);
+                SqlCmd.ExecuteNonQuery();
+                SqlCmd.CommandText = "select * from listSet where 单据类型='POS端'";
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(SqlCmd).Fill(dt);
+                StringBuilder maxid = new StringBuilder();
+                if (dt.Rows.Count > 0)
                 {
-                    conn.ExecuteSQL("update listSet set 流水号=0,流水号日期='" + dt1 + "' where 单据类型='POS端'");
-                    maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], 0).Trim());
+                    maxid.Append(dt.Rows[0]["单据标识"].ToString().Trim());//单据标识
+                    maxid.Append(dt.Rows[0]["分隔符1"].ToString().Trim());//分割符1
+                    if (dt.Rows[0]["日期格式"].ToString() != "")
+                    {//日期格式
+                        maxid.Append(DateTime.Now.ToString(dt.Rows[0]["日期格式"].ToString()).Trim());
+                    }
+                    maxid.Append(dt.Rows[0]["分隔符2"].ToString().Trim());//分割符2
+                    DateTime dateTemp1 = (DateTime)dt.Rows[0]["流水号日期"];//流水号最近一次更新时间
+                    bool f = false;
+                    DateTime dt1 = DateTime.Now;
+                    f = fn._检测流水号(dateTemp1, dt.Rows[0]["流水号清零方式"].ToString());
+                    if (f == true)//如果f等于true，说明是跨天了得把流水号清零了
+                    {
+                        SqlCmd.CommandText = "update listSet set 流水号=0,流水号日期='" + dt1 + "' where 单据类型='POS端'";
+                        SqlCmd.ExecuteNonQuery();
+                        maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], 0).Trim());
+                    }
+                    else
+                    {
+                        maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], (int)dt.Rows[0]["流水号"]).Trim());
+                    }
+                    //得到单据id
                 }
                 else
                 {
-                    maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], (int)dt.Rows[0]["流水号"]).Trim());
+                    returnStr += "alert('生成单据编号失败!')";
+                    return returnStr;
                 }
-                //得到单据id
-            }
-            else
-            {
-                returnStr += "alert('生成单据编号失败!')";
-                return returnStr;
-            }
-            //传入的消息：总金额θ折扣θ仓库θ会员θ销售员θ银行IDθ现金IDθ银行支付数θ现金支付数θpos机IDθ立即审核Φ商品IDθ换算比率θ条形码θ商品名称θ单位名称θ规格θ单价θ数量τ商品IDθ...
-            str = str.Replace("&nbsp;", "");
-            string[] strArr = str.Split('Φ');
-            if (strArr.Length == 2)
-            {
-                string[] infoArr = strArr[0].Split('θ');
-                if (infoArr.Length == 11)
+                //传入的消息：总金额θ折扣θ仓库θ会员θ销售员θ银行IDθ现金IDθ银行支付数θ现金支付数θpos机IDθ立即审核Φ商品IDθ换算比率θ条形码θ商品名称θ单位名称θ规格θ单价θ数量τ商品IDθ...
+                str = str.Replace("&nbsp;", "");
+                string[] strArr = str.Split('Φ');
+                if (strArr.Length == 2)
                 {
-                    string insertstr = "insert into pos (单号,销售员,销售金额,折扣,出货仓库,会员,状态,银行ID,现金ID,银行支付数,现金支付数,pos机ID) values ('{0}',{1},{2},{3},{4},{5},0,{6},{7},{8},{9},{10})";
-                    insertstr = string.Format(insertstr, maxid, sqlNumber(infoArr[4]), sqlNumber(infoArr[0]), sqlNumber(infoArr[1]), sqlNumber(infoArr[2]), sqlNumber(infoArr[3]), sqlNumber(infoArr[5]), sqlNumber(infoArr[6]), sqlNumber(infoArr[7]), sqlNumber(infoArr[8]), sqlNumber(infoArr[9]));//写pos表一条记录
-                    int re = conn.ExecuteSQL(insertstr);
-                    if (re > 0)
+                    string[] infoArr = strArr[0].Split('θ');
+                    if (infoArr.Length == 11)
                     {
-                        string[] detailStr = strArr[1].Split('τ');
-                        if (detailStr.Length > 0)
+                        string insertstr = "insert into pos (单号,销售员,销售金额,折扣,出货仓库,会员,状态,银行ID,现金ID,银行支付数,现金支付数,pos机ID) values ('{0}',{1},{2},{3},{4},{5},0,{6},{7},{8},{9},{10})";
+                        insertstr = string.Format(insertstr, maxid, sqlNumber(infoArr[4]), sqlNumber(infoArr[0]), sqlNumber(infoArr[1]), sqlNumber(infoArr[2]), sqlNumber(infoArr[3]), sqlNumber(infoArr[5]), sqlNumber(infoArr[6]), sqlNumber(infoArr[7]), sqlNumber(infoArr[8]), sqlNumber(infoArr[9]));//写pos表一条记录
+                        SqlCmd.CommandText = insertstr;
+                        int re = SqlCmd.ExecuteNonQuery();
+                        if (re > 0)
                         {
-                            foreach (string d in detailStr)
+                            string[] detailStr = strArr[1].Split('τ');
+                            if (detailStr.Length > 0)
                             {
-                                string[] deta = d.Split('θ');
-                                string insertstr2 = "insert into posDetail (商品ID,换算比率,条形码,商品名称,单位名称,规格,单价,数量,单号) values ({0},{1},'{2}','{3}','{4}','{5}',{6},{7},'{8}')";
-                                insertstr2 = string.Format(insertstr2, sqlNumber(deta[0]), sqlNumber(deta[1]), sqlText(deta[2]), sqlText(deta[3]), sqlText(deta[4]), sqlText(deta[5]), sqlNumber(deta[6]), sqlNumber(deta[7]), maxid);
-                                conn.ExecuteSQL(insertstr2);
-                            }
+                                foreach (string d in detailStr)
+                                {
+                                    string[] deta = d.Split('θ');
+                                    string insertstr2 = "insert into posDetail (商品ID,换算比率,条形码,商品名称,单位名称,规格,单价,数量,单号) values ({0},{1},'{2}','{3}','{4}','{5}',{6},{7},'{8}')";
+                                    insertstr2 = string.Format(insertstr2, sqlNumber(deta[0]), sqlNumber(deta[1]), sqlText(deta[2]), sqlText(deta[3]), sqlText(deta[4]), sqlText(deta[5]), sqlNumber(deta[6]), sqlNumber(deta[7]), maxid);
+                                    SqlCmd.CommandText = insertstr2;
+                                    SqlCmd.ExecuteNonQuery();//一条明细写不进去就整单回滚
+                                }
 
+                                //增加日志
+                                dt.Clear();
+                                dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
+                                LoginUser l = new LoginUser();
+                                l.IP = fn.GetClientIP();
+                                if (dt.Rows.Count > 0)
+                                {
+                                    l.Username = dt.Rows[0][0].ToString();
+                                }
+                                SqlCmd.CommandText = "update listSet set 流水号=流水号+1 where 单据类型='POS端'";
+                                SqlCmd.ExecuteNonQuery();
+                                tran.Commit();
+                                conn.WriteLog(l, "POS端销售成功,单号：" + maxid);
+                                //把模态框关闭了，然后提示成功
+                                returnStr += "hideAccounts();";
+                                returnStr += "$('#successMsg').html('交易成功!');";
+                                returnStr += "$('#doneMsgBox').show();";
+                                returnStr += "$('#doneButton').focus();";
+                                if (infoArr[10].ToLower() == "true")//立即审核
+                                {
+                                    dt.Clear();
+                                    dt = conn.ExDataTable("select top 1 id from pos where 单号='" + maxid + "'");
+                                    string posID = "";
+                                    if (dt.Rows.Count > 0)
+                                    {
+                                        posID = dt.Rows[0]["id"].ToString();
+                                        returnStr += "$.ajax({";
+                                        returnStr += "type: 'GET',";
+                                        returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
+                                        returnStr += "cache: false,";
+                                        returnStr += "dataType: 'script'";
+                                        returnStr += "});";
+                                    }
+                                }
+                                return returnStr;
+                            }
+                        }
+                        else
+                        {
                             //增加日志
                             dt.Clear();
                             dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
@@ -331,56 +383,28 @@ namespace 进销存高级版.sell
                             {
                                 l.Username = dt.Rows[0][0].ToString();
                             }
-                            conn.ExecuteSQL("update listSet set 流水号=流水号+1 where 单据类型='POS端'");
-                            conn.WriteLog(l, "POS端销售成功,单号：" + maxid);
-                            //把模态框关闭了，然后提示成功
+                            conn.WriteLog(l, "POS端销售失败!");
+
+                            //提交pos表失败
+                            //把模态框关闭了，然后提示失败
                             returnStr += "hideAccounts();";
-                            returnStr += "$('#successMsg').html('交易成功!');";
+                            returnStr += "$('#successMsg').html('交易失败!');";
                             returnStr += "$('#doneMsgBox').show();";
                             returnStr += "$('#doneButton').focus();";
-                            if (infoArr[10].ToLower() == "true")//立即审核
-                            {
-                                dt.Clear();
-                                dt = conn.ExDataTable("select top 1 id from pos where 单号='" + maxid + "'");
-                                string posID = "";
-                                if (dt.Rows.Count > 0)
-                                {
-                                    posID = dt.Rows[0]["id"].ToString();
-                                    returnStr += "$.ajax({";
-                                    returnStr += "type: 'GET',";
-                                    returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
-                                    returnStr += "cache: false,";
-                                    returnStr += "dataType: 'script'";
-                                    returnStr += "});";
-                                }
-                            }
                             return returnStr;
                         }
                     }
-                    else
-                    {
-                        //增加日志
-                        dt.Clear();
-                        dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
-                        LoginUser l = new LoginUser();
-                        l.IP = fn.GetClientIP();
-                        if (dt.Rows.Count > 0)
-                        {
-                            l.Username = dt.Rows[0][0].ToString();
-                        }
-                        conn.WriteLog(l, "POS端销售失败!");
-
-                        //提交pos表失败
-                        //把模态框关闭了，然后提示失败
-                        returnStr += "hideAccounts();";
-                        returnStr += "$('#successMsg').html('交易失败!');";
-                        returnStr += "$('#doneMsgBox').show();";
-                        returnStr += "$('#doneButton').focus();";
-                        return returnStr;
-                    }
                 }
+                return "";
             }
-            return "";
+            catch (Exception)
+            {
+                return "hideAccounts();$('#successMsg').html('交易失败!');$('#doneMsgBox').show();$('#doneButton').focus();";
+            }
+            finally
+            {
+                SqlConn.Close();//没有提交的事务在这里回滚
+            }
         }
         /// <summary>
         /// 商品的文字放进HTML,再放进回复脚本的字符串里
