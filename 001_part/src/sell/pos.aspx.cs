@@ -361,6 +361,7 @@ namespace 进销存高级版.sell
                                     if (dt.Rows.Count > 0)
                                     {
                                         posID = dt.Rows[0]["id"].ToString();
+                                        Session["posShenhe"] = posID;//这台POS机刚付款的单子可以自动审核
                                         returnStr += "$.ajax({";
                                         returnStr += "type: 'GET',";
                                         returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";

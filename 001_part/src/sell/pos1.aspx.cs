@@ -266,7 +266,7 @@ namespace 进销存高级版.sell
         {
             id = SafeId(id);
             string auto = Request.QueryString["auto"];
-            if (auto != "auto")
+            if (auto != "auto" || !id.Equals(Session["posShenhe"]))//自动审核只给这个会话的POS终端刚付款的单子
             {
                 bool isP = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-审核");
                 if (!isP)
