@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -43,10 +44,7 @@ namespace 进销存高级版.sell
             if (type == "lock")
             {
                 string pwd = Request.QueryString["pwd"];
-                HttpCookie cookie = new HttpCookie("lock");
-                cookie.Values["lock"] = "1";
-                cookie.Values["pwd"] = pwd;
-                Response.Cookies.Add(cookie);
+                Session["lock"] = pwd;//锁定密码留在服务器
                 Response.Write("locked();");
                 Response.End();
                 return;
@@ -54,16 +52,15 @@ namespace 进销存高级版.sell
             if (type == "unlock")
             {
                 string pwd = Request.QueryString["pwd"];
-                if (Request.Cookies["lock"] == null)
+                if (Session["lock"] == null)
                 {
                     Response.Write("alert('解锁错误！');");
                     Response.End();
                     return;
                 }
-                HttpCookie cookie = Request.Cookies["lock"];
-                if (pwd == cookie.Values["pwd"])
+                if (pwd == (string)Session["lock"])
                 {
-                    Response.Cookies["lock"].Expires = DateTime.Now.AddDays(-1);//删除COOKIE值
+                    Session.Remove("lock");//解除锁定
                     Response.Write("unlocked();");
                     Response.End();
                     return;
@@ -77,7 +74,12 @@ namespace 进销存高级版.sell
             }
             if (type == "pay")
             {
-
+                if (Session["pos"] == null)//POS终端还没登录
+                {
+                    Response.Write("alert('还没登录或登录超时!请重新登录!');$('#accounts').hide();$('#login').show();$('#loginCode').focus();");
+                    Response.End();
+                    return;
+                }
                 string str = Server.UrlDecode(Request.QueryString["addstr"]);
                 Response.Write(pay(str));
                 Response.End();
@@ -87,13 +89,15 @@ namespace 进销存高级版.sell
             {
                 Context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
                 //加载的时候检查一下是否锁定
-                if (Request.Cookies["lock"] != null)
+                if (Session["lock"] != null)
                 {
-                    HttpCookie cookie = Request.Cookies["lock"];
-                    if (cookie.Values["lock"] == "1")
-                    {
-                        ClientScript.RegisterClientScriptBlock(this.GetType(), "", "locked();", true);
-                    }
+                    ClientScript.RegisterClientScriptBlock(this.GetType(), "", "locked();", true);
+                }
+                //已经登录的POS终端重新载入它的设置
+                if (Session["pos"] != null)
+                {
+                    string[] login = (string[])Session["pos"];
+                    ClientScript.RegisterStartupScript(this.GetType(), "login", "$(function(){" + getConfig(login[0], login[1]) + "});", true);
                 }
                 getDr();
             }
@@ -121,10 +125,7 @@ namespace 进销存高级版.sell
                 returnStr += "hideMask();";
                 returnStr += "$('#login').hide();";
                 returnStr += "$('#codeInput').focus();";
-                HttpCookie cookie = new HttpCookie("code");
-                cookie.Values["code"] = code;
-                cookie.Values["pwd"] = pwd;
-                Response.Cookies.Add(cookie);
+                Session["pos"] = new string[] { code, pwd };//终端登录留在服务器的会话里
                 return returnStr;
             }
             else
@@ -152,16 +153,16 @@ namespace 进销存高级版.sell
                             str.Append("<td>");//checkbox
                             str.Append("</td>");
                             str.Append("<td>");//条形码
-                            str.Append(dr["条形码"]);
+                            str.Append(html(dr["条形码"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//商品名称
-                            str.Append(dr["商品名称"].ToString() == "" ? "&nbsp;" : dr["商品名称"].ToString());
+                            str.Append(dr["商品名称"].ToString() == "" ? "&nbsp;" : html(dr["商品名称"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//单位
-                            str.Append(dr["单位名称"].ToString() == "" ? "&nbsp;" : dr["单位名称"].ToString());
+                            str.Append(dr["单位名称"].ToString() == "" ? "&nbsp;" : html(dr["单位名称"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//规格
-                            str.Append(dr["规格"].ToString() == "" ? "&nbsp;" : dr["规格"].ToString());
+                            str.Append(dr["规格"].ToString() == "" ? "&nbsp;" : html(dr["规格"].ToString()));
                             str.Append("</td>");
                             str.Append("<td>");//单价
                             str.Append(dr["零售价"].ToString() == "" ? "&nbsp;" : dr["零售价"].ToString());
@@ -185,10 +186,10 @@ namespace 进销存高级版.sell
                         int count=0;
                         foreach (DataRow dr in dt.Rows)
                         {
-                            string code1 = dr["条形码"].ToString();
-                            string productName1 = dr["商品名称"].ToString();
-                            string unit1 = dr["单位名称"].ToString();
-                            string spec1 = dr["规格"].ToString();
+                            string code1 = html(dr["条形码"].ToString());
+                            string productName1 = html(dr["商品名称"].ToString());
+                            string unit1 = html(dr["单位名称"].ToString());
+                            string spec1 = html(dr["规格"].ToString());
                             string price1 = dr["零售价"].ToString();
                             string style = " class=\"TrSelect\" ";
                             if (count!=0)
@@ -265,63 +266,115 @@ namespace 进销存高级版.sell
         /// <returns></returns>
         private string pay(string str)
         {
-            string returnStr = string.Empty;
-            //得到单据id
-            DataTable dt = conn.ExDataTable("select * from listSet where 单据类型='POS端'");
-            StringBuilder maxid = new StringBuilder();
-            if (dt.Rows.Count > 0)
+            SqlConnection SqlConn = conn.GetConnection();
+            SqlConn.Open();
+            SqlTransaction tran = SqlConn.BeginTransaction("transaction");//单号、主表和明细在一个事务里
+            try
             {
-                maxid.Append(dt.Rows[0]["单据标识"].ToString().Trim());//单据标识
-                maxid.Append(dt.Rows[0]["分隔符1"].ToString().Trim());//分割符1
-                if (dt.Rows[0]["日期格式"].ToString() != "")
-                {//日期格式
-                    maxid.Append(DateTime.Now.ToString(dt.Rows[0]["日期格式"].ToString()).Trim());
-                }
-                maxid.Append(dt.Rows[0]["分隔符2"].ToString().Trim());//分割符2
-                DateTime dateTemp1 = (DateTime)dt.Rows[0]["流水号日期"];//流水号最近一次更新时间
-                bool f = false;
-                DateTime dt1 = DateTime.Now;
-                f = fn._检测流水号(dateTemp1, dt.Rows[0]["流水号清零方式"].ToString());
-                if (f == true)//如果f等于true，说明是跨天了得把流水号清零了
+                string returnStr = string.Empty;
+                //得到单据id:先在事务里锁住POS端这一行,两台POS机不会同时取到同一个流水号
+                SqlCommand SqlCmd = new SqlCommand("update listSet set 流水号=流水号 where 单据类型='POS端'", SqlConn, tran);
+                SqlCmd.ExecuteNonQuery();
+                SqlCmd.CommandText = "select * from listSet where 单据类型='POS端'";
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(SqlCmd).Fill(dt);
+                StringBuilder maxid = new StringBuilder();
+                if (dt.Rows.Count > 0)
                 {
-                    conn.ExecuteSQL("update listSet set 流水号=0,流水号日期='" + dt1 + "' where 单据类型='POS端'");
-                    maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], 0).Trim());
+                    maxid.Append(dt.Rows[0]["单据标识"].ToString().Trim());//单据标识
+                    maxid.Append(dt.Rows[0]["分隔符1"].ToString().Trim());//分割符1
+                    if (dt.Rows[0]["日期格式"].ToString() != "")
+                    {//日期格式
+                        maxid.Append(DateTime.Now.ToString(dt.Rows[0]["日期格式"].ToString()).Trim());
+                    }
+                    maxid.Append(dt.Rows[0]["分隔符2"].ToString().Trim());//分割符2
+                    DateTime dateTemp1 = (DateTime)dt.Rows[0]["流水号日期"];//流水号最近一次更新时间
+                    bool f = false;
+                    DateTime dt1 = DateTime.Now;
+                    f = fn._检测流水号(dateTemp1, dt.Rows[0]["流水号清零方式"].ToString());
+                    if (f == true)//如果f等于true，说明是跨天了得把流水号清零了
+                    {
+                        SqlCmd.CommandText = "update listSet set 流水号=0,流水号日期='" + dt1 + "' where 单据类型='POS端'";
+                        SqlCmd.ExecuteNonQuery();
+                        maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], 0).Trim());
+                    }
+                    else
+                    {
+                        maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], (int)dt.Rows[0]["流水号"]).Trim());
+                    }
+                    //得到单据id
                 }
                 else
                 {
-                    maxid.Append(fn._取得流水号((int)dt.Rows[0]["流水号格式"], (int)dt.Rows[0]["流水号"]).Trim());
+                    returnStr += "alert('生成单据编号失败!')";
+                    return returnStr;
                 }
-                //得到单据id
-            }
-            else
-            {
-                returnStr += "alert('生成单据编号失败!')";
-                return returnStr;
-            }
-            //传入的消息：总金额θ折扣θ仓库θ会员θ销售员θ银行IDθ现金IDθ银行支付数θ现金支付数θpos机IDθ立即审核Φ商品IDθ换算比率θ条形码θ商品名称θ单位名称θ规格θ单价θ数量τ商品IDθ...
-            str = str.Replace("&nbsp;", "");
-            string[] strArr = str.Split('Φ');
-            if (strArr.Length == 2)
-            {
-                string[] infoArr = strArr[0].Split('θ');
-                if (infoArr.Length == 11)
+                //传入的消息：总金额θ折扣θ仓库θ会员θ销售员θ银行IDθ现金IDθ银行支付数θ现金支付数θpos机IDθ立即审核Φ商品IDθ换算比率θ条形码θ商品名称θ单位名称θ规格θ单价θ数量τ商品IDθ...
+                str = str.Replace("&nbsp;", "");
+                string[] strArr = str.Split('Φ');
+                if (strArr.Length == 2)
                 {
-                    string insertstr = "insert into pos (单号,销售员,销售金额,折扣,出货仓库,会员,状态,银行ID,现金ID,银行支付数,现金支付数,pos机ID) values ('{0}',{1},{2},{3},{4},{5},0,{6},{7},{8},{9},{10})";
-                    insertstr = string.Format(insertstr, maxid, sqlNumber(infoArr[4]), sqlNumber(infoArr[0]), sqlNumber(infoArr[1]), sqlNumber(infoArr[2]), sqlNumber(infoArr[3]), sqlNumber(infoArr[5]), sqlNumber(infoArr[6]), sqlNumber(infoArr[7]), sqlNumber(infoArr[8]), sqlNumber(infoArr[9]));//写pos表一条记录
-                    int re = conn.ExecuteSQL(insertstr);
-                    if (re > 0)
+                    string[] infoArr = strArr[0].Split('θ');
+                    if (infoArr.Length == 11)
                     {
-                        string[] detailStr = strArr[1].Split('τ');
-                        if (detailStr.Length > 0)
+                        string insertstr = "insert into pos (单号,销售员,销售金额,折扣,出货仓库,会员,状态,银行ID,现金ID,银行支付数,现金支付数,pos机ID) values ('{0}',{1},{2},{3},{4},{5},0,{6},{7},{8},{9},{10})";
+                        insertstr = string.Format(insertstr, maxid, sqlNumber(infoArr[4]), sqlNumber(infoArr[0]), sqlNumber(infoArr[1]), sqlNumber(infoArr[2]), sqlNumber(infoArr[3]), sqlNumber(infoArr[5]), sqlNumber(infoArr[6]), sqlNumber(infoArr[7]), sqlNumber(infoArr[8]), sqlNumber(infoArr[9]));//写pos表一条记录
+                        SqlCmd.CommandText = insertstr;
+                        int re = SqlCmd.ExecuteNonQuery();
+                        if (re > 0)
                         {
-                            foreach (string d in detailStr)
+                            string[] detailStr = strArr[1].Split('τ');
+                            if (detailStr.Length > 0)
                             {
-                                string[] deta = d.Split('θ');
-                                string insertstr2 = "insert into posDetail (商品ID,换算比率,条形码,商品名称,单位名称,规格,单价,数量,单号) values ({0},{1},'{2}','{3}','{4}','{5}',{6},{7},'{8}')";
-                                insertstr2 = string.Format(insertstr2, sqlNumber(deta[0]), sqlNumber(deta[1]), sqlText(deta[2]), sqlText(deta[3]), sqlText(deta[4]), sqlText(deta[5]), sqlNumber(deta[6]), sqlNumber(deta[7]), maxid);
-                                conn.ExecuteSQL(insertstr2);
-                            }
+                                foreach (string d in detailStr)
+                                {
+                                    string[] deta = d.Split('θ');
+                                    string insertstr2 = "insert into posDetail (商品ID,换算比率,条形码,商品名称,单位名称,规格,单价,数量,单号) values ({0},{1},'{2}','{3}','{4}','{5}',{6},{7},'{8}')";
+                                    insertstr2 = string.Format(insertstr2, sqlNumber(deta[0]), sqlNumber(deta[1]), sqlText(deta[2]), sqlText(deta[3]), sqlText(deta[4]), sqlText(deta[5]), sqlNumber(deta[6]), sqlNumber(deta[7]), maxid);
+                                    SqlCmd.CommandText = insertstr2;
+                                    SqlCmd.ExecuteNonQuery();//一条明细写不进去就整单回滚
+                                }
 
+                                //增加日志
+                                dt.Clear();
+                                dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
+                                LoginUser l = new LoginUser();
+                                l.IP = fn.GetClientIP();
+                                if (dt.Rows.Count > 0)
+                                {
+                                    l.Username = dt.Rows[0][0].ToString();
+                                }
+                                SqlCmd.CommandText = "update listSet set 流水号=流水号+1 where 单据类型='POS端'";
+                                SqlCmd.ExecuteNonQuery();
+                                tran.Commit();
+                                conn.WriteLog(l, "POS端销售成功,单号：" + maxid);
+                                //把模态框关闭了，然后提示成功
+                                returnStr += "hideAccounts();";
+                                returnStr += "$('#successMsg').html('交易成功!');";
+                                returnStr += "$('#doneMsgBox').show();";
+                                returnStr += "$('#doneButton').focus();";
+                                if (infoArr[10].ToLower() == "true")//立即审核
+                                {
+                                    dt.Clear();
+                                    dt = conn.ExDataTable("select top 1 id from pos where 单号='" + maxid + "'");
+                                    string posID = "";
+                                    if (dt.Rows.Count > 0)
+                                    {
+                                        posID = dt.Rows[0]["id"].ToString();
+                                        Session["posShenhe"] = posID;//这台POS机刚付款的单子可以自动审核
+                                        returnStr += "$.ajax({";
+                                        returnStr += "type: 'GET',";
+                                        returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
+                                        returnStr += "cache: false,";
+                                        returnStr += "dataType: 'script'";
+                                        returnStr += "});";
+                                    }
+                                }
+                                return returnStr;
+                            }
+                        }
+                        else
+                        {
                             //增加日志
                             dt.Clear();
                             dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
@@ -331,56 +384,35 @@ namespace 进销存高级版.sell
                             {
                                 l.Username = dt.Rows[0][0].ToString();
                             }
-                            conn.ExecuteSQL("update listSet set 流水号=流水号+1 where 单据类型='POS端'");
-                            conn.WriteLog(l, "POS端销售成功,单号：" + maxid);
-                            //把模态框关闭了，然后提示成功
+                            conn.WriteLog(l, "POS端销售失败!");
+
+                            //提交pos表失败
+                            //把模态框关闭了，然后提示失败
                             returnStr += "hideAccounts();";
-                            returnStr += "$('#successMsg').html('交易成功!');";
+                            returnStr += "$('#successMsg').html('交易失败!');";
                             returnStr += "$('#doneMsgBox').show();";
                             returnStr += "$('#doneButton').focus();";
-                            if (infoArr[10].ToLower() == "true")//立即审核
-                            {
-                                dt.Clear();
-                                dt = conn.ExDataTable("select top 1 id from pos where 单号='" + maxid + "'");
-                                string posID = "";
-                                if (dt.Rows.Count > 0)
-                                {
-                                    posID = dt.Rows[0]["id"].ToString();
-                                    returnStr += "$.ajax({";
-                                    returnStr += "type: 'GET',";
-                                    returnStr += "url: 'pos1.aspx?type=shenhe&auto=auto&id='+" + posID + ",";
-                                    returnStr += "cache: false,";
-                                    returnStr += "dataType: 'script'";
-                                    returnStr += "});";
-                                }
-                            }
                             return returnStr;
                         }
                     }
-                    else
-                    {
-                        //增加日志
-                        dt.Clear();
-                        dt = conn.ExDataTable("select 账号 from users where id='" + sqlText(infoArr[4]) + "'");
-                        LoginUser l = new LoginUser();
-                        l.IP = fn.GetClientIP();
-                        if (dt.Rows.Count > 0)
-                        {
-                            l.Username = dt.Rows[0][0].ToString();
-                        }
-                        conn.WriteLog(l, "POS端销售失败!");
-
-                        //提交pos表失败
-                        //把模态框关闭了，然后提示失败
-                        returnStr += "hideAccounts();";
-                        returnStr += "$('#successMsg').html('交易失败!');";
-                        returnStr += "$('#doneMsgBox').show();";
-                        returnStr += "$('#doneButton').focus();";
-                        return returnStr;
-                    }
                 }
+                return "";
             }
-            return "";
+            catch (Exception)
+            {
+                return "hideAccounts();$('#successMsg').html('交易失败!');$('#doneMsgBox').show();$('#doneButton').focus();";
+            }
+            finally
+            {
+                SqlConn.Close();//没有提交的事务在这里回滚
+            }
+        }
+        /// <summary>
+        /// 商品的文字放进HTML,再放进回复脚本的字符串里
+        /// </summary>
+        private static string html(string value)
+        {
+            return HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(value));
         }
         private static string sqlText(string value)
         {
