@@ -52,6 +52,7 @@ namespace 进销存高级版.system
 
         protected void add_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "仓库类别管理-添加")) return;
             if (tb_depotclass.Text == "") { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.show("类别名称不能为空!!"), true); return; }
             string py = tb_py.Text;
             if (py == "") { py = PinYin2.getpystring(tb_depotclass.Text); }

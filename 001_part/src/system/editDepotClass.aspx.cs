@@ -80,6 +80,7 @@ namespace 进销存高级版.system
 
         protected void add_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "仓库类别管理-修改")) return;
             if (tb_depotclass.Text == "")
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.show("类别名称不能为空!!"), true);

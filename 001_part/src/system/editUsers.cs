@@ -146,6 +146,7 @@ namespace 进销存高级版.system
 
         protected void Button1_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "员工管理-修改")) return;
             if (tb_name.Value == "")
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.show(l_user.Text + "不能为空!"), true);
@@ -208,6 +209,7 @@ namespace 进销存高级版.system
 
         protected void Button3_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "员工管理-修改")) return;
             if (ViewState["id"] == null)
             {
                 return;
