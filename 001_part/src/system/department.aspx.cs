@@ -130,7 +130,7 @@ namespace 进销存高级版.system
                     tr.Append("<td>");
                     if (kg == 0)
                     {
-                        tr.Append("<span>" + ph["全称"] + "</span>");
+                        tr.Append("<span>" + HttpUtility.HtmlEncode(ph["全称"].ToString()) + "</span>");
                     }
                     else
                     {
@@ -143,26 +143,26 @@ namespace 进销存高级版.system
                         {
                             img = "tv1.gif";
                         }
-                        tr.Append("<img src=\"../images/" + img + "\" style=\"float:left;padding-left:" + (kg * 16) + "px;padding-right:2px\">" + ph["全称"] + "</span>");
+                        tr.Append("<img src=\"../images/" + img + "\" style=\"float:left;padding-left:" + (kg * 16) + "px;padding-right:2px\">" + HttpUtility.HtmlEncode(ph["全称"].ToString()) + "</span>");
                     }
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["拼音码"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["拼音码"].ToString()));
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["编码"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["编码"].ToString()));
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["负责人"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["负责人"].ToString()));
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["传真"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["传真"].ToString()));
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["电话号码"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["电话号码"].ToString()));
                     tr.Append("</td>");
                     tr.Append("<td>");
-                    tr.Append(ph["备注"]);
+                    tr.Append(HttpUtility.HtmlEncode(ph["备注"].ToString()));
                     tr.Append("</td>");
                     tr.Append("</tr>");
                     tr.Append("\n\r");

@@ -148,7 +148,7 @@ namespace 进销存高级版.system
                 }
 
                 trs.Append("<td style=\"width:16px;padding:0 3px 0 3px\"><input type=\"checkbox\" class=\"checkbox\" data=\"" + dr["id"] + "\"" + chk + "></td>");
-                trs.Append("<td style=\"width:184px;padding-left:10px;\">" + dr["账号"] + "</td>");
+                trs.Append("<td style=\"width:184px;padding-left:10px;\">" + HttpUtility.HtmlEncode(dr["账号"].ToString()) + "</td>");
                 trs.Append("</tr>");
                 i++;
             }

@@ -142,21 +142,21 @@ namespace 进销存高级版.system
                     sb2.Append("<td>");
                     if (kg == 0)
                     {
-                        sb2.Append("<span>" + dr["全称"] + "</span>");
+                        sb2.Append("<span>" + HttpUtility.HtmlEncode(dr["全称"].ToString()) + "</span>");
                     }
                     else
                     {
                         string src = "";
                         if (i == dt.Rows.Count) src = "tv0.gif"; else src = "tv1.gif";
-                        sb2.Append("<img src=\"../images/" + src + "\" style=\"float:left;padding-left:" + (kg * 16) + "px;padding-right:2px\">" + dr["全称"] + "</span>");
+                        sb2.Append("<img src=\"../images/" + src + "\" style=\"float:left;padding-left:" + (kg * 16) + "px;padding-right:2px\">" + HttpUtility.HtmlEncode(dr["全称"].ToString()) + "</span>");
                     }
 
                     sb2.Append("</td>");
                     sb2.Append("<td>");
-                    sb2.Append(dr["拼音码"]);
+                    sb2.Append(HttpUtility.HtmlEncode(dr["拼音码"].ToString()));
                     sb2.Append("</td>");
                     sb2.Append("<td>");
-                    sb2.Append(dr["编码"]);
+                    sb2.Append(HttpUtility.HtmlEncode(dr["编码"].ToString()));
                     sb2.Append("</td>");
                     sb2.Append("</tr>");
                     sb2.Append("\n\r");
