@@ -144,12 +144,12 @@ namespace 进销存高级版.system
             if (dt.Rows.Count > 0)
             {
                 string js = "";
-                js += "$('#tb_bs').val('" + dt.Rows[0]["单据标识"] + "');";
-                js += "$('#dr_separate1').val('" + dt.Rows[0]["分隔符1"] + "');";
-                js += "$('#dr_separate2').val('" + dt.Rows[0]["分隔符2"] + "');";
-                js += "$('#dr_date').val('" + dt.Rows[0]["日期格式"] + "');";
-                js += "$('#dr_num').val('" + dt.Rows[0]["流水号格式"] + "');";
-                js += "$('#dr_zero').val('" + dt.Rows[0]["流水号清零方式"] + "');";
+                js += "$('#tb_bs').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["单据标识"].ToString()) + "');";
+                js += "$('#dr_separate1').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["分隔符1"].ToString()) + "');";
+                js += "$('#dr_separate2').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["分隔符2"].ToString()) + "');";
+                js += "$('#dr_date').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["日期格式"].ToString()) + "');";
+                js += "$('#dr_num').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["流水号格式"].ToString()) + "');";
+                js += "$('#dr_zero').val('" + HttpUtility.JavaScriptStringEncode(dt.Rows[0]["流水号清零方式"].ToString()) + "');";
                 js += "example();";
                 return js;
             }
@@ -186,7 +186,7 @@ namespace 进销存高级版.system
                     builder.Append(arr[i]);
                 }
             }
-            string js = "$('.exampleLabel').html('" + builder + "');";
+            string js = "$('.exampleLabel').html('" + HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(builder.ToString())) + "');";
             return js;
         }
     }
