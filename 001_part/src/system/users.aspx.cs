@@ -55,7 +55,7 @@ namespace 进销存高级版.system
                         sqlStr = " 所属部门 in (" + departmentid + ")";
                     }
                 }
-                else if (where != "")
+                else if (where != "" && Array.IndexOf(进销存高级版.table.GetShowCor("users").Split(','), whereName) >= 0)
                 {
                     sqlStr = "[" + (whereName ?? "").Replace("]", "]]") + "] like '%" + (where ?? "").Replace("'", "''") + "%'";
                 }
