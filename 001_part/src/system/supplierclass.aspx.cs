@@ -64,6 +64,7 @@ namespace 进销存高级版.system
                 return msgbox.show("您没有这个权限!");
             }
             string str = "";
+            string classIds = id;
             // Every comma-separated part must be an integer before the id list goes into SQL text;
             // an empty id skips this check.
             if (!string.IsNullOrEmpty(id))
@@ -75,11 +76,12 @@ namespace 进销存高级版.system
                     {
                         return msgbox.show("删除失败!");
                     }
+                    foreach (string sub in tree.returnID(part, "supplierclass", "上级")) { classIds += "," + sub; }
                 }
             }
-            // Deletion is refused if any supplier still uses one of the listed categories. Only
-            // the listed ids are checked, not their descendants that _delete also removes.
-            if ((int)conn.ExecuteScalarSQL("select count(*) from supplier where 类别 in ("+id+")") > 0)
+            // Deletion is refused if any supplier still uses one of the listed categories or one of
+            // their descendants that _delete also removes.
+            if ((int)conn.ExecuteScalarSQL("select count(*) from supplier where 类别 in ("+classIds+")") > 0)
             {
                 str = msgbox.show("删除失败!<br />类别下面还有数据");
                 conn.WriteLog((LoginUser)Session["login"], "删除来往单位类别数据失败");
