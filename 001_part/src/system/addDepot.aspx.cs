@@ -103,7 +103,7 @@ namespace 进销存高级版.system
             DataTable dt = conn.ExDataTable("select top 1 id from depot order by id desc");
 
             string[] ids = a[4].Split(',');
-            if (dt.Rows.Count > 0)
+            if (i > 0 && dt.Rows.Count > 0)
             {
                 int managerId;
                 for(int p=0;p<ids.Length;p++){
