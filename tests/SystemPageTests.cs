@@ -34,6 +34,16 @@ namespace Tests
             return web.PostBack("system/" + page, button, Enumerable.Range(0, kv.Length / 2).ToDictionary(i => (string)kv[2 * i], i => kv[2 * i + 1].ToString()));
         }
 
+        // system/page's form as admin opened it, clicked by a browser with no session
+        string Stale(string page, string button, params object[] kv)
+        {
+            var form = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(web.Get("system/" + page), "name=\"(__\\w+)\"[^>]*value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = m.Groups[2].Value;
+            for (int i = 0; i < kv.Length; i += 2) form[(string)kv[i]] = kv[i + 1].ToString();
+            return web.Anonymous().PostBack("system/" + page, button, form);
+        }
+
         [Fact]
         public void Config_shows_and_saves_the_14_values_in_order()
         {
@@ -74,6 +84,9 @@ namespace Tests
             In("<option value=\"" + type + "\">", web.Get("system/listSet.aspx"));
             In("$('#tb_bs').val('T');$('#dr_separate1').val('-')", Q("listSet.aspx", "getDetail", "Str", type));
             In("html('AB_" + DateTime.Now.Year + "-001')", Q("listSet.aspx", "example", "Str", "ABθ_θyyyyθ-θ3"));
+            Assert.Equal("$('.exampleLabel').html('A&#39;&lt;b&gt;001');", System.Text.RegularExpressions.Regex.Unescape(Q("listSet.aspx", "example", "Str", "A'&lt;b&gt;θθθθ3")));
+            web.Exec("update listSet set 单据标识=N'T''<b>' where 单据类型=N'" + type + "'");
+            In("$('#tb_bs').val('T\\u0027\\u003cb\\u003e');", Q("listSet.aspx", "getDetail", "Str", type));
             In("修改成功!", Q("listSet.aspx", "save", "Str", type + "θABθ_θyyMMddθθ6"));
             Assert.Equal("AB|_|yyMMdd||6", string.Join("|", web.Table("select 单据标识,分隔符1,日期格式,分隔符2,流水号格式" + where).Rows[0].ItemArray));
             In("清零成功!", Q("listSet.aspx", "Zero", "Str", type));
@@ -113,6 +126,8 @@ namespace Tests
             Assert.EndsWith("<RecordCount>2", page2);
             Assert.EndsWith("<RecordCount>1", Q("users.aspx", "refresh", "where", "乙" + U, "whereName", "账号", "pagesize", 15, "page", 1));
             In("<option value=\"账号\">账号</option>", Q("users.aspx", "getSelect"));
+            Func<string, string, string> found = (name, text) => { string r = Q("users.aspx", "refresh", "where", text, "whereName", name, "pagesize", 15, "page", 1); return r.Substring(r.IndexOf("<RecordCount>")); };
+            Assert.Equal(found("", ""), found("密码", "1"));
 
             In("修改成功!", Pb("editUsers.aspx?id=" + u1, "Button1", "tb_name", "丙" + U, "tb_money", "12.5", "tb_birthday", "1990-05-06", "dr_canLogin", "0"));
             DataRow row = web.Table("select * from users where id=" + u1).Rows[0];
@@ -131,6 +146,8 @@ namespace Tests
             In("tv0.gif\" style=\"float:left;padding-left:16px;padding-right:2px\">一组" + U, List("department.aspx"));
             In("修改成功!", Pb("editDepartment.aspx?id=" + sub, "edit", "tb_bm", "二组" + U, "tb_fzr", "王"));
             Assert.Equal("王", Sql("select 负责人 from department where 上级=" + dep));
+            web.Exec("update department set 备注=N'A<b>&' where id=" + sub);
+            In("<td>A&lt;b&gt;&amp;</td>", List("department.aspx"));
             In(Two, Del("department.aspx", dep));
         }
 
@@ -145,6 +162,11 @@ namespace Tests
             In("添加成功!", Q("addDepot.aspx", "add", "addStr", "仓" + U + "θCθD1θ备注θ1θ" + cls));
             int depot = Id("depot");
             In("<td>库类" + U + "</td><td>admin</td>", List("depot.aspx"));
+            web.Exec("update depot set 备注=N'A<b>&' where id=" + depot);
+            In("<td>A&lt;b&gt;&amp;</td>", List("depot.aspx"));
+            int keeper = Add("users", "账号,权限组,加密狗", "N'管<b>&" + U + "',1,''");
+            In(">管&lt;b&gt;&amp;" + U + "</td>", web.Get("system/editDepot.aspx?id=" + depot));
+            web.Exec("delete from users where id=" + keeper);
             In("修改成功!", Q("editDepot.aspx", "edit", "id", depot, "editStr", "仓改" + U + "θθθθθ" + sub));
             Assert.Equal(0, Sql("select count(*) from depotManager where 仓库=" + depot));
             Assert.Equal(sub, Sql("select 类别 from depot where id=" + depot));
@@ -189,6 +211,8 @@ namespace Tests
             int top = Added("addproductclass.aspx", "productclass", "tb_productclass", "品" + U);
             int sub = Added("addproductclass.aspx", "productclass", "tb_productclass", "子品" + U, "DropDownList1", top);
             In("tv0.gif", List("productClass.aspx"));
+            web.Exec("update productclass set 编码=N'A<b>&' where id=" + sub);
+            In("<td>A&lt;b&gt;&amp;</td>", List("productClass.aspx"));
             In("这个类别下面还有子类", Del("productClass.aspx", top));
             In("修改成功!", Pb("editProductClass.aspx?id=" + sub, "add", "DropDownList1", "0"));
             int product = Add("product", "商品名称,商品类别", "N'货" + U + "'," + sub);
@@ -200,7 +224,10 @@ namespace Tests
             int seller = Added("addsupplierclass.aspx", "supplierclass", "tb_supplierclass", "供类" + U, "DropDownList1", "-2");
             string list = List("supplierclass.aspx");
             Assert.True(list.IndexOf("客类" + U) < list.IndexOf("供货商") && list.IndexOf("供货商") < list.IndexOf("供类" + U));
-            In(Two, Del("supplierclass.aspx", client + "," + seller));
+            int supplier = Add("supplier", "全称,类别", "N'商" + U + "'," + Add("supplierclass", "全称,上级", "N'子客类" + U + "'," + client));
+            In("类别下面还有数据", Del("supplierclass.aspx", client));
+            web.Exec("delete from supplier where id=" + supplier);
+            In("删除成功!受影响数据3条。", Del("supplierclass.aspx", client + "," + seller));
         }
 
         [Fact]
@@ -211,6 +238,23 @@ namespace Tests
             int unit = Id("unitbase");
             In("<td>件" + U + "</td><td>J" + U + "</td><td>J1</td>", List("addunit.aspx"));
             In("删除成功!", Del("addunit.aspx", unit));
+        }
+
+        [Fact]
+        public void A_click_after_the_session_has_gone_changes_nothing()
+        {
+            Stale("adddepotclass.aspx", "add", "tb_depotclass", "拒" + U);
+            Stale("addproductclass.aspx", "add", "tb_productclass", "拒" + U);
+            Assert.Equal(0, Sql("select count(*) from depotclass where 全称=N'拒" + U + "'"));
+            Assert.Equal(0, Sql("select count(*) from productclass where 全称=N'拒" + U + "'"));
+            int cls = Add("depotclass", "全称,上级", "N'留" + U + "',0"), user = Add("users", "账号,密码,权限组,允许登录,基本工资,加密狗", "N'留" + U + "','x',1,1,0,''");
+            Stale("editDepotClass.aspx?id=" + cls, "add", "tb_depotclass", "拒" + U);
+            Stale("editUsers.aspx?id=" + user, "Button1", "tb_name", "拒" + U, "tb_money", "0");
+            Stale("editUsers.aspx?id=" + user, "Button3");
+            Assert.Equal("留" + U, Sql("select 全称 from depotclass where id=" + cls));
+            Assert.Equal("留" + U + "|x", string.Join("|", web.Table("select 账号,密码 from users where id=" + user).Rows[0].ItemArray));
+            web.Exec("delete from depotclass where id=" + cls);
+            web.Exec("delete from users where id=" + user);
         }
 
         [Fact]
