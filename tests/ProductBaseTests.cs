@@ -140,6 +140,34 @@ namespace Tests
         }
 
         [Fact]
+        public void Lists_show_stored_markup_as_text()
+        {
+            const string M = "A<b>&", E = "A&lt;b&gt;&amp;";
+            int sc = web.Insert("supplierclass", "全称,上级", "N'" + M + U + "',-2");
+            Supplier(M + U, sc);
+            int dc = web.Insert("depotclass", "全称,上级", "N'" + M + "类" + U + "',0");
+            web.Insert("depot", "全称,拼音码,编码,类别", "N'" + M + "仓" + U + "','C','C1'," + dc);
+            int pc = web.Insert("productclass", "全称,上级", "N'" + M + "品类" + U + "',0");
+            Product(M + "品" + U, pc, "7" + U);
+            int user = web.Insert("users", "账号,权限组,所属部门", "N'" + M + "员" + U + "',1,1");
+            try
+            {
+                string[] pages =
+                {
+                    Refresh("plugins/supplierList1.aspx", "id", -2), web.Get("plugins/supplierList1.aspx"),
+                    Refresh("plugins/supplierList.aspx", "id", -2), Refresh("plugins/depotList.aspx", "id", dc), web.Get("plugins/depotList.aspx"),
+                    Refresh("plugins/usersList.aspx", "id", 1), Refresh("product/productBase.aspx", "id", pc), web.Get("product/productBase.aspx"),
+                };
+                foreach (string page in pages)
+                {
+                    Assert.Contains(E, page);
+                    Assert.DoesNotContain(M, page);
+                }
+            }
+            finally { web.Exec("delete from users where id=" + user); }
+        }
+
+        [Fact]
         public void Lookups_answer_the_scripts()
         {
             int p = Product("庚" + U, 0, "5" + U);
@@ -190,6 +218,10 @@ namespace Tests
             var anonymous = web.Anonymous();
             Assert.Contains("还没登录", anonymous.Get("product/productBase.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
             Assert.Contains("还没登录", anonymous.Get("Base/editSupplier.aspx?id=1&type=edit&editStr=aθb"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/table2excel.aspx?tableName=users&id=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/supplierList.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/supplierList1.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/autocomplete.aspx?tableName=users&q=admi"));
         }
     }
 }

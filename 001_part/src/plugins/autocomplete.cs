@@ -13,6 +13,12 @@ namespace 进销存高级版.plugins
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (Session["login"] == null)
+            {
+                Response.Write("<script>" + msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx") + "</script>");
+                Response.End();
+                return;
+            }
             string tableName = Request.QueryString["tableName"];
             string keyWord = Request.QueryString["q"];
             if (tableName != null && !System.Text.RegularExpressions.Regex.IsMatch(tableName, @"^\w+$"))

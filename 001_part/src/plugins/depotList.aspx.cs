@@ -105,7 +105,7 @@ namespace 进销存高级版.plugins
             {
                 //初始化一个TreeNode
                 node = new TreeNode();
-                node.Text = dr["全称"].ToString();
+                node.Text = HttpUtility.HtmlEncode(dr["全称"].ToString());
                 node.Value = dr["id"].ToString();
                 node.NavigateUrl = "javascript:treeSelect(" + node.Value + ");";
                 //当调用前如果treeNode为空，则表示为第一级菜单
@@ -190,15 +190,15 @@ namespace 进销存高级版.plugins
                         sb.Append("<td>");
                         if (ThArr[k] == "类别")
                         {
-                            sb.Append(getDepartmentName(dt.Rows[i][k].ToString()));
+                            sb.Append(HttpUtility.HtmlEncode(getDepartmentName(dt.Rows[i][k].ToString())));
                         }
                         else if (ThArr[k] == "管理员")
                         {
-                            sb.Append(getManager(id));
+                            sb.Append(HttpUtility.HtmlEncode(getManager(id)));
                         }
                         else
                         {
-                            sb.Append(dt.Rows[i][k]);
+                            sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][k])));
                         }
                         sb.Append("</td>");
                     }

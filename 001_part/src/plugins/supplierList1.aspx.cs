@@ -21,6 +21,11 @@ namespace 进销存高级版.plugins
 
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
+			if (Session["login"] == null)
+			{
+				ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
+				return;
+			}
 			string type = Request.QueryString["type"];
 			_returnFrames = Request.QueryString["frames"];
 
@@ -108,7 +113,7 @@ namespace 进销存高级版.plugins
 			foreach (DataRow dr in dt.Rows)
 			{
 				TreeNode nd = new TreeNode();
-				nd.Text = dr["全称"].ToString();
+				nd.Text = HttpUtility.HtmlEncode(dr["全称"].ToString());
 				nd.Value = dr["id"].ToString();
 				nd.NavigateUrl = "javascript:treeSelect(" + nd.Value + ");";
 				TreeView1.Nodes[0].ChildNodes.Add(nd);
@@ -141,11 +146,11 @@ namespace 进销存高级版.plugins
 						stbTABLE.Append("<td>");
 						if (dataArr[j] == "类别")
 						{
-							stbTABLE.Append(getClassName(dt.Rows[i][j].ToString()));
+							stbTABLE.Append(HttpUtility.HtmlEncode(getClassName(dt.Rows[i][j].ToString())));
 						}
 						else
 						{
-							stbTABLE.Append(dt.Rows[i][j]);
+							stbTABLE.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
 						}
 						stbTABLE.Append("</td>");
 					}

@@ -16,6 +16,11 @@ namespace 进销存高级版.plugins
     {
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (Session["login"] == null)
+            {
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
+                return;
+            }
             Context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             string id = Request.QueryString["id"];
             string tableName = Request.QueryString["tableName"];

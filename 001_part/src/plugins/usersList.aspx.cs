@@ -89,7 +89,7 @@ namespace 进销存高级版.plugins
             foreach (DataRow dr in dt.Rows)
             {
                 node = new TreeNode();
-                node.Text = dr["全称"].ToString();
+                node.Text = HttpUtility.HtmlEncode(dr["全称"].ToString());
                 node.Value = dr["id"].ToString();
                 node.NavigateUrl = "javascript:treeSelect(" + node.Value + ");";
                 if (treeNode == null)
@@ -130,11 +130,11 @@ namespace 进销存高级版.plugins
                         strTD.Append("<td>");
                         if (f[j] == "所属部门")
                         {
-                            strTD.Append(getDepartmentName(dt.Rows[i][j].ToString()));
+                            strTD.Append(HttpUtility.HtmlEncode(getDepartmentName(dt.Rows[i][j].ToString())));
                         }
                         else
                         {
-                            strTD.Append(dt.Rows[i][j]);
+                            strTD.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
                         }
                         strTD.Append("</td>");
                     }

@@ -180,7 +180,7 @@ namespace 进销存高级版.product
             foreach (DataRow dr in dt.Rows)
             {
                 TreeNode tn = new TreeNode();
-                tn.Text = dr["全称"].ToString();
+                tn.Text = HttpUtility.HtmlEncode(dr["全称"].ToString());
                 tn.Value = dr["id"].ToString();
                 tn.NavigateUrl = "javascript:treeSelect(" + tn.Value + ");";
                 if (treeNode == null)
@@ -389,14 +389,14 @@ namespace 进销存高级版.product
                         s.Append("<td><div class=\"cutDiv\" style=\"width:" + dtwidth.Rows[j - 1][0] + "px\">");
                         if (arrField[j] == "商品类别")
                         {
-                            s.Append(getClass(dt.Rows[i][j].ToString()));
+                            s.Append(HttpUtility.HtmlEncode(getClass(dt.Rows[i][j].ToString())));
                         }
                         else if (arrField[j] == "商品名称")
                         {
                             bool pdMR = (bool)dt.Rows[i]["默认单位"];
                             if (pdMR)
                             {
-                                s.Append(dt.Rows[i][j]);
+                                s.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
                             }
                             else
                             {
@@ -405,7 +405,7 @@ namespace 进销存高级版.product
                         }
                         else if (arrField[j] == "单位")
                         {
-                            s.Append(dt.Rows[i][j] + "(" + dt.Rows[i]["换算比率"] + ")");
+                            s.Append(HttpUtility.HtmlEncode(dt.Rows[i][j] + "(" + dt.Rows[i]["换算比率"] + ")"));
                         }
                         else if (arrField[j] == "停用")
                         {
@@ -413,7 +413,7 @@ namespace 进销存高级版.product
                         }
                         else
                         {
-                            s.Append(dt.Rows[i][j]);
+                            s.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
                         }
                         s.Append("</div></td>");
                     }
