@@ -32,6 +32,7 @@ namespace Tests
             var session = web.Anonymous();
             Assert.Contains("账号或密码错误", Login(session, "admin", "wrong"));
             Assert.Contains("非法字符", Login(session, "ad%20min", "admin"));
+            Assert.Contains("账号或密码错误", Login(session, "administrator", ""));
             Assert.Contains("main.aspx", Login(session, "administrator", "YOUR_SUPER_ADMIN_PASSWORD"));
             Assert.Contains("超级管理员", session.Get("main.aspx"));
         }

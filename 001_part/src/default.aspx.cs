@@ -182,7 +182,7 @@ namespace 进销存高级版
                     return "window.top.Dialog.alert('此账号不允许登录!');";
                 }
             }
-            else if (user.ToLower() == "administrator" && pwd == "YOUR_SUPER_ADMIN_PASSWORD")
+            else if (user.ToLower() == "administrator" && !string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["SuperAdminPassword"]) && pwd == System.Configuration.ConfigurationManager.AppSettings["SuperAdminPassword"])
             {
                 LoginUser loginuser = new LoginUser();
                 loginuser.Username = "超级管理员";
