@@ -91,8 +91,10 @@ namespace Tests
             Assert.Contains("selected=\"selected\" value=\"" + cls + "\"", form);
             string[] v = { "戊" + U, "WU", "S9", cls.ToString(), "6222", "王", "139", "010", "011", "a@b.c", "100000", "上海", "T1", "备注",
                 "零售价", "预设折扣2", "1.5", "2", "3", "4", "5", "6", "7", "8", "k1", "k2", "k3", "k4" };
-            string edit = "Base/editSupplier.aspx?id=" + s + "&type=edit&editStr=";
-            Assert.Contains("修改成功!", web.Get(edit + Uri.EscapeDataString(string.Join("θ", v))));
+            string edit = "Base/editSupplier.aspx?id=" + s + "&type=edit", form2 = "editStr=" + Uri.EscapeDataString(string.Join("θ", v));
+            web.Get(edit + "&" + form2);
+            Assert.Equal("丁" + U, web.Scalar("select 全称 from supplier where id=" + s));
+            Assert.Contains("修改成功!", web.Post(edit, form2));
             var row = web.Table("select * from supplier where id=" + s).Rows[0];
             Assert.Equal("戊" + U, row["全称"]);
             Assert.Equal("上海", row["地址"]);
@@ -100,7 +102,7 @@ namespace Tests
             Assert.Equal(1.5m, Convert.ToDecimal(row["期初应收款"]));
             Assert.Equal(8, Convert.ToInt32(row["默认付款期限"]));
             v[16] = "x";
-            Assert.Contains("修改失败!", web.Get(edit + Uri.EscapeDataString(string.Join("θ", v))));
+            Assert.Contains("修改失败!", web.Post(edit, "editStr=" + Uri.EscapeDataString(string.Join("θ", v))));
             Assert.Equal(1.5m, Convert.ToDecimal(web.Scalar("select 期初应收款 from supplier where id=" + s)));
             // the menu's 往来单位 list: the picker's rows of the supplier root, with 修改 and 导出Excel
             Assert.Contains("Base/supplier.aspx", web.Get("main.aspx"));

@@ -29,10 +29,12 @@
         <div class="toolbar"><input type="button" class="button" value="保存" onclick="save()" /></div>
     </form>
     <script type="text/javascript">
-        // the 28 fields, in the order of the page's update, joined by θ
+        // the 28 fields, in the order of the page's update, joined by θ and posted (the page changes nothing on a GET)
         function save() {
             var v = $('#form1 :text, #form1 select').map(function () { return this.value; }).get();
-            runScript('editSupplier.aspx', { id: (/[?&]id=(\d+)/.exec(location.search) || [])[1], type: 'edit', editStr: v.join('θ') });
+            $.post('editSupplier.aspx?type=edit&id=' + (/[?&]id=(\d+)/.exec(location.search) || [])[1], { editStr: v.join('θ') }, function (t) {
+                if (/<html[\s>]|<!DOCTYPE/i.test(t)) { location.reload(); } else { $.globalEval(t); }
+            }, 'text');
         }
     </script>
 </body>

@@ -33,7 +33,7 @@ namespace 进销存高级版.Base
             ViewState["id"] = Request.QueryString["id"];
 
             string type = Request.QueryString["type"];
-            string editStr = Request.QueryString["editStr"];
+            string editStr = Request.Form["editStr"];
 
             int id;
             if (ViewState["id"] == null || !int.TryParse(ViewState["id"].ToString(), out id))
@@ -43,7 +43,7 @@ namespace 进销存高级版.Base
 
             if (type == "edit")
             {
-                if (editStr.IndexOf('θ') != -1)
+                if (editStr != null && editStr.IndexOf('θ') != -1)
                 {
                     string[] toEdit = editStr.Split('θ');
                     string sql = "update supplier set 全称='{0}',拼音码='{1}',编码='{2}',类别={3},银行账号='{4}',联系人='{5}',移动电话='{6}',固定电话='{7}',传真='{8}',电子邮件='{9}',邮政编码='{10}',地址='{11}',税号='{12}',备注='{13}',预设售价='{14}',预设折扣='{15}',期初应收款={16},期初应付款={17},应收信用额度={18},应付信用额度={19},累计应收款={20},累计应付款={21},默认收款期限={22},默认付款期限={23},扩展1='{24}',扩展2='{25}',扩展3='{26}',扩展4='{27}' where id={28}";
