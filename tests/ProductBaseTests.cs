@@ -207,6 +207,14 @@ namespace Tests
             Assert.Equal(Fields("ID", "supplier"), rows[0]);
             Assert.Equal(2, rows.Length);
             Assert.Equal(new[] { s2.ToString(), "癸" + U }, rows[1].Take(2));
+            // a purchase slip is no sales return, a sale no purchase return
+            int bank = web.Insert("bank", "全称,金额", "N'行" + U + "',0"), depot = web.Insert("depot", "全称", "N'库" + U + "'");
+            int buy = web.Insert("receipts", "单号,类型,往来单位,支付银行,入货仓库,制单人,业务员", "'R" + U + "',1," + s1 + "," + bank + "," + depot + ",1,1");
+            int sale = web.Insert("expense", "单号,类型,往来单位,支付银行,出货仓库,制单人,业务员", "'E" + U + "',1," + s1 + "," + bank + "," + depot + ",1,1");
+            Assert.Equal(2, WebFixture.Xls(web.GetBytes("plugins/buy2Excel.aspx?name=receipts&id=" + buy)).Length);
+            Assert.Single(WebFixture.Xls(web.GetBytes("plugins/buy2Excel.aspx?name=sellback&id=" + buy)));
+            Assert.Equal(2, WebFixture.Xls(web.GetBytes("plugins/sell2Excel.aspx?name=expense&id=" + sale)).Length);
+            Assert.Single(WebFixture.Xls(web.GetBytes("plugins/sell2Excel.aspx?name=backfactory&id=" + sale)));
 
             web.Exec("update UserPower set PowerContent='off' where PowerContent='来往单位管理-导出Excel'");
             try { Assert.Contains("您没有这个权限!", web.Get("plugins/supplier2Excel.aspx?id=" + s1)); }

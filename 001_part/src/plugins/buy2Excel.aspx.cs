@@ -100,7 +100,7 @@ namespace 进销存高级版.plugins
                 ShowName.Remove(ShowName.Length - 1, 1);
             }
             #endregion
-            string sql = string.Format("select {0} from receipts a,bank b,supplier c,depot d,users e,users f where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.入货仓库=d.id and a.业务员=e.id and a.制单人 = f.id", ShowName, safeIDList(str));
+            string sql = string.Format("select {0} from receipts a,bank b,supplier c,depot d,users e,users f where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.入货仓库=d.id and a.业务员=e.id and a.制单人 = f.id and a.类型={2}", ShowName, safeIDList(str), getType == "sellback" ? 2 : 1);
             DataTable dt = conn.ExDataTable(sql);
 
 

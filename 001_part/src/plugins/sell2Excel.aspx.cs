@@ -115,8 +115,8 @@ namespace 进销存高级版.plugins
             }
             
             string sql = string.Format("select {0} from expense a,bank b,supplier c,depot d,users e,users f where a.id in ({1}) and a.支付银行=b.ID and a.往来单位 = c.ID and a.出货仓库=d.id " +
-                "and a.业务员=e.id and a.制单人 = f.id"
-                , tmpSql, idList);
+                "and a.业务员=e.id and a.制单人 = f.id and a.类型={2}"
+                , tmpSql, idList, exportNmae == "backfactory" ? 2 : 1);
             DataTable dt = conn.ExDataTable(sql);
 
             //工作表名
