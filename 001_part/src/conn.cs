@@ -108,7 +108,7 @@ namespace 进销存高级版
             connection.Open();
             cmd.Connection = connection;
             cmd.CommandText = strSQL;
-            int result = -1;
+            int result = 0;
             for (int i = 0; i < count; i++)
             {
                 try

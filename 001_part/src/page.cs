@@ -53,9 +53,8 @@ namespace 进销存高级版
             if (orderType)
                 orderby = "desc";
 
-            // Unlike the other overloads, this query ignores strWhere, so the page is taken from
-            // the whole table while RecordCount reflects the filter.
-            string sql = string.Format("SELECT TOP {0} * FROM {1} WHERE (ID NOT IN (SELECT TOP {2} id FROM {1} ORDER BY {3} {4})) ORDER BY {3} {4}",pageSize,tbName,pageSize*(pageIndex-1),fldName,orderby);
+            // strWhere is applied both in the inner skip list and the outer query, as RecordCount is counted.
+            string sql = string.Format("SELECT TOP {0} * FROM {1} WHERE (ID NOT IN (SELECT TOP {2} id FROM {1} where {5} ORDER BY {3} {4})) and {5} ORDER BY {3} {4}",pageSize,tbName,pageSize*(pageIndex-1),fldName,orderby,strWhere);
             DataTable dt = new DataTable();
 
             // With no matching records no page query is sent and an empty table with no columns is
@@ -158,7 +157,7 @@ namespace 进销存高级版
             string orderby = "asc";
             if (orderType)
                 orderby = "desc";
-            string sql = string.Format("SELECT TOP {0} {5}  FROM {1} WHERE (b.ID NOT IN (SELECT TOP {2} b.id FROM {1} where {6} ORDER BY b.{3},a.商品名称 {4})) and {6} ORDER BY b.id,a.商品名称 desc", pageSize, tbName, pageSize * (pageIndex - 1), fldName, orderby, cor, strWhere);
+            string sql = string.Format("SELECT TOP {0} {5}  FROM {1} WHERE (b.ID NOT IN (SELECT TOP {2} b.id FROM {1} where {6} ORDER BY b.{3},a.商品名称 {4})) and {6} ORDER BY b.{3},a.商品名称 {4}", pageSize, tbName, pageSize * (pageIndex - 1), fldName, orderby, cor, strWhere);
             DataTable dt = new DataTable();
             if (pageCount > 0)
             {
