@@ -13,6 +13,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AmountsInCapitalsTakeEachDigitsUnitWhateverTheDecimals()
+        {
+            Assert.Equal("壹拾贰元", fn._金额小写转大写("12"));
+            Assert.Equal("壹拾贰元叁角肆分", fn._金额小写转大写("12.34"));
+            Assert.Equal("壹拾贰元伍角零分", fn._金额小写转大写("12.5"));
+            Assert.Equal("壹元贰角叁分", fn._金额小写转大写("1.234"));
+            Assert.Equal("负壹拾贰元伍角零分", fn._金额小写转大写("-12.5"));
+        }
+
+        [Fact]
         public void VerifyCodeHasTheRequestedLengthAndItsImageIsABitmap()
         {
             VryImgGen vig = new VryImgGen();

@@ -78,8 +78,10 @@ namespace 进销存高级版
             try
             {
                 string full_filename = getMapPath(filename);
-                System.Drawing.Image rs = System.Drawing.Image.FromFile(full_filename);
-                return rs.Width;
+                using (System.Drawing.Image rs = System.Drawing.Image.FromFile(full_filename))
+                {
+                    return rs.Width;
+                }
             }
             catch (Exception)
             {
@@ -97,8 +99,10 @@ namespace 进销存高级版
             try
             {
                 string full_filename = getMapPath(filename);
-                System.Drawing.Image rs = System.Drawing.Image.FromFile(full_filename);
-                return rs.Height;
+                using (System.Drawing.Image rs = System.Drawing.Image.FromFile(full_filename))
+                {
+                    return rs.Height;
+                }
             }
             catch (Exception)
             {
@@ -110,6 +114,7 @@ namespace 进销存高级版
         {
             #region 金额吗小写转大写
             Convert.ToDouble(money);
+            if (money.StartsWith("-")) return "负" + _金额小写转大写(money.Substring(1));
             
                 string[] HanDigiStr = new string[] { "分", "角", "元", "拾", "佰", "仟", "万", "拾", "佰", "仟", "亿", "拾", "佰", "仟", "兆", "拾", "佰", "仟" };
                 string[] HanDigit = new string[] { "零", "壹", "贰", "叁", "肆", "伍", "陆", "柒", "捌", "玖" };
@@ -117,6 +122,7 @@ namespace 进销存高级版
                 bool fg = false;
                 if (money.IndexOf(".") != -1)
                 {
+                    money = Convert.ToDouble(money).ToString("0.00");
                     money = money.Remove(money.IndexOf("."), 1);
                     fg = true;
                 }
