@@ -82,6 +82,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Copies_made_at_the_same_time_each_take_their_own_units()
+        {
+            int p = Product("并" + U, 0, "8" + U), q = Product("行" + U, 0, "9" + U);
+            int last = Convert.ToInt32(web.Scalar("select max(id) from product"));
+            var users = Enumerable.Range(0, 6).Select(i => web.Anonymous()).ToArray();
+            foreach (var user in users) user.Get("default.aspx?type=login&user=admin&pwd=admin&dog=&vry=");
+            string ids = string.Join(",", Enumerable.Repeat(p + "," + q, 10));
+            System.Threading.Tasks.Parallel.ForEach(users, user => user.Get("product/productBase.aspx?type=copy&copyID=" + ids));
+            Assert.Equal(120, web.Scalar("select count(*) from product where id>" + last));
+            Assert.Equal(0, web.Scalar("select count(*) from product a where id>" + last + " and (select count(*) from unit where UID=a.id)<>2"));
+        }
+
+        [Fact]
         public void Edit_a_customer_or_supplier_loads_and_saves_the_28_fields()
         {
             int cls = web.Insert("supplierclass", "全称,上级", "N'供" + U + "',-2");

@@ -83,6 +83,8 @@ static class TSql
         if (Regex.IsMatch(sql, @"^\s*create\b", I)) sql = CreateStatement(sql);
         sql = Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", I);
         sql = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "datetime('now','localtime')", I);
+        // the id the batch's last insert made; null when it inserted no row
+        sql = Regex.Replace(sql, @"\bscope_identity\s*\(\s*\)", "(case when changes() > 0 then last_insert_rowid() end)", I);
         sql = Calls(sql, "convert", Convert);
         sql = Top(sql);
         sql = OrderBy(sql);

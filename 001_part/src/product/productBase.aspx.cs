@@ -259,9 +259,11 @@ namespace 进销存高级版.product
 
                 for (int i = 0; i < idList.Length; i++)
                 {
-                    sql = string.Format("insert into product (商品名称,拼音码,商品类别,积分系数,备注,停用,扩展1,扩展2,扩展3,扩展4) select 商品名称,拼音码,商品类别,积分系数,备注,停用,扩展1,扩展2,扩展3,扩展4 from product where ID={0};", idList[i]);
-                    cp += conn.ExecuteSQL(sql);
-                    sql = string.Format("insert into unit (UID,默认单位,单位名称,换算比率,{1}{2}规格,零售价,会员价,最低售价,预设售价1,预设售价2,预设售价3,预设售价4,预设折扣1,预设折扣2,预设折扣3,预设折扣4,扩展1,扩展2,扩展3,扩展4) select (select top 1 id from product order by id desc),默认单位,单位名称,换算比率,{1}{2}规格,零售价,会员价,最低售价,预设售价1,预设售价2,预设售价3,预设售价4,预设折扣1,预设折扣2,预设折扣3,预设折扣4,扩展1,扩展2,扩展3,扩展4 from unit where UID={0}", idList[i], tmh, bhfz);
+                    sql = string.Format("insert into product (商品名称,拼音码,商品类别,积分系数,备注,停用,扩展1,扩展2,扩展3,扩展4) select 商品名称,拼音码,商品类别,积分系数,备注,停用,扩展1,扩展2,扩展3,扩展4 from product where ID={0}; select SCOPE_IDENTITY();", idList[i]);
+                    object copyID = conn.ExecuteScalarSQL(sql);
+                    if (copyID == null || copyID == DBNull.Value) continue;
+                    cp++;
+                    sql = string.Format("insert into unit (UID,默认单位,单位名称,换算比率,{1}{2}规格,零售价,会员价,最低售价,预设售价1,预设售价2,预设售价3,预设售价4,预设折扣1,预设折扣2,预设折扣3,预设折扣4,扩展1,扩展2,扩展3,扩展4) select {3},默认单位,单位名称,换算比率,{1}{2}规格,零售价,会员价,最低售价,预设售价1,预设售价2,预设售价3,预设售价4,预设折扣1,预设折扣2,预设折扣3,预设折扣4,扩展1,扩展2,扩展3,扩展4 from unit where UID={0}", idList[i], tmh, bhfz, Convert.ToInt64(copyID));
                     conn.ExecuteSQL(sql);
                 }
 
