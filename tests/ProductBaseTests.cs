@@ -82,6 +82,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Copies_made_at_the_same_time_each_take_their_own_units()
+        {
+            int p = Product("并" + U, 0, "8" + U), q = Product("行" + U, 0, "9" + U);
+            int last = Convert.ToInt32(web.Scalar("select max(id) from product"));
+            var users = Enumerable.Range(0, 6).Select(i => web.Anonymous()).ToArray();
+            foreach (var user in users) user.Get("default.aspx?type=login&user=admin&pwd=admin&dog=&vry=");
+            string ids = string.Join(",", Enumerable.Repeat(p + "," + q, 10));
+            System.Threading.Tasks.Parallel.ForEach(users, user => user.Get("product/productBase.aspx?type=copy&copyID=" + ids));
+            Assert.Equal(120, web.Scalar("select count(*) from product where id>" + last));
+            Assert.Equal(0, web.Scalar("select count(*) from product a where id>" + last + " and (select count(*) from unit where UID=a.id)<>2"));
+        }
+
+        [Fact]
         public void Edit_a_customer_or_supplier_loads_and_saves_the_28_fields()
         {
             int cls = web.Insert("supplierclass", "全称,上级", "N'供" + U + "',-2");
@@ -91,8 +104,10 @@ namespace Tests
             Assert.Contains("selected=\"selected\" value=\"" + cls + "\"", form);
             string[] v = { "戊" + U, "WU", "S9", cls.ToString(), "6222", "王", "139", "010", "011", "a@b.c", "100000", "上海", "T1", "备注",
                 "零售价", "预设折扣2", "1.5", "2", "3", "4", "5", "6", "7", "8", "k1", "k2", "k3", "k4" };
-            string edit = "Base/editSupplier.aspx?id=" + s + "&type=edit&editStr=";
-            Assert.Contains("修改成功!", web.Get(edit + Uri.EscapeDataString(string.Join("θ", v))));
+            string edit = "Base/editSupplier.aspx?id=" + s + "&type=edit", form2 = "editStr=" + Uri.EscapeDataString(string.Join("θ", v));
+            web.Get(edit + "&" + form2);
+            Assert.Equal("丁" + U, web.Scalar("select 全称 from supplier where id=" + s));
+            Assert.Contains("修改成功!", web.Post(edit, form2));
             var row = web.Table("select * from supplier where id=" + s).Rows[0];
             Assert.Equal("戊" + U, row["全称"]);
             Assert.Equal("上海", row["地址"]);
@@ -100,7 +115,7 @@ namespace Tests
             Assert.Equal(1.5m, Convert.ToDecimal(row["期初应收款"]));
             Assert.Equal(8, Convert.ToInt32(row["默认付款期限"]));
             v[16] = "x";
-            Assert.Contains("修改失败!", web.Get(edit + Uri.EscapeDataString(string.Join("θ", v))));
+            Assert.Contains("修改失败!", web.Post(edit, "editStr=" + Uri.EscapeDataString(string.Join("θ", v))));
             Assert.Equal(1.5m, Convert.ToDecimal(web.Scalar("select 期初应收款 from supplier where id=" + s)));
             // the menu's 往来单位 list: the picker's rows of the supplier root, with 修改 and 导出Excel
             Assert.Contains("Base/supplier.aspx", web.Get("main.aspx"));
@@ -137,6 +152,34 @@ namespace Tests
             Assert.Contains("<td>仓类" + U + "</td>", depots);
             Assert.Contains("<td>admin</td>", depots);
             Assert.Contains("'#tb_in'", web.Get("plugins/depotList.aspx?depot=tb_in"));
+        }
+
+        [Fact]
+        public void Lists_show_stored_markup_as_text()
+        {
+            const string M = "A<b>&", E = "A&lt;b&gt;&amp;";
+            int sc = web.Insert("supplierclass", "全称,上级", "N'" + M + U + "',-2");
+            Supplier(M + U, sc);
+            int dc = web.Insert("depotclass", "全称,上级", "N'" + M + "类" + U + "',0");
+            web.Insert("depot", "全称,拼音码,编码,类别", "N'" + M + "仓" + U + "','C','C1'," + dc);
+            int pc = web.Insert("productclass", "全称,上级", "N'" + M + "品类" + U + "',0");
+            Product(M + "品" + U, pc, "7" + U);
+            int user = web.Insert("users", "账号,权限组,所属部门", "N'" + M + "员" + U + "',1,1");
+            try
+            {
+                string[] pages =
+                {
+                    Refresh("plugins/supplierList1.aspx", "id", -2), web.Get("plugins/supplierList1.aspx"),
+                    Refresh("plugins/supplierList.aspx", "id", -2), Refresh("plugins/depotList.aspx", "id", dc), web.Get("plugins/depotList.aspx"),
+                    Refresh("plugins/usersList.aspx", "id", 1), Refresh("product/productBase.aspx", "id", pc), web.Get("product/productBase.aspx"),
+                };
+                foreach (string page in pages)
+                {
+                    Assert.Contains(E, page);
+                    Assert.DoesNotContain(M, page);
+                }
+            }
+            finally { web.Exec("delete from users where id=" + user); }
         }
 
         [Fact]
@@ -177,6 +220,14 @@ namespace Tests
             Assert.Equal(Fields("ID", "supplier"), rows[0]);
             Assert.Equal(2, rows.Length);
             Assert.Equal(new[] { s2.ToString(), "癸" + U }, rows[1].Take(2));
+            // a purchase slip is no sales return, a sale no purchase return
+            int bank = web.Insert("bank", "全称,金额", "N'行" + U + "',0"), depot = web.Insert("depot", "全称", "N'库" + U + "'");
+            int buy = web.Insert("receipts", "单号,类型,往来单位,支付银行,入货仓库,制单人,业务员", "'R" + U + "',1," + s1 + "," + bank + "," + depot + ",1,1");
+            int sale = web.Insert("expense", "单号,类型,往来单位,支付银行,出货仓库,制单人,业务员", "'E" + U + "',1," + s1 + "," + bank + "," + depot + ",1,1");
+            Assert.Equal(2, WebFixture.Xls(web.GetBytes("plugins/buy2Excel.aspx?name=receipts&id=" + buy)).Length);
+            Assert.Single(WebFixture.Xls(web.GetBytes("plugins/buy2Excel.aspx?name=sellback&id=" + buy)));
+            Assert.Equal(2, WebFixture.Xls(web.GetBytes("plugins/sell2Excel.aspx?name=expense&id=" + sale)).Length);
+            Assert.Single(WebFixture.Xls(web.GetBytes("plugins/sell2Excel.aspx?name=backfactory&id=" + sale)));
 
             web.Exec("update UserPower set PowerContent='off' where PowerContent='来往单位管理-导出Excel'");
             try { Assert.Contains("您没有这个权限!", web.Get("plugins/supplier2Excel.aspx?id=" + s1)); }
@@ -190,6 +241,10 @@ namespace Tests
             var anonymous = web.Anonymous();
             Assert.Contains("还没登录", anonymous.Get("product/productBase.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
             Assert.Contains("还没登录", anonymous.Get("Base/editSupplier.aspx?id=1&type=edit&editStr=aθb"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/table2excel.aspx?tableName=users&id=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/supplierList.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/supplierList1.aspx?" + R + "&whereName=&where=&pagesize=15&page=1"));
+            Assert.Contains("还没登录", anonymous.Get("plugins/autocomplete.aspx?tableName=users&q=admi"));
         }
     }
 }
