@@ -47,8 +47,12 @@ namespace Tests
             Assert.Contains("审核成功", Acc("shenhe", a));
             Assert.Equal(1200, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("已经审核过了", Acc("shenhe", a));
+            Assert.Contains("作废失败", Acc("zuofei", a));
+            Assert.Contains("红冲失败", Acc("hongchong", b));
             Assert.Contains("作废成功", Acc("zuofei", b));
             Assert.Contains("红冲成功", Acc("hongchong", a));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
+            Assert.Contains("红冲失败", Acc("hongchong", a));
             Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("tip=\"已红冲\"", List(A, "备注", "收" + u));
             Assert.Contains("tip=\"已作废\"", List(A, "备注", "支" + u));
@@ -66,6 +70,26 @@ namespace Tests
             Assert.EndsWith("<RecordCount>1", List(A, "状态", "2", "2003-04-01", "2003-04-02"));
             Assert.EndsWith("<RecordCount>1", List(A, "银行账户", "银行" + u, "2003-04-01", "2003-04-01"));
             Assert.Contains("treeSelect(12)", web.Get(A));
+            Assert.Contains("<RecordCount>", web.Get(A + "?type=refresh&pagesize=15&page=1&startDate=&endDate="));
+        }
+
+        [Fact]
+        public void List_reads_a_hidden_state_and_shows_remarks_as_text_and_the_hour()
+        {
+            string u = U();
+            int bank = Bank("银行" + u), a = Entry(11, bank, 10, "A<b>&" + u, 1);
+            web.Exec("update account set 操作时间='2003-05-01 22:30:00' where id=" + a);
+            string list = List(A, "备注", u);
+            Assert.Contains("A&lt;b&gt;&amp;" + u, list);
+            Assert.Contains("2003-05-01 22:30:00", list);
+            web.Exec("update TableSet set 是否显示=0 where 表名='account' and 字段名='状态'");
+            try
+            {
+                list = List(A, "备注", u);
+                Assert.Contains("hongchong(" + a + ")", list);
+                Assert.DoesNotContain("shenhe(" + a + ")", list);
+            }
+            finally { web.Exec("update TableSet set 是否显示=1 where 表名='account' and 字段名='状态'"); }
         }
 
         [Fact]
@@ -78,9 +102,14 @@ namespace Tests
             Assert.Contains("审核成功", Acc("shenhe", e));
             Assert.Equal(300, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
             Assert.Equal(300, Num("select 累计应付款 from supplier where id=" + sup));
+            Assert.Equal(800, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("红冲成功", Acc("hongchong", e));
             Assert.Equal(100, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
             Assert.Equal(500, Num("select 累计应付款 from supplier where id=" + sup));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
+            Assert.Contains("红冲失败", Acc("hongchong", e));
+            Assert.Equal(100, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
         }
 
         [Fact]

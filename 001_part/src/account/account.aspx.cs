@@ -75,7 +75,7 @@ namespace 进销存高级版.account
                 {
                     strWhere += " 状态 =" + toInt(where);
                 }
-                else if (where != "")
+                else if (!string.IsNullOrEmpty(where))
                 {
                     strWhere += "[" + (whereName ?? "").Replace("]", "]]") + "] like '%" + safeStr(where) + "%'";
                 }
@@ -243,8 +243,12 @@ namespace 进销存高级版.account
             {
                 return msgbox.show("您没有这个权限!");
             }
-            string strSql = "update account set 状态=3 where id = " + id;
+            string strSql = "update account set 状态=3 where 状态=1 and id = " + id;
             int count = conn.ExecuteSQL(strSql);
+            if (count <= 0)
+            {
+                return msgbox.show("红冲失败!");
+            }
 
             strSql = "select a.金额,a.银行账户,a.大类,a.单号,a.账务类别,a.欠款,b.上级 from account a,accountclass b where b.ID = a.账务类别 and a.id=" + id;
             DataTable table = conn.ExDataTable(strSql);
@@ -282,6 +286,7 @@ namespace 进销存高级版.account
                             int c = conn.ExecuteSQL(strSql);                            
                             strSql = "update supplier set 累计应付款=累计应付款-(" + m + ") where id=" + suppliterid;
                             c += conn.ExecuteSQL(strSql);
+                            c += conn.ExecuteSQL("update bank set 金额=金额-(@m) where id=@bank", new SqlParameter("@m", Convert.ToDouble(m)), new SqlParameter("@bank", Convert.ToInt32(bank)));
                             if (c > 0)
                             {
                                 string str = msgbox.show("红冲成功!");
@@ -341,6 +346,7 @@ namespace 进销存高级版.account
                             int c = conn.ExecuteSQL(strSql);                            
                             strSql = "update supplier set 累计应收款=累计应收款+(" + m + ") where id=" + suppliterid;
                             c += conn.ExecuteSQL(strSql);
+                            c += conn.ExecuteSQL("update bank set 金额=金额-(@m) where id=@bank", new SqlParameter("@m", Convert.ToDouble(m)), new SqlParameter("@bank", Convert.ToInt32(bank)));
                             if (c > 0)
                             {
                                 string str = msgbox.show("红冲成功!");
@@ -433,7 +439,7 @@ namespace 进销存高级版.account
             {
                 return msgbox.show("您没有这个权限!");
             }
-            string strSql = "update account set 状态=2 where id = " + id;
+            string strSql = "update account set 状态=2 where 状态=0 and id = " + id;
             int count = conn.ExecuteSQL(strSql);
             DataTable table = conn.ExDataTable("select 单号 from account where id=" + id);
             string o = table.Rows[0][0].ToString();
@@ -567,14 +573,14 @@ namespace 进销存高级版.account
                     {
                         if (isState && strArr[k] == "状态")
                         {
-
+                            state = (int)dt.Rows[i][k];
                         }
                         else
                         {
                             str.Append("<td><div class=\"cutDiv\" style=\"width:" + dtwidth.Rows[k-1][0] + "px\">");
                             if (strArr[k] == "操作时间")
                             {
-                                str.Append(((DateTime)dt.Rows[i][k]).ToString("yyyy-MM-dd hh:mm:ss"));
+                                str.Append(((DateTime)dt.Rows[i][k]).ToString("yyyy-MM-dd HH:mm:ss"));
                             }
                             else if (strArr[k] == "大类")
                             {
@@ -589,11 +595,11 @@ namespace 进销存高级版.account
                             }
                             else if (strArr[k] == "账务类别")
                             {
-                                str.Append(getclassName(dt.Rows[i][k].ToString()));
+                                str.Append(HttpUtility.HtmlEncode(getclassName(dt.Rows[i][k].ToString())));
                             }
                             else if (strArr[k] == "银行账户")
                             {
-                                str.Append(getbankName(dt.Rows[i][k].ToString()));
+                                str.Append(HttpUtility.HtmlEncode(getbankName(dt.Rows[i][k].ToString())));
                             }
                             else if (strArr[k] == "金额")
                             {
@@ -651,7 +657,7 @@ namespace 进销存高级版.account
                             }
                             else
                             {
-                                str.Append(dt.Rows[i][k]);
+                                str.Append(HttpUtility.HtmlEncode(dt.Rows[i][k].ToString()));
                             }
                             str.Append("</div></td>");
                         }
