@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 using Xunit;
 
@@ -34,6 +37,16 @@ namespace Tests
             return d;
         }
         const string A = "account/account.aspx";
+
+        /// <summary>The form of a page opened as admin, with the fields set and the button clicked, as the browser posts it.</summary>
+        string Form(string path, string button, params string[] kv)
+        {
+            var form = F(kv);
+            foreach (Match m in Regex.Matches(web.Get(path), "name=\"(__\\w+)\" id=\"__\\w+\" value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            form[button] = "x";
+            return string.Join("&", form.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+        }
 
         [Fact]
         public void Account_list_approve_void_and_reverse()
@@ -193,6 +206,39 @@ namespace Tests
             Assert.Equal(320, Num("select 收款金额 from expense where 单号='" + no + "'"));
             Assert.Equal(180, Num("select 累计应收款 from supplier where id=" + sup));
             Assert.Equal(1120, Num("select 金额 from bank where id=" + bank));
+        }
+
+        [Fact]
+        public void Forms_clicked_after_the_right_was_taken_or_the_session_ended_change_nothing()
+        {
+            string u = U();
+            int bank = Bank("银行" + u), cls = web.Insert("accountclass", "全称,上级", "'类" + u + "',2");
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'采购入库','模" + u + "','x'");
+            web.Insert("expense", "单号,往来单位,制单人,业务员,成交金额,收款金额", "'XS" + u + "',1,1,1,500,200");
+            string[][] clicks =
+            {
+                new[] { "财务管理-添加", "account/addaccount.aspx", "add", "dr_class", "12", "dr_bank", "" + bank, "tb_money", "5", "tb_remarks", "费" + u },
+                new[] { "应收账务-收款", "account/collectMoney.aspx?listNum=XS" + u, "Button1", "tb_money", "5", "dr_bank", "" + bank },
+                new[] { "财务类别管理-修改", "account/editaccountclass.aspx?id=" + cls, "add", "tb_accounttclass", "改" + u },
+                new[] { "模板管理-添加", "reports/addtemplate.aspx", "Button1", "listType", "采购入库", "templateName", "新" + u, "templateContent", "x" },
+                new[] { "模板管理-修改", "reports/editTemplate.aspx?id=" + t, "Button1", "listType", "采购入库", "templateName", "改" + u },
+            };
+            try
+            {
+                foreach (var c in clicks)
+                {
+                    string body = Form(c[1], c[2], c.Skip(3).ToArray());
+                    Assert.Contains("还没登录", web.Anonymous().Post(c[1], body));
+                    object right = web.Scalar("select PowerID from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
+                    web.Exec("delete from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
+                    try { Assert.Contains("您没有这个权限", web.Post(c[1], body)); }
+                    finally { web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + c[0] + "'," + right + ")"); }
+                }
+                Assert.Equal(0, Num("select count(*) from account where 单号='XS" + u + "' or 备注='费" + u + "'"));
+                Assert.Equal(0, Num("select count(*) from accountclass where 全称='改" + u + "'"));
+                Assert.Equal(0, Num("select count(*) from template where 模板名称 in ('新" + u + "','改" + u + "')"));
+            }
+            finally { web.Exec("delete from template where 模板名称 in ('模" + u + "','新" + u + "','改" + u + "')"); }
         }
 
         [Fact]

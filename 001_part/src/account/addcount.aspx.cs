@@ -72,6 +72,7 @@ namespace 进销存高级版.account
 
         protected void add_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "财务管理-添加")) return;
             if (dr_class.SelectedItem.Text == "收入类" || dr_class.SelectedItem.Text == "支出类")
             {
                 return;

@@ -57,6 +57,7 @@ namespace 进销存高级版.account
         /// </summary>
         protected void Button1_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "应收账务-收款")) return;
             //验证            
             if (tb_money.Text == "")
             {

@@ -51,6 +51,7 @@ namespace 进销存高级版.account
         }
         protected void add_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "财务类别管理-修改")) return;
             if (tb_accounttclass.Text == "")
             {
                 ClientScript.RegisterClientScriptBlock(GetType(), "", msgbox.show("类别名称不能为空!!"), true);

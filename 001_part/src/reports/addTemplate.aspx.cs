@@ -14,6 +14,7 @@ namespace 进销存高级版.reports
             if (Session["login"] == null)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
+                return;
             }
             bool havepower = power.get(((LoginUser)Session["login"]).UserID, "模板管理-添加");
             if (!havepower)
@@ -71,6 +72,7 @@ namespace 进销存高级版.reports
 
         protected void Button1_Click(object sender, EventArgs e)
         {
+            if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "模板管理-添加")) return;
             add();
         }
     }

@@ -106,6 +106,7 @@ namespace 进销存高级版.reports
 		}
 		protected void Button1_Click(object sender, System.EventArgs e)
 		{
+			if (Session["login"] == null || !power.get(((LoginUser)Session["login"]).UserID, "模板管理-修改")) return;
 			edit();
 		}
 	}
