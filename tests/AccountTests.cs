@@ -200,6 +200,8 @@ namespace Tests
             string path = "account/collectMoney.aspx?listNum=" + no;
             Assert.Contains("value=\"300\"", web.Get(path));
             Assert.Contains("不能超过欠款金额", web.PostBack(path, "Button1", F("tb_money", "301", "dr_bank", "" + bank)));
+            Assert.Contains("不能超过欠款金额", web.PostBack(path, "Button1", F("tb_money", "301", "maxMoney", "1000", "dr_bank", "" + bank)));
+            Assert.Contains("<td>X&amp;Y&lt;1</td>", web.Get("account/collectMoney.aspx?listNum=" + Uri.EscapeDataString("X&Y<1")));
             Assert.Contains("shenhenow(", web.PostBack(path, "Button1", F("tb_money", "120", "dr_bank", "" + bank)));
             int e = Convert.ToInt32(web.Scalar("select id from account where 单号='" + no + "' and 欠款=1 and 账务类别=8 and 状态=0 and 金额=120"));
             Assert.Contains("审核成功", Acc("shenhe", e));

@@ -12,7 +12,7 @@
     <form id="form1" runat="server">
     <input type="hidden" id="maxMoney" runat="server" />
     <table>
-        <tr><td>单号</td><td><asp:Literal ID="l_listNum" runat="server"></asp:Literal></td></tr>
+        <tr><td>单号</td><td><asp:Literal ID="l_listNum" runat="server" Mode="Encode"></asp:Literal></td></tr>
         <tr><td>收款账户</td><td><asp:DropDownList ID="dr_bank" runat="server"></asp:DropDownList></td></tr>
         <tr><td>收款金额</td><td><asp:TextBox ID="tb_money" runat="server"></asp:TextBox></td></tr>
         <tr><td></td><td><asp:Button ID="Button1" runat="server" Text="收款" CssClass="button" OnClick="Button1_Click" />

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -76,7 +77,8 @@ namespace 进销存高级版.account
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", js, true);
                 return;
             }
-            if (paid > Convert.ToDouble(maxMoney.Value))
+            DataTable debt = conn.ExDataTable("select 成交金额-收款金额 from expense where 单号=@listNum", new SqlParameter("@listNum", l_listNum.Text));
+            if (debt.Rows.Count == 0 || paid > Convert.ToDouble(debt.Rows[0][0]))
             {
                 string js = msgbox.show("支付金额不能超过欠款金额!");
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", js, true);
