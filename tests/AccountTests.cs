@@ -271,6 +271,19 @@ namespace Tests
         }
 
         [Fact]
+        public void Template_list_shows_names_as_text_and_answers_a_refresh_without_a_search()
+        {
+            string u = U();
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'采购入库','A<b>&" + u + "','x'");
+            try
+            {
+                Assert.Contains("<td>A&lt;b&gt;&amp;" + u + "</td>", List("reports/template.aspx", "模板名称", u));
+                Assert.Contains("<RecordCount>", web.Get("reports/template.aspx?type=refresh&pagesize=15&page=1"));
+            }
+            finally { web.Exec("delete from template where id=" + t); }
+        }
+
+        [Fact]
         public void Daily_report_sums_approved_entries_per_day()
         {
             int bank = Bank("银行" + U());

@@ -53,7 +53,7 @@ namespace 进销存高级版.reports
 
                 //获得收条件
                 string strWhere = "";
-                if (where != "")
+                if (!string.IsNullOrEmpty(where))
                 {
                     strWhere = strWhere + "[" + (whereName ?? "").Replace("]", "]]") + "]" + " like '%" + (where ?? "").Replace("'", "''") + "%'";
                 }
@@ -202,7 +202,7 @@ namespace 进销存高级版.reports
                         }
                         else
                         {
-                            strTable.Append(dt.Rows[i][j]);
+                            strTable.Append(HttpUtility.HtmlEncode(dt.Rows[i][j].ToString()));
                         }
                         strTable.Append("</td>");
                     }
