@@ -195,5 +195,16 @@ namespace Tests
             Assert.Contains("还没登录", stranger.Get(s.K[8] + s.Id));
             Assert.Equal(0, State(s));
         }
+
+        [Theory, InlineData("buy"), InlineData("sell")]
+        public void PrintShowsStoredTextAsText(string kind)
+        {
+            var s = Make(kind);
+            web.Exec("update " + s.K[2] + " set 备注='A<b>&' where id=" + s.Id);
+            web.Exec("update " + s.K[2] + "Detail set 商品名称='C<d>&' where 单据编号='" + s.No + "'");
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'" + s.K[7] + "','试" + s.U + "','{list_备注}{start_读取数据}{detail_商品名称}{end_读取数据}'");
+            try { Assert.Equal("A&lt;b&gt;&amp;C&lt;d&gt;&amp;", web.Get(s.K[6] + "?type=refresh&template=" + t + "&listNum=" + s.No)); }
+            finally { web.Exec("delete from template where id=" + t); }
+        }
     }
 }

@@ -81,13 +81,13 @@ namespace 进销存高级版.reports
             {
                 foreach (DataRow dr in dt.Rows)
                 {
-                    templateContent = templateContent.Replace("{list_ID}", dr["id"].ToString());
-                    templateContent = templateContent.Replace("{list_单号}", dr["单号"].ToString());
-                    templateContent = templateContent.Replace("{list_往来单位}", dr["往来单位"].ToString());
+                    templateContent = templateContent.Replace("{list_ID}", HttpUtility.HtmlEncode(dr["id"].ToString()));
+                    templateContent = templateContent.Replace("{list_单号}", HttpUtility.HtmlEncode(dr["单号"].ToString()));
+                    templateContent = templateContent.Replace("{list_往来单位}", HttpUtility.HtmlEncode(dr["往来单位"].ToString()));
 
-                    templateContent = templateContent.Replace("{list_支付银行}", dr["支付银行"].ToString());
-                    templateContent = templateContent.Replace("{list_制单人}", dr["制单人"].ToString());
-                    templateContent = templateContent.Replace("{list_业务员}", dr["业务员"].ToString());
+                    templateContent = templateContent.Replace("{list_支付银行}", HttpUtility.HtmlEncode(dr["支付银行"].ToString()));
+                    templateContent = templateContent.Replace("{list_制单人}", HttpUtility.HtmlEncode(dr["制单人"].ToString()));
+                    templateContent = templateContent.Replace("{list_业务员}", HttpUtility.HtmlEncode(dr["业务员"].ToString()));
                     templateContent = templateContent.Replace("{list_收款日期}", ((DateTime)dr["收款日期"]).ToString("yyyy-MM-dd"));
                     templateContent = templateContent.Replace("{list_制单时间}", ((DateTime)dr["制单时间"]).ToString("yyyy-MM-dd"));
                     if (dr["成交金额"].ToString() != "")
@@ -99,9 +99,9 @@ namespace 进销存高级版.reports
                         templateContent = templateContent.Replace("{list_收款金额}", ((double)dr["收款金额"]).ToString("C"));
                     }
 
-                    templateContent = templateContent.Replace("{list_备注}", dr["备注"].ToString());
-                    templateContent = templateContent.Replace("{list_出货仓库}", dr["出货仓库"].ToString());
-                    templateContent = templateContent.Replace("{list_整单折扣}", dr["整单折扣"].ToString());
+                    templateContent = templateContent.Replace("{list_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
+                    templateContent = templateContent.Replace("{list_出货仓库}", HttpUtility.HtmlEncode(dr["出货仓库"].ToString()));
+                    templateContent = templateContent.Replace("{list_整单折扣}", HttpUtility.HtmlEncode(dr["整单折扣"].ToString()));
                 }
             }
             //替换{start_读取数据}{end_读取数据}中间的内容
@@ -140,17 +140,17 @@ namespace 进销存高级版.reports
                         price = (double)dr["小计"];
                         amountCount += price;
                     }
-                    TempDetail = TempDetail.Replace("{detail_商品名称}", dr["商品名称"].ToString());
-                    TempDetail = TempDetail.Replace("{detail_编码}", dr["商品编码"].ToString());
-                    TempDetail = TempDetail.Replace("{detail_条形码}", dr["条形码"].ToString());
-                    TempDetail = TempDetail.Replace("{detail_单位}", dr["单位名称"].ToString());
-                    TempDetail = TempDetail.Replace("{detail_规格}", dr["规格"].ToString());
+                    TempDetail = TempDetail.Replace("{detail_商品名称}", HttpUtility.HtmlEncode(dr["商品名称"].ToString()));
+                    TempDetail = TempDetail.Replace("{detail_编码}", HttpUtility.HtmlEncode(dr["商品编码"].ToString()));
+                    TempDetail = TempDetail.Replace("{detail_条形码}", HttpUtility.HtmlEncode(dr["条形码"].ToString()));
+                    TempDetail = TempDetail.Replace("{detail_单位}", HttpUtility.HtmlEncode(dr["单位名称"].ToString()));
+                    TempDetail = TempDetail.Replace("{detail_规格}", HttpUtility.HtmlEncode(dr["规格"].ToString()));
                     TempDetail = TempDetail.Replace("{detail_单价}", ((double)dr["单价"]).ToString("C"));
                     TempDetail = TempDetail.Replace("{detail_数量}", amount.ToString("0.00"));
-                    TempDetail = TempDetail.Replace("{detail_折扣率}", dr["折扣率"].ToString());
+                    TempDetail = TempDetail.Replace("{detail_折扣率}", HttpUtility.HtmlEncode(dr["折扣率"].ToString()));
                     TempDetail = TempDetail.Replace("{detail_折后单价}", ((double)dr["折后单价"]).ToString("C"));
                     
-                    TempDetail = TempDetail.Replace("{detail_备注}", dr["备注"].ToString());
+                    TempDetail = TempDetail.Replace("{detail_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
                     TempDetail = TempDetail.Replace("{detail_小计}", price.ToString("C"));
                     detailRows.Append(TempDetail);
                 }

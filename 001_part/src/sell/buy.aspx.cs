@@ -89,12 +89,12 @@ namespace 进销存高级版.sell
             {
                 foreach (DataRow dr in table.Rows)
                 {
-                    strTemplate = strTemplate.Replace("{list_ID}", dr["id"].ToString());
-                    strTemplate = strTemplate.Replace("{list_单号}", dr["单号"].ToString());
-                    strTemplate = strTemplate.Replace("{list_往来单位}", dr["往来单位"].ToString());
-                    strTemplate = strTemplate.Replace("{list_支付银行}", dr["支付银行"].ToString());
-                    strTemplate = strTemplate.Replace("{list_制单人}", dr["制单人"].ToString());
-                    strTemplate = strTemplate.Replace("{list_业务员}", dr["业务员"].ToString());
+                    strTemplate = strTemplate.Replace("{list_ID}", HttpUtility.HtmlEncode(dr["id"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_单号}", HttpUtility.HtmlEncode(dr["单号"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_往来单位}", HttpUtility.HtmlEncode(dr["往来单位"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_支付银行}", HttpUtility.HtmlEncode(dr["支付银行"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_制单人}", HttpUtility.HtmlEncode(dr["制单人"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_业务员}", HttpUtility.HtmlEncode(dr["业务员"].ToString()));
                     strTemplate = strTemplate.Replace("{list_付款日期}", ((DateTime)dr["付款日期"]).ToString("yyyy-MM-dd"));
                     strTemplate = strTemplate.Replace("{list_制单时间}", ((DateTime)dr["制单时间"]).ToString("yyyy-MM-dd"));
 
@@ -106,9 +106,9 @@ namespace 进销存高级版.sell
                     {
                         strTemplate = strTemplate.Replace("{list_付款金额}", ((double)dr["付款金额"]).ToString("C"));
                     }
-                    strTemplate = strTemplate.Replace("{list_备注}", dr["备注"].ToString());
-                    strTemplate = strTemplate.Replace("{list_入货仓库}", dr["入货仓库"].ToString());
-                    strTemplate = strTemplate.Replace("{list_整单折扣}", dr["整单折扣"].ToString());
+                    strTemplate = strTemplate.Replace("{list_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_入货仓库}", HttpUtility.HtmlEncode(dr["入货仓库"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_整单折扣}", HttpUtility.HtmlEncode(dr["整单折扣"].ToString()));
                 }
             }
             #endregion
@@ -157,16 +157,16 @@ namespace 进销存高级版.sell
                     sumPriceTotal += dbpriece;//对折扣后金额进行累加
                 }
 
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_商品名称}", dr["商品名称"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_编码}", dr["商品编码"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_条形码}", dr["条形码"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_单位}", dr["单位名称"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_规格}", dr["规格"].ToString());
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_商品名称}", HttpUtility.HtmlEncode(dr["商品名称"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_编码}", HttpUtility.HtmlEncode(dr["商品编码"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_条形码}", HttpUtility.HtmlEncode(dr["条形码"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_单位}", HttpUtility.HtmlEncode(dr["单位名称"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_规格}", HttpUtility.HtmlEncode(dr["规格"].ToString()));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_单价}", ((double)dr["单价"]).ToString("C"));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_数量}", dbnumber.ToString("0.00"));
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_折扣率}", dr["折扣率"].ToString());
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_折扣率}", HttpUtility.HtmlEncode(dr["折扣率"].ToString()));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_折后单价}",  ((double)dr["折后单价"]).ToString("C"));
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_备注}", dr["备注"].ToString());
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_小计}", dbpriece.ToString("C"));
                 strBody.Append(middleBodyTemplate);
             }
