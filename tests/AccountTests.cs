@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 using Xunit;
 
@@ -35,6 +38,16 @@ namespace Tests
         }
         const string A = "account/account.aspx";
 
+        /// <summary>The form of a page opened as admin, with the fields set and the button clicked, as the browser posts it.</summary>
+        string Form(string path, string button, params string[] kv)
+        {
+            var form = F(kv);
+            foreach (Match m in Regex.Matches(web.Get(path), "name=\"(__\\w+)\" id=\"__\\w+\" value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            form[button] = "x";
+            return string.Join("&", form.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
+        }
+
         [Fact]
         public void Account_list_approve_void_and_reverse()
         {
@@ -47,8 +60,12 @@ namespace Tests
             Assert.Contains("审核成功", Acc("shenhe", a));
             Assert.Equal(1200, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("已经审核过了", Acc("shenhe", a));
+            Assert.Contains("作废失败", Acc("zuofei", a));
+            Assert.Contains("红冲失败", Acc("hongchong", b));
             Assert.Contains("作废成功", Acc("zuofei", b));
             Assert.Contains("红冲成功", Acc("hongchong", a));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
+            Assert.Contains("红冲失败", Acc("hongchong", a));
             Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("tip=\"已红冲\"", List(A, "备注", "收" + u));
             Assert.Contains("tip=\"已作废\"", List(A, "备注", "支" + u));
@@ -66,6 +83,26 @@ namespace Tests
             Assert.EndsWith("<RecordCount>1", List(A, "状态", "2", "2003-04-01", "2003-04-02"));
             Assert.EndsWith("<RecordCount>1", List(A, "银行账户", "银行" + u, "2003-04-01", "2003-04-01"));
             Assert.Contains("treeSelect(12)", web.Get(A));
+            Assert.Contains("<RecordCount>", web.Get(A + "?type=refresh&pagesize=15&page=1&startDate=&endDate="));
+        }
+
+        [Fact]
+        public void List_reads_a_hidden_state_and_shows_remarks_as_text_and_the_hour()
+        {
+            string u = U();
+            int bank = Bank("银行" + u), a = Entry(11, bank, 10, "A<b>&" + u, 1);
+            web.Exec("update account set 操作时间='2003-05-01 22:30:00' where id=" + a);
+            string list = List(A, "备注", u);
+            Assert.Contains("A&lt;b&gt;&amp;" + u, list);
+            Assert.Contains("2003-05-01 22:30:00", list);
+            web.Exec("update TableSet set 是否显示=0 where 表名='account' and 字段名='状态'");
+            try
+            {
+                list = List(A, "备注", u);
+                Assert.Contains("hongchong(" + a + ")", list);
+                Assert.DoesNotContain("shenhe(" + a + ")", list);
+            }
+            finally { web.Exec("update TableSet set 是否显示=1 where 表名='account' and 字段名='状态'"); }
         }
 
         [Fact]
@@ -78,9 +115,14 @@ namespace Tests
             Assert.Contains("审核成功", Acc("shenhe", e));
             Assert.Equal(300, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
             Assert.Equal(300, Num("select 累计应付款 from supplier where id=" + sup));
+            Assert.Equal(800, Num("select 金额 from bank where id=" + bank));
             Assert.Contains("红冲成功", Acc("hongchong", e));
             Assert.Equal(100, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
             Assert.Equal(500, Num("select 累计应付款 from supplier where id=" + sup));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
+            Assert.Contains("红冲失败", Acc("hongchong", e));
+            Assert.Equal(100, Num("select 付款金额 from receipts where 单号='CG" + u + "'"));
+            Assert.Equal(1000, Num("select 金额 from bank where id=" + bank));
         }
 
         [Fact]
@@ -158,12 +200,47 @@ namespace Tests
             string path = "account/collectMoney.aspx?listNum=" + no;
             Assert.Contains("value=\"300\"", web.Get(path));
             Assert.Contains("不能超过欠款金额", web.PostBack(path, "Button1", F("tb_money", "301", "dr_bank", "" + bank)));
+            Assert.Contains("不能超过欠款金额", web.PostBack(path, "Button1", F("tb_money", "301", "maxMoney", "1000", "dr_bank", "" + bank)));
+            Assert.Contains("<td>X&amp;Y&lt;1</td>", web.Get("account/collectMoney.aspx?listNum=" + Uri.EscapeDataString("X&Y<1")));
             Assert.Contains("shenhenow(", web.PostBack(path, "Button1", F("tb_money", "120", "dr_bank", "" + bank)));
             int e = Convert.ToInt32(web.Scalar("select id from account where 单号='" + no + "' and 欠款=1 and 账务类别=8 and 状态=0 and 金额=120"));
             Assert.Contains("审核成功", Acc("shenhe", e));
             Assert.Equal(320, Num("select 收款金额 from expense where 单号='" + no + "'"));
             Assert.Equal(180, Num("select 累计应收款 from supplier where id=" + sup));
             Assert.Equal(1120, Num("select 金额 from bank where id=" + bank));
+        }
+
+        [Fact]
+        public void Forms_clicked_after_the_right_was_taken_or_the_session_ended_change_nothing()
+        {
+            string u = U();
+            int bank = Bank("银行" + u), cls = web.Insert("accountclass", "全称,上级", "'类" + u + "',2");
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'采购入库','模" + u + "','x'");
+            web.Insert("expense", "单号,往来单位,制单人,业务员,成交金额,收款金额", "'XS" + u + "',1,1,1,500,200");
+            string[][] clicks =
+            {
+                new[] { "财务管理-添加", "account/addaccount.aspx", "add", "dr_class", "12", "dr_bank", "" + bank, "tb_money", "5", "tb_remarks", "费" + u },
+                new[] { "应收账务-收款", "account/collectMoney.aspx?listNum=XS" + u, "Button1", "tb_money", "5", "dr_bank", "" + bank },
+                new[] { "财务类别管理-修改", "account/editaccountclass.aspx?id=" + cls, "add", "tb_accounttclass", "改" + u },
+                new[] { "模板管理-添加", "reports/addtemplate.aspx", "Button1", "listType", "采购入库", "templateName", "新" + u, "templateContent", "x" },
+                new[] { "模板管理-修改", "reports/editTemplate.aspx?id=" + t, "Button1", "listType", "采购入库", "templateName", "改" + u },
+            };
+            try
+            {
+                foreach (var c in clicks)
+                {
+                    string body = Form(c[1], c[2], c.Skip(3).ToArray());
+                    Assert.Contains("还没登录", web.Anonymous().Post(c[1], body));
+                    object right = web.Scalar("select PowerID from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
+                    web.Exec("delete from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
+                    try { Assert.Contains("您没有这个权限", web.Post(c[1], body)); }
+                    finally { web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + c[0] + "'," + right + ")"); }
+                }
+                Assert.Equal(0, Num("select count(*) from account where 单号='XS" + u + "' or 备注='费" + u + "'"));
+                Assert.Equal(0, Num("select count(*) from accountclass where 全称='改" + u + "'"));
+                Assert.Equal(0, Num("select count(*) from template where 模板名称 in ('新" + u + "','改" + u + "')"));
+            }
+            finally { web.Exec("delete from template where 模板名称 in ('模" + u + "','新" + u + "','改" + u + "')"); }
         }
 
         [Fact]
@@ -191,6 +268,19 @@ namespace Tests
                 web.Exec("delete from template where 模板名称 in ('模" + u + "','改" + u + "')");
                 web.Exec("update template set 默认=1 where id=" + old);
             }
+        }
+
+        [Fact]
+        public void Template_list_shows_names_as_text_and_answers_a_refresh_without_a_search()
+        {
+            string u = U();
+            int t = web.Insert("template", "单据类型,模板名称,模板内容", "'采购入库','A<b>&" + u + "','x'");
+            try
+            {
+                Assert.Contains("<td>A&lt;b&gt;&amp;" + u + "</td>", List("reports/template.aspx", "模板名称", u));
+                Assert.Contains("<RecordCount>", web.Get("reports/template.aspx?type=refresh&pagesize=15&page=1"));
+            }
+            finally { web.Exec("delete from template where id=" + t); }
         }
 
         [Fact]
