@@ -152,6 +152,9 @@ namespace Tests
             Assert.Equal(new object[] { a, 72.0, 358.0 }, st.Rows[0].ItemArray);
             Assert.Equal(new object[] { b, 28.0, 142.0 }, st.Rows[1].ItemArray);
             Assert.Contains("onclick=\"hongchong(" + id + ");\"", List("stock/flitting.aspx", "状态", "1"));
+            Assert.Contains("作废失败!", web.Get("stock/flitting.aspx?type=zuofei&id=" + id));
+            Assert.Contains("红冲失败!", web.Get("stock/flitting.aspx?type=hongchong&id=" + v));
+            Assert.Equal(1, web.Scalar("select 状态 from flitting where id=" + id));
 
             Assert.Contains("作废成功!", web.Get("stock/flitting.aspx?type=zuofei&id=" + v));
             Assert.Contains("红冲成功!", web.Get("stock/flitting.aspx?type=hongchong&id=" + id));
@@ -159,6 +162,8 @@ namespace Tests
             Assert.Equal(3, web.Scalar("select 状态 from flitting where id=" + id));
             Assert.Equal(100.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + a));
             Assert.Equal(0.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + b));
+            Assert.Contains("红冲失败!", web.Get("stock/flitting.aspx?type=hongchong&id=" + id));
+            Assert.Equal(100.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + a));
 
             web.Exec("insert into flitting (单号,制单日期,状态) values ('OLD" + U + "','" + DateTime.Now.AddDays(-100).ToString("yyyy-MM-dd") + "',0)");
             web.Exec("insert into flitting (单号,制单日期,状态) values ('NEW" + U + "','" + DateTime.Now.AddDays(-80).ToString("yyyy-MM-dd") + "',0)");

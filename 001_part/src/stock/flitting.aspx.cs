@@ -388,6 +388,10 @@ namespace 进销存高级版.stock
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + JHDH + " 的调拨单审核失败!");
                 return str;
             }
+            finally
+            {
+                con.Close();
+            }
         }
 
         /// <summary>
@@ -458,9 +462,12 @@ namespace 进销存高级版.stock
             #endregion
             try
             {
-                sql = "update flitting set 状态=3 where id = " + sqlID(id);
+                sql = "update flitting set 状态=3 where 状态=1 and id = " + sqlID(id);
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    return msgbox.show("红冲失败!");
+                }
                 double csnum = 0;
                 double cbs = 0;
                 foreach (flittingClass pinfos in plist)
@@ -490,6 +497,10 @@ namespace 进销存高级版.stock
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + JHDH + " 的调拨单红冲失败!");
                 return str;
             }
+            finally
+            {
+                con.Close();
+            }
         }
 
 
@@ -502,7 +513,7 @@ namespace 进销存高级版.stock
         {
             bool havepower = power.get(((LoginUser)Session["login"]).UserID, "库存调拨-作废");
             if (!havepower) return msgbox.show("您没有这个权限!");
-            string sql = "update flitting set 状态=2 where id = " + sqlID(id);
+            string sql = "update flitting set 状态=2 where 状态=0 and id = " + sqlID(id);
             int result = conn.ExecuteSQL(sql);
             DataTable dt1 = conn.ExDataTable("select 单号 from flitting where id=" + sqlID(id));
             string djbh = dt1.Rows[0][0].ToString();
