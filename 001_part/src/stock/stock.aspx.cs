@@ -353,13 +353,15 @@ namespace 进销存高级版.stock
         /// <returns>返回提示信息的脚本</returns>
         private String delete(String id)
         {
+            if (!power.get(((进销存高级版.LoginUser)Session["login"]).UserID, "产品基本信息-删除")) return msgbox.show("您没有这个权限!");
             String js = "";
             if (!String.IsNullOrEmpty(id) && isNumberList(id))
             {
-                String sql = String.Format("delete from product where id in (" + id + ")");
+                //勾选的是库存行,删除它们的商品
+                String sql = String.Format("delete from product where id in (select 商品ID from stock where id in (" + id + "))");
                 int result = conn.ExecuteSQL(sql);
                 //删除其他的商品对应信息
-                sql = String.Format("delete from unit where uid in (" + id + ")");
+                sql = String.Format("delete from unit where uid in (select 商品ID from stock where id in (" + id + "))");
                 conn.ExecuteSQL(sql);
                 if (result > 0)
                 {
