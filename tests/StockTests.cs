@@ -113,6 +113,13 @@ namespace Tests
             Assert.Equal(0, slip["状态"]);
             Assert.Equal(2, web.Scalar("select count(*) from flittingDetail where 单据编号='" + slip["单号"] + "'"));
 
+            // a slip entered by hand that took the next number: the numbered slip is refused, not saved twice
+            string no = (string)slip["单号"], next = no.Substring(0, no.Length - 4) + (int.Parse(no.Substring(no.Length - 4)) + 1).ToString("0000");
+            Assert.Contains("调拨成功!", Add("true", next, "1", a, b, "占" + U, Row("At1", 1, 5, 5, 1, p)));
+            try { Assert.Contains("已经存在这个编号!", Add("false", "", "1", a, b, "重" + U, Row("At1", 1, 5, 5, 1, p))); }
+            finally { web.Exec("delete from flitting where 单号='" + next + "'"); web.Exec("delete from flittingDetail where 单据编号='" + next + "'"); }
+            Assert.Equal(0, web.Scalar("select count(*) from flitting where 备注='重" + U + "'"));
+
             Assert.Contains("调拨成功!", Add("true", "BD" + U, "1", a, b, "补" + U, Row("At1", 1, 5, 5, 1, p)));
             Assert.Equal("BD" + U, web.Scalar("select 单号 from flitting where 备注='补" + U + "'"));
             Assert.Contains("已经存在这个编号!", Add("true", "BD" + U, "1", a, b, "补2" + U, Row("At1", 1, 5, 5, 1, p)));

@@ -61,11 +61,6 @@ namespace 进销存高级版.stock
                     {
                         return msgbox.show("业务员不能为空!"); 
                     }
-                    int c = (int)conn.ExecuteScalarSQL("select count(*) from flitting where 单号='" + sqlText(str_head[0]) + "'");
-                    if (c > 0)
-                    {
-                        return msgbox.show("已经存在这个编号!");
-                    }
                     if (!Convert.ToBoolean(str_head[3]))//如果补单为false
                     {
                         DataTable dt = conn.ExDataTable("select * from listSet where 单据类型='库存调拨'");
@@ -103,6 +98,11 @@ namespace 进销存高级版.stock
                     {
                         str_head[0] = str_head[2];
                     }
+                    int c = (int)conn.ExecuteScalarSQL("select count(*) from flitting where 单号='" + sqlText(str_head[0]) + "'");
+                    if (c > 0)
+                    {
+                        return msgbox.show("已经存在这个编号!");
+                    }
                     string sqlStr = "insert into flitting (单号,制单日期,补单,制单人,业务员,调出仓库,调入仓库,备注,状态) values ('{0}','{1}',{2},{3},{4},{5},{6},'{7}',0)";
                     sqlStr = string.Format(sqlStr, sqlText(str_head[0]), sqlText(str_head[1]), (str_head[3].ToLower() == "true" ? 1 : 0), sqlNumber(str_head[4]), sqlNumber(str_head[5]), sqlNumber(str_head[6]), sqlNumber(str_head[7]),
                         sqlText(str_head[8]));
@@ -131,7 +131,7 @@ namespace 进销存高级版.stock
                             print = (bool)dt1.Rows[0]["直接打印"];
                         }
                         dt1.Clear();
-                        dt1 = conn.ExDataTable("select top 1 id,单号 from flitting order by id desc");//获取刚才插入的那个ID 用于打印
+                        dt1 = conn.ExDataTable("select top 1 id,单号 from flitting where 单号=@no order by id desc", new SqlParameter("@no", str_head[0]));//获取刚才插入的那个ID 用于打印
                         if (dt1.Rows.Count > 0)
                         {
                             s_print_ID = dt1.Rows[0]["id"].ToString();
