@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -40,9 +41,9 @@ namespace Tests
             return web.Get("stock/addflitting.aspx?type=add&addStr=" + Uri.EscapeDataString(Uri.EscapeDataString(head + "Φ" + string.Join("τ", rows))));
         }
 
-        static string Row(string code, double ratio, double cost, double price, double count, int product)
+        static string Row(string code, double ratio, double cost, double price, double count, int product, string remark = "备注")
         {
-            return string.Join("θ", code, "T", "品", ratio, "规格", cost, price, count, "0", "备注", product);
+            return string.Join("θ", code, "T", "品", ratio, "规格", cost, price, count, "0", remark, product);
         }
 
         int Slip(string remark) { return Convert.ToInt32(web.Scalar("select id from flitting where 备注='" + remark + "'")); }
@@ -100,7 +101,7 @@ namespace Tests
             int a = Depot("出"), b = Depot("入");
             int p = Product("调", "t1", a, 10);
             int box = Convert.ToInt32(web.Scalar("select id from unit where 编码='Bt1" + U + "'"));
-            string rows = web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + box);
+            string rows = Regex.Unescape(web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + box));
             Assert.Contains("dataID=\"" + p + "\"", rows);
             Assert.Contains("<option class=\"sl\" value=\"12\"", rows);
             Assert.Contains("class=\"_money1\" data=\"5.00\"", rows);
@@ -197,6 +198,23 @@ namespace Tests
             Assert.Contains("调出仓库：印出" + U, sheet);
             Assert.Contains("<td>箱</td><td>规格</td><td>￥60.00</td><td>￥66.00</td><td>2.00</td><td>￥12.00</td>", sheet);
             Assert.Contains("差价大写：壹拾贰元", sheet);
+        }
+
+        [Fact]
+        public void Stored_text_comes_back_encoded_in_the_stock_lists_the_transfer_pages_and_print()
+        {
+            int a = Depot("码出"), b = Depot("码入");
+            int p = Product("A<b>&", "e1", a, 2);
+            Assert.Contains(">A&lt;b&gt;&amp;" + U + "<", List("stock/stock.aspx", "商品ID", "&" + U));
+            Assert.Contains(">A&lt;b&gt;&amp;" + U + "<", List("stock/flittingwarn.aspx", "商品名", "&" + U));
+            string unit = web.Scalar("select id from unit where 编码='Ae1" + U + "'").ToString();
+            Assert.Contains("cutLen\">A&lt;b&gt;&amp;" + U + "<", Regex.Unescape(web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + unit)));
+            Add("true", "EN" + U, "1", a, b, "码<i>" + U, Row("Ae1", 1, 5, 5, 1, p, "R<i>&"));
+            Assert.Contains("<td>&nbsp;R&lt;i&gt;&amp;</td>", web.Get("stock/flitting.aspx?type=detail&id=" + Slip("码<i>" + U)));
+            Assert.Contains(">码&lt;i&gt;" + U + "<", List("stock/flitting.aspx", "单号", "EN" + U));
+            string sheet = web.Get("reports/flitting.aspx?type=refresh&template=&listNum=EN" + U);
+            Assert.Contains("<td>R&lt;i&gt;&amp;</td>", sheet);
+            Assert.Contains("备注：码&lt;i&gt;" + U + "<", sheet);
         }
 
         [Fact]

@@ -94,15 +94,15 @@ namespace 进销存高级版.reports
                 foreach (DataRow dr in tableflitting.Rows)
                 {
                     strTemplate = strTemplate.Replace("{list_ID}", dr["id"].ToString());
-                    strTemplate = strTemplate.Replace("{list_单号}", dr["单号"].ToString());
+                    strTemplate = strTemplate.Replace("{list_单号}", HttpUtility.HtmlEncode(dr["单号"].ToString()));
 
-                    strTemplate = strTemplate.Replace("{list_调入仓库}", dr["调入仓库"].ToString());
-                    strTemplate = strTemplate.Replace("{list_调出仓库}", dr["调出仓库"].ToString());
-                    strTemplate = strTemplate.Replace("{list_制单人}", dr["制单人"].ToString());
-                    strTemplate = strTemplate.Replace("{list_业务员}", dr["业务员"].ToString());
+                    strTemplate = strTemplate.Replace("{list_调入仓库}", HttpUtility.HtmlEncode(dr["调入仓库"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_调出仓库}", HttpUtility.HtmlEncode(dr["调出仓库"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_制单人}", HttpUtility.HtmlEncode(dr["制单人"].ToString()));
+                    strTemplate = strTemplate.Replace("{list_业务员}", HttpUtility.HtmlEncode(dr["业务员"].ToString()));
                     strTemplate = strTemplate.Replace("{list_制单日期}", ((DateTime)dr["制单日期"]).ToString("yyyy-MM-dd"));
 
-                    strTemplate = strTemplate.Replace("{list_备注}", dr["备注"].ToString());
+                    strTemplate = strTemplate.Replace("{list_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
                 }
             }
             #endregion
@@ -148,15 +148,15 @@ namespace 进销存高级版.reports
                 dbreducePrice = ((double)dr["调拨单价"] - (double)dr["原成本价"]) * (double)dr["数量"];
                 dbreducedSumPrice += dbreducePrice;//调拨差价进行累加
 
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_商品名称}", dr["商品名称"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_编码}", dr["商品编码"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_条形码}", dr["条形码"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_单位}", dr["单位名称"].ToString());
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_规格}", dr["规格"].ToString());
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_商品名称}", HttpUtility.HtmlEncode(dr["商品名称"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_编码}", HttpUtility.HtmlEncode(dr["商品编码"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_条形码}", HttpUtility.HtmlEncode(dr["条形码"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_单位}", HttpUtility.HtmlEncode(dr["单位名称"].ToString()));
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_规格}", HttpUtility.HtmlEncode(dr["规格"].ToString()));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_原成本价}", ((double)dr["原成本价"]).ToString("C"));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_数量}", dbreducednumber.ToString("0.00"));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_调拨单价}", ((double)dr["调拨单价"]).ToString("C"));
-                middleBodyTemplate = middleBodyTemplate.Replace("{detail_备注}", dr["备注"].ToString());
+                middleBodyTemplate = middleBodyTemplate.Replace("{detail_备注}", HttpUtility.HtmlEncode(dr["备注"].ToString()));
                 middleBodyTemplate = middleBodyTemplate.Replace("{detail_调拨差价}", dbreducePrice.ToString("C"));
                 
                 strBody.Append(middleBodyTemplate);

@@ -199,15 +199,15 @@ namespace 进销存高级版.stock
                 productMoney = getMoney(dr["bid"].ToString(), depotID);
                 sb_.Append("<tr class=\"listDetail\" dataID=\"" + dr["bid"] + "\">");
                 sb_.Append("<td  style=\"width:50px\"><img src=\"../images/listdelete.gif\" onclick=\"deleteDetail(this);\"/></td>");
-                sb_.Append("<td class=\"checkEmpty\">" + dr["编码"] + "</td>");
-                sb_.Append("<td class=\"checkEmpty\">" + dr["条形码"] + "</td>");
-                sb_.Append("<td class=\"checkEmpty\"><div class=\" cutLen\">" + dr["商品名称"] + "</div></td>");
+                sb_.Append("<td class=\"checkEmpty\">" + HttpUtility.HtmlEncode(dr["编码"].ToString()) + "</td>");
+                sb_.Append("<td class=\"checkEmpty\">" + HttpUtility.HtmlEncode(dr["条形码"].ToString()) + "</td>");
+                sb_.Append("<td class=\"checkEmpty\"><div class=\" cutLen\">" + HttpUtility.HtmlEncode(dr["商品名称"].ToString()) + "</div></td>");
                 sb_.Append("<td class=\"_unit\"><div class=\"replaceSelect\">");
                 sb_.Append("<select  onchange=\"unitChange(this);\">");
                 sb_.Append(getUnit(dr["bid"].ToString()));
                 sb_.Append("</select>");
                 sb_.Append("</div></td>");
-                sb_.Append("<td><input id=\"\" type=\"text\" style=\"width:50px\" class=\"_standard\" value=\"" + dr["规格"] + "\"/></td>");
+                sb_.Append("<td><input id=\"\" type=\"text\" style=\"width:50px\" class=\"_standard\" value=\"" + HttpUtility.HtmlEncode(dr["规格"].ToString()) + "\"/></td>");
                 sb_.Append("<td class=\"_money1\" data=\"" + productMoney + "\">" + productMoney + "</td>");
                 sb_.Append("<td><input id=\"\" type=\"text\" style=\"width:40px\" class=\"_money2 _float\" data-f=\"1\" value=\""+productMoney+"\"/></td>");
                 sb_.Append("<td><input id=\"\" type=\"text\" style=\"width:40px\" class=\"_count _float\" data-f=\"1\" value=\"1\"/></td>");
@@ -215,7 +215,7 @@ namespace 进销存高级版.stock
                 sb_.Append("<td><input id=\"\" type=\"text\" style=\"width:100px\" class=\"_remarks\"/></td>");
                 sb_.Append("</tr>");
             }
-            string s = "$('.getDetail').before('"+sb_+"');";
+            string s = "$('.getDetail').before('"+HttpUtility.JavaScriptStringEncode(sb_.ToString())+"');";
             s += "if (($.browser.version == 6.0||$.browser.version == 7.0) && $.browser.msie) {";
             s += "$('.checkEmpty').each(function(){";
             s += "if($(this).html()==''){$(this).html('&nbsp');} });";
@@ -255,7 +255,7 @@ namespace 进销存高级版.stock
             DataTable dt = conn.ExDataTable("select 单位名称,换算比率,条形码,编码,规格 from unit where uid =" + id + " order by 默认单位 desc");
             foreach (DataRow dr in dt.Rows)
             {
-                _sb.Append("<option class=\"sl\" value=\"" + dr["换算比率"] + "\"  条形码=\"" + dr["条形码"] + "\" 编码=\"" + dr["编码"] + "\" 规格=\"" + dr["规格"] + "\">" + dr["单位名称"] + "</option>");
+                _sb.Append("<option class=\"sl\" value=\"" + dr["换算比率"] + "\"  条形码=\"" + HttpUtility.HtmlEncode(dr["条形码"].ToString()) + "\" 编码=\"" + HttpUtility.HtmlEncode(dr["编码"].ToString()) + "\" 规格=\"" + HttpUtility.HtmlEncode(dr["规格"].ToString()) + "\">" + HttpUtility.HtmlEncode(dr["单位名称"].ToString()) + "</option>");
             }
             return _sb.ToString();
         }

@@ -208,19 +208,19 @@ namespace 进销存高级版.stock
                 cellAmount = ((double)rows["调拨单价"] - (double)rows["原成本价"]) * (double)rows["数量"];
                 sb.Append("<tr class=\"Detail\">");
                 sb.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                sb.Append(rows["商品编码"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["商品编码"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["条形码"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["条形码"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["商品名称"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["商品名称"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["单位"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["单位"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["规格"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["规格"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
                 sb.Append(rows["原成本价"]);
@@ -235,7 +235,7 @@ namespace 进销存高级版.stock
                 sb.Append(cellAmount.ToString("0.00"));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["备注"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["备注"])));
                 sb.Append("</td>");
                 sb.Append("</tr>");
                 totalAmount += cellAmount;
@@ -738,7 +738,7 @@ namespace 进销存高级版.stock
                         }
                         else
                         {
-                            sb.Append(dt.Rows[i][j]);
+                            sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
                         }
                         sb.Append("</div></td>");
                     }
@@ -763,7 +763,7 @@ namespace 进销存高级版.stock
                         sb.Append("<img src=\"../images/sh2c.gif\"></img>");
                         sb.Append("<img src=\"../images/sh3c.gif\"></img>");
                     }
-                    sb.Append("<img src=\"../images/print.gif\" onclick=\"goprint('" + djbh + "');\" class=\"imgButton\" tip=\"打印\"></img>");
+                    sb.Append("<img src=\"../images/print.gif\" onclick=\"goprint('" + HttpUtility.HtmlEncode(HttpUtility.JavaScriptStringEncode(djbh)) + "');\" class=\"imgButton\" tip=\"打印\"></img>");
                     sb.Append("</td>");
                     sb.Append("</tr>");
                     sb.Append("\n\r");

@@ -217,7 +217,7 @@ namespace 进销存高级版.stock
                         }
                         else
                         {
-                            strTD.Append(dataTable1.Rows[i][j]);
+                            strTD.Append(HttpUtility.HtmlEncode(Convert.ToString(dataTable1.Rows[i][j])));
                         }
                         strTD.Append("</div></td>");
                     }
@@ -249,7 +249,7 @@ namespace 进销存高级版.stock
             foreach (DataRow dr in dt.Rows)
             {
                 ratio = dr["换算比率"].ToString();
-                unitName = dr["单位名称"].ToString();
+                unitName = HttpUtility.HtmlEncode(dr["单位名称"].ToString());
                 if ((bool)dr["默认单位"])
                 {
                     str.Append("<input name=\"" + groupID + "\" type=\"radio\" checked=\"checked\" data=\"" + ratio + "\" unitName=\"" + unitName + "\"  class=\"unitRadio\"/>"

@@ -527,7 +527,7 @@ namespace 进销存高级版.stock
                         {
                             bool defaultPower = (bool)dtclass.Rows[i]["默认单位"];
                             if (defaultPower) {
-                                sb.Append(dtclass.Rows[i][j]);
+                                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dtclass.Rows[i][j])));
                             }else{
                                 sb.Append("&nbsp;");  
                             }
@@ -536,7 +536,7 @@ namespace 进销存高级版.stock
                         else if (fldNameArr[j] == "单位")
                         {
                             //1、根据单位名称和商品id获取换算单位
-                            sb.Append(getUnit(dtclass.Rows[i][j].ToString(), dtclass.Rows[i]["商品id"].ToString()) + "(" + dtclass.Rows[i]["换算比率"] + ")");
+                            sb.Append(HttpUtility.HtmlEncode(getUnit(dtclass.Rows[i][j].ToString(), dtclass.Rows[i]["商品id"].ToString())) + "(" + dtclass.Rows[i]["换算比率"] + ")");
                         }
                         else if (fldNameArr[j] == "总价")
                         {
@@ -558,7 +558,7 @@ namespace 进销存高级版.stock
                         }
                         else
                         {
-                            sb.Append(dtclass.Rows[i][j]);
+                            sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dtclass.Rows[i][j])));
                         }
 
                         
