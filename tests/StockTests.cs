@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -40,9 +41,9 @@ namespace Tests
             return web.Get("stock/addflitting.aspx?type=add&addStr=" + Uri.EscapeDataString(Uri.EscapeDataString(head + "Φ" + string.Join("τ", rows))));
         }
 
-        static string Row(string code, double ratio, double cost, double price, double count, int product)
+        static string Row(string code, double ratio, double cost, double price, double count, int product, string remark = "备注")
         {
-            return string.Join("θ", code, "T", "品", ratio, "规格", cost, price, count, "0", "备注", product);
+            return string.Join("θ", code, "T", "品", ratio, "规格", cost, price, count, "0", remark, product);
         }
 
         int Slip(string remark) { return Convert.ToInt32(web.Scalar("select id from flitting where 备注='" + remark + "'")); }
@@ -68,7 +69,13 @@ namespace Tests
             try { Assert.Contains("你没权查看进货价", List("stock/stock.aspx", "仓库", "库仓" + U)); }
             finally { web.Exec("update UserPower set GroupID=1 where GroupID=-1 and PowerContent='库存查询-进货价'"); }
 
-            Assert.Contains("删除成功!受影响数据1条。", web.Get("stock/stock.aspx?type=delete&deleteID=" + p2));
+            // the ticked rows are stock rows: their products go; deleting needs the products' delete right
+            int s2 = Convert.ToInt32(web.Scalar("select id from stock where 商品ID=" + p2));
+            web.Exec("update UserPower set GroupID=-1 where GroupID=1 and PowerContent='产品基本信息-删除'");
+            try { Assert.Contains("您没有这个权限!", web.Get("stock/stock.aspx?type=delete&deleteID=" + s2)); }
+            finally { web.Exec("update UserPower set GroupID=1 where GroupID=-1 and PowerContent='产品基本信息-删除'"); }
+            Assert.Equal(1, web.Scalar("select count(*) from product where id=" + p2));
+            Assert.Contains("删除成功!受影响数据1条。", web.Get("stock/stock.aspx?type=delete&deleteID=" + s2));
             Assert.Equal(0, web.Scalar("select count(*) from unit where uid=" + p2));
             Assert.Equal(1, web.Scalar("select count(*) from product where id=" + p1));
         }
@@ -94,7 +101,7 @@ namespace Tests
             int a = Depot("出"), b = Depot("入");
             int p = Product("调", "t1", a, 10);
             int box = Convert.ToInt32(web.Scalar("select id from unit where 编码='Bt1" + U + "'"));
-            string rows = web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + box);
+            string rows = Regex.Unescape(web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + box));
             Assert.Contains("dataID=\"" + p + "\"", rows);
             Assert.Contains("<option class=\"sl\" value=\"12\"", rows);
             Assert.Contains("class=\"_money1\" data=\"5.00\"", rows);
@@ -106,6 +113,13 @@ namespace Tests
             Assert.StartsWith("DB-" + DateTime.Now.ToString("yyyyMMdd") + "-", (string)slip["单号"]);
             Assert.Equal(0, slip["状态"]);
             Assert.Equal(2, web.Scalar("select count(*) from flittingDetail where 单据编号='" + slip["单号"] + "'"));
+
+            // a slip entered by hand that took the next number: the numbered slip is refused, not saved twice
+            string no = (string)slip["单号"], next = no.Substring(0, no.Length - 4) + (int.Parse(no.Substring(no.Length - 4)) + 1).ToString("0000");
+            Assert.Contains("调拨成功!", Add("true", next, "1", a, b, "占" + U, Row("At1", 1, 5, 5, 1, p)));
+            try { Assert.Contains("已经存在这个编号!", Add("false", "", "1", a, b, "重" + U, Row("At1", 1, 5, 5, 1, p))); }
+            finally { web.Exec("delete from flitting where 单号='" + next + "'"); web.Exec("delete from flittingDetail where 单据编号='" + next + "'"); }
+            Assert.Equal(0, web.Scalar("select count(*) from flitting where 备注='重" + U + "'"));
 
             Assert.Contains("调拨成功!", Add("true", "BD" + U, "1", a, b, "补" + U, Row("At1", 1, 5, 5, 1, p)));
             Assert.Equal("BD" + U, web.Scalar("select 单号 from flitting where 备注='补" + U + "'"));
@@ -152,6 +166,9 @@ namespace Tests
             Assert.Equal(new object[] { a, 72.0, 358.0 }, st.Rows[0].ItemArray);
             Assert.Equal(new object[] { b, 28.0, 142.0 }, st.Rows[1].ItemArray);
             Assert.Contains("onclick=\"hongchong(" + id + ");\"", List("stock/flitting.aspx", "状态", "1"));
+            Assert.Contains("作废失败!", web.Get("stock/flitting.aspx?type=zuofei&id=" + id));
+            Assert.Contains("红冲失败!", web.Get("stock/flitting.aspx?type=hongchong&id=" + v));
+            Assert.Equal(1, web.Scalar("select 状态 from flitting where id=" + id));
 
             Assert.Contains("作废成功!", web.Get("stock/flitting.aspx?type=zuofei&id=" + v));
             Assert.Contains("红冲成功!", web.Get("stock/flitting.aspx?type=hongchong&id=" + id));
@@ -159,6 +176,8 @@ namespace Tests
             Assert.Equal(3, web.Scalar("select 状态 from flitting where id=" + id));
             Assert.Equal(100.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + a));
             Assert.Equal(0.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + b));
+            Assert.Contains("红冲失败!", web.Get("stock/flitting.aspx?type=hongchong&id=" + id));
+            Assert.Equal(100.0, web.Scalar("select 数量 from stock where 商品ID=" + p + " and 仓库=" + a));
 
             web.Exec("insert into flitting (单号,制单日期,状态) values ('OLD" + U + "','" + DateTime.Now.AddDays(-100).ToString("yyyy-MM-dd") + "',0)");
             web.Exec("insert into flitting (单号,制单日期,状态) values ('NEW" + U + "','" + DateTime.Now.AddDays(-80).ToString("yyyy-MM-dd") + "',0)");
@@ -179,6 +198,23 @@ namespace Tests
             Assert.Contains("调出仓库：印出" + U, sheet);
             Assert.Contains("<td>箱</td><td>规格</td><td>￥60.00</td><td>￥66.00</td><td>2.00</td><td>￥12.00</td>", sheet);
             Assert.Contains("差价大写：壹拾贰元", sheet);
+        }
+
+        [Fact]
+        public void Stored_text_comes_back_encoded_in_the_stock_lists_the_transfer_pages_and_print()
+        {
+            int a = Depot("码出"), b = Depot("码入");
+            int p = Product("A<b>&", "e1", a, 2);
+            Assert.Contains(">A&lt;b&gt;&amp;" + U + "<", List("stock/stock.aspx", "商品ID", "&" + U));
+            Assert.Contains(">A&lt;b&gt;&amp;" + U + "<", List("stock/flittingwarn.aspx", "商品名", "&" + U));
+            string unit = web.Scalar("select id from unit where 编码='Ae1" + U + "'").ToString();
+            Assert.Contains("cutLen\">A&lt;b&gt;&amp;" + U + "<", Regex.Unescape(web.Get("stock/addflitting.aspx?type=loadproduct&depot=" + a + "&productID=" + unit)));
+            Add("true", "EN" + U, "1", a, b, "码<i>" + U, Row("Ae1", 1, 5, 5, 1, p, "R<i>&"));
+            Assert.Contains("<td>&nbsp;R&lt;i&gt;&amp;</td>", web.Get("stock/flitting.aspx?type=detail&id=" + Slip("码<i>" + U)));
+            Assert.Contains(">码&lt;i&gt;" + U + "<", List("stock/flitting.aspx", "单号", "EN" + U));
+            string sheet = web.Get("reports/flitting.aspx?type=refresh&template=&listNum=EN" + U);
+            Assert.Contains("<td>R&lt;i&gt;&amp;</td>", sheet);
+            Assert.Contains("备注：码&lt;i&gt;" + U + "<", sheet);
         }
 
         [Fact]

@@ -208,19 +208,19 @@ namespace 进销存高级版.stock
                 cellAmount = ((double)rows["调拨单价"] - (double)rows["原成本价"]) * (double)rows["数量"];
                 sb.Append("<tr class=\"Detail\">");
                 sb.Append("<td style=\"border-left:1px solid #B4B4B4;\">&nbsp;");
-                sb.Append(rows["商品编码"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["商品编码"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["条形码"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["条形码"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["商品名称"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["商品名称"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["单位"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["单位"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["规格"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["规格"])));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
                 sb.Append(rows["原成本价"]);
@@ -235,7 +235,7 @@ namespace 进销存高级版.stock
                 sb.Append(cellAmount.ToString("0.00"));
                 sb.Append("</td>");
                 sb.Append("<td>&nbsp;");
-                sb.Append(rows["备注"]);
+                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(rows["备注"])));
                 sb.Append("</td>");
                 sb.Append("</tr>");
                 totalAmount += cellAmount;
@@ -388,6 +388,10 @@ namespace 进销存高级版.stock
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + JHDH + " 的调拨单审核失败!");
                 return str;
             }
+            finally
+            {
+                con.Close();
+            }
         }
 
         /// <summary>
@@ -458,9 +462,12 @@ namespace 进销存高级版.stock
             #endregion
             try
             {
-                sql = "update flitting set 状态=3 where id = " + sqlID(id);
+                sql = "update flitting set 状态=3 where 状态=1 and id = " + sqlID(id);
                 cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    return msgbox.show("红冲失败!");
+                }
                 double csnum = 0;
                 double cbs = 0;
                 foreach (flittingClass pinfos in plist)
@@ -490,6 +497,10 @@ namespace 进销存高级版.stock
                 conn.WriteLog((LoginUser)Session["login"], "将单号:" + JHDH + " 的调拨单红冲失败!");
                 return str;
             }
+            finally
+            {
+                con.Close();
+            }
         }
 
 
@@ -502,7 +513,7 @@ namespace 进销存高级版.stock
         {
             bool havepower = power.get(((LoginUser)Session["login"]).UserID, "库存调拨-作废");
             if (!havepower) return msgbox.show("您没有这个权限!");
-            string sql = "update flitting set 状态=2 where id = " + sqlID(id);
+            string sql = "update flitting set 状态=2 where 状态=0 and id = " + sqlID(id);
             int result = conn.ExecuteSQL(sql);
             DataTable dt1 = conn.ExDataTable("select 单号 from flitting where id=" + sqlID(id));
             string djbh = dt1.Rows[0][0].ToString();
@@ -727,7 +738,7 @@ namespace 进销存高级版.stock
                         }
                         else
                         {
-                            sb.Append(dt.Rows[i][j]);
+                            sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[i][j])));
                         }
                         sb.Append("</div></td>");
                     }
@@ -752,7 +763,7 @@ namespace 进销存高级版.stock
                         sb.Append("<img src=\"../images/sh2c.gif\"></img>");
                         sb.Append("<img src=\"../images/sh3c.gif\"></img>");
                     }
-                    sb.Append("<img src=\"../images/print.gif\" onclick=\"goprint('" + djbh + "');\" class=\"imgButton\" tip=\"打印\"></img>");
+                    sb.Append("<img src=\"../images/print.gif\" onclick=\"goprint('" + HttpUtility.HtmlEncode(HttpUtility.JavaScriptStringEncode(djbh)) + "');\" class=\"imgButton\" tip=\"打印\"></img>");
                     sb.Append("</td>");
                     sb.Append("</tr>");
                     sb.Append("\n\r");

@@ -353,13 +353,15 @@ namespace 进销存高级版.stock
         /// <returns>返回提示信息的脚本</returns>
         private String delete(String id)
         {
+            if (!power.get(((进销存高级版.LoginUser)Session["login"]).UserID, "产品基本信息-删除")) return msgbox.show("您没有这个权限!");
             String js = "";
             if (!String.IsNullOrEmpty(id) && isNumberList(id))
             {
-                String sql = String.Format("delete from product where id in (" + id + ")");
+                //勾选的是库存行,删除它们的商品
+                String sql = String.Format("delete from product where id in (select 商品ID from stock where id in (" + id + "))");
                 int result = conn.ExecuteSQL(sql);
                 //删除其他的商品对应信息
-                sql = String.Format("delete from unit where uid in (" + id + ")");
+                sql = String.Format("delete from unit where uid in (select 商品ID from stock where id in (" + id + "))");
                 conn.ExecuteSQL(sql);
                 if (result > 0)
                 {
@@ -525,7 +527,7 @@ namespace 进销存高级版.stock
                         {
                             bool defaultPower = (bool)dtclass.Rows[i]["默认单位"];
                             if (defaultPower) {
-                                sb.Append(dtclass.Rows[i][j]);
+                                sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dtclass.Rows[i][j])));
                             }else{
                                 sb.Append("&nbsp;");  
                             }
@@ -534,7 +536,7 @@ namespace 进销存高级版.stock
                         else if (fldNameArr[j] == "单位")
                         {
                             //1、根据单位名称和商品id获取换算单位
-                            sb.Append(getUnit(dtclass.Rows[i][j].ToString(), dtclass.Rows[i]["商品id"].ToString()) + "(" + dtclass.Rows[i]["换算比率"] + ")");
+                            sb.Append(HttpUtility.HtmlEncode(getUnit(dtclass.Rows[i][j].ToString(), dtclass.Rows[i]["商品id"].ToString())) + "(" + dtclass.Rows[i]["换算比率"] + ")");
                         }
                         else if (fldNameArr[j] == "总价")
                         {
@@ -556,7 +558,7 @@ namespace 进销存高级版.stock
                         }
                         else
                         {
-                            sb.Append(dtclass.Rows[i][j]);
+                            sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dtclass.Rows[i][j])));
                         }
 
                         
