@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 using Xunit;
 
@@ -37,16 +35,6 @@ namespace Tests
             return d;
         }
         const string A = "account/account.aspx";
-
-        /// <summary>The form of a page opened as admin, with the fields set and the button clicked, as the browser posts it.</summary>
-        string Form(string path, string button, params string[] kv)
-        {
-            var form = F(kv);
-            foreach (Match m in Regex.Matches(web.Get(path), "name=\"(__\\w+)\" id=\"__\\w+\" value=\"([^\"]*)\""))
-                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-            form[button] = "x";
-            return string.Join("&", form.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
-        }
 
         [Fact]
         public void Account_list_approve_void_and_reverse()
@@ -229,12 +217,10 @@ namespace Tests
             {
                 foreach (var c in clicks)
                 {
-                    string body = Form(c[1], c[2], c.Skip(3).ToArray());
-                    Assert.Contains("还没登录", web.Anonymous().Post(c[1], body));
-                    object right = web.Scalar("select PowerID from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
-                    web.Exec("delete from UserPower where GroupID=1 and PowerContent=N'" + c[0] + "'");
-                    try { Assert.Contains("您没有这个权限", web.Post(c[1], body)); }
-                    finally { web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + c[0] + "'," + right + ")"); }
+                    var form = web.HiddenFields(c[1]);
+                    foreach (var field in F(c.Skip(3).ToArray())) form[field.Key] = field.Value;
+                    Assert.Contains("还没登录", web.Anonymous().PostBack(c[1], c[2], form));
+                    web.WithoutRights(() => Assert.Contains("您没有这个权限", web.PostBack(c[1], c[2], form)), c[0]);
                 }
                 Assert.Equal(0, Num("select count(*) from account where 单号='XS" + u + "' or 备注='费" + u + "'"));
                 Assert.Equal(0, Num("select count(*) from accountclass where 全称='改" + u + "'"));

@@ -199,9 +199,7 @@ namespace Tests
         {
             Shop(true);
             Pay(Till()); int other = LastSale();
-            var powers = web.Table("select PowerContent,PowerID from UserPower where GroupID=1 and PowerContent='POS端销售-审核'");
-            web.Exec("delete from UserPower where GroupID=1 and PowerContent='POS端销售-审核'");
-            try
+            web.WithoutRights(() =>
             {
                 string reply = Pay(Till(web), true);
                 int sale = LastSale();
@@ -212,11 +210,7 @@ namespace Tests
                 // a sale this till did not just pay needs the right
                 Assert.Contains("您没有这个权限!", web.Get("sell/pos1.aspx?type=shenhe&auto=auto&id=" + other));
                 Assert.Equal(0, web.Scalar("select 状态 from pos where id=" + other));
-            }
-            finally
-            {
-                foreach (System.Data.DataRow p in powers.Rows) web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + p[0] + "'," + p[1] + ")");
-            }
+            }, "POS端销售-审核");
         }
 
         [Fact]

@@ -201,22 +201,15 @@ namespace Tests
         {
             Slip s = Make("buy"), a = Make("buy");
             Act(a, "shenhe");
-            var powers = web.Table("select PowerContent,PowerID from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
-            Assert.Equal(3, powers.Rows.Count);
-            web.Exec("delete from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
-            try
+            Assert.Equal(3, Convert.ToInt32(web.Scalar("select count(*) from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')")));
+            web.WithoutRights(() =>
             {
                 Assert.Contains("您没有这个权限!", Act(s, "shenhe"));
                 Assert.Contains("您没有这个权限!", Act(s, "zuofei"));
                 Assert.Contains("您没有这个权限!", Act(a, "hongchong"));
                 Assert.Equal(new[] { 0, 1 }, new[] { State(s), State(a) });
                 Assert.Equal(new double[] { 1000, 940 }, new[] { Bank(s), Bank(a) });
-            }
-            finally
-            {
-                web.Exec("delete from UserPower where GroupID=1 and PowerContent in ('采购-审核','采购-作废','采购-红冲')");
-                foreach (System.Data.DataRow r in powers.Rows) web.Exec("insert into UserPower (GroupID,PowerContent,PowerID) values (1,N'" + r[0] + "'," + r[1] + ")");
-            }
+            }, "采购-审核", "采购-作废", "采购-红冲");
         }
 
         [Theory, InlineData("buy"), InlineData("sellback")]

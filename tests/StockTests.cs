@@ -65,15 +65,11 @@ namespace Tests
             Assert.DoesNotContain("库甲" + U, page2);
             Assert.Contains("treeSelect2(" + d + ")", web.Get("stock/stock.aspx"));
 
-            web.Exec("update UserPower set GroupID=-1 where GroupID=1 and PowerContent='库存查询-进货价'");
-            try { Assert.Contains("你没权查看进货价", List("stock/stock.aspx", "仓库", "库仓" + U)); }
-            finally { web.Exec("update UserPower set GroupID=1 where GroupID=-1 and PowerContent='库存查询-进货价'"); }
+            web.WithoutRights(() => Assert.Contains("你没权查看进货价", List("stock/stock.aspx", "仓库", "库仓" + U)), "库存查询-进货价");
 
             // the ticked rows are stock rows: their products go; deleting needs the products' delete right
             int s2 = Convert.ToInt32(web.Scalar("select id from stock where 商品ID=" + p2));
-            web.Exec("update UserPower set GroupID=-1 where GroupID=1 and PowerContent='产品基本信息-删除'");
-            try { Assert.Contains("您没有这个权限!", web.Get("stock/stock.aspx?type=delete&deleteID=" + s2)); }
-            finally { web.Exec("update UserPower set GroupID=1 where GroupID=-1 and PowerContent='产品基本信息-删除'"); }
+            web.WithoutRights(() => Assert.Contains("您没有这个权限!", web.Get("stock/stock.aspx?type=delete&deleteID=" + s2)), "产品基本信息-删除");
             Assert.Equal(1, web.Scalar("select count(*) from product where id=" + p2));
             Assert.Contains("删除成功!受影响数据1条。", web.Get("stock/stock.aspx?type=delete&deleteID=" + s2));
             Assert.Equal(0, web.Scalar("select count(*) from unit where uid=" + p2));

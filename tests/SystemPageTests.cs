@@ -37,9 +37,7 @@ namespace Tests
         // system/page's form as admin opened it, clicked by a browser with no session
         string Stale(string page, string button, params object[] kv)
         {
-            var form = new System.Collections.Generic.Dictionary<string, string>();
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(web.Get("system/" + page), "name=\"(__\\w+)\"[^>]*value=\"([^\"]*)\""))
-                form[m.Groups[1].Value] = m.Groups[2].Value;
+            var form = web.HiddenFields("system/" + page);
             for (int i = 0; i < kv.Length; i += 2) form[(string)kv[i]] = kv[i + 1].ToString();
             return web.Anonymous().PostBack("system/" + page, button, form);
         }

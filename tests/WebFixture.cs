@@ -47,6 +47,25 @@ namespace Tests
             return Convert.ToInt32(Scalar("select max(id) from " + table));
         }
 
+        /// <summary>Runs the test while admin's group lacks these rights, then gives them back.</summary>
+        public void WithoutRights(Action test, params string[] rights)
+        {
+            string names = "N'" + string.Join("',N'", rights) + "'";
+            Exec("update UserPower set GroupID=-1 where GroupID=1 and PowerContent in (" + names + ")");
+            try { test(); }
+            finally { Exec("update UserPower set GroupID=1 where GroupID=-1 and PowerContent in (" + names + ")"); }
+        }
+
+        /// <summary>The hidden fields (view state and the like) of the page as admin opens it, for a postback sent by
+        /// a session that has since lost its login or its right.</summary>
+        public Dictionary<string, string> HiddenFields(string path)
+        {
+            var form = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(Get(path), "name=\"(__\\w+)\"[^>]*value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            return form;
+        }
+
         /// <summary>The first sheet of an .xls file, as the text of its cells.</summary>
         public static string[][] Xls(byte[] file)
         {
