@@ -138,6 +138,7 @@ namespace Tests
             Assert.Equal("locked();", till.Get("sell/pos.aspx?type=lock&pwd=k" + U));
             Assert.DoesNotContain("k" + U, Cookies(till));
             Assert.Contains("locked();", till.Get("sell/pos.aspx"));
+            Assert.Equal("locked();", till.Get("sell/pos.aspx?type=lock&pwd=wrong")); // a locked till keeps its password
             Assert.Contains("密码错误", till.Get("sell/pos.aspx?type=unlock&pwd=wrong"));
             Assert.Equal("unlocked();", till.Get("sell/pos.aspx?type=unlock&pwd=k" + U));
             Assert.DoesNotContain("locked();", till.Get("sell/pos.aspx"));
@@ -210,6 +211,11 @@ namespace Tests
                 // a sale this till did not just pay needs the right
                 Assert.Contains("您没有这个权限!", web.Get("sell/pos1.aspx?type=shenhe&auto=auto&id=" + other));
                 Assert.Equal(0, web.Scalar("select 状态 from pos where id=" + other));
+                // a terminal not set to approve at once: the till's own flag does not count
+                web.Exec("update posm set 立即审核=0 where id=" + terminal);
+                Assert.DoesNotContain("auto=auto", Pay(Till(web), true));
+                Assert.Contains("您没有这个权限!", web.Get("sell/pos1.aspx?type=shenhe&auto=auto&id=" + LastSale()));
+                Assert.Equal(0, web.Scalar("select 状态 from pos where id=" + LastSale()));
             }, "POS端销售-审核");
         }
 

@@ -44,7 +44,10 @@ namespace 进销存高级版.sell
             if (type == "lock")
             {
                 string pwd = Request.QueryString["pwd"];
-                Session["lock"] = pwd;//锁定密码留在服务器
+                if (Session["lock"] == null)//已经锁定时保留原来的锁定密码
+                {
+                    Session["lock"] = pwd;//锁定密码留在服务器
+                }
                 Response.Write("locked();");
                 Response.End();
                 return;
@@ -353,7 +356,8 @@ namespace 进销存高级版.sell
                                 returnStr += "$('#successMsg').html('交易成功!');";
                                 returnStr += "$('#doneMsgBox').show();";
                                 returnStr += "$('#doneButton').focus();";
-                                if (infoArr[10].ToLower() == "true")//立即审核
+                                string[] login = (string[])Session["pos"];
+                                if (conn.ExDataTable("select id from posm where 编码=@code and 密码=@pwd and 立即审核=1", new SqlParameter("@code", login[0]), new SqlParameter("@pwd", login[1])).Rows.Count > 0)//这台终端设置了立即审核
                                 {
                                     dt.Clear();
                                     dt = conn.ExDataTable("select top 1 id from pos where 单号='" + maxid + "'");
