@@ -12,15 +12,15 @@ namespace Secure_zip
         {
             // Encoding.Default depends on the machine's code page, so the same string can hash
             // differently on another system.
-            var X = Encoding.Default.GetBytes(str);
-            X = new MD5CryptoServiceProvider().ComputeHash(X);
-            var X2 = "";
-            for (int i = 0; i < X.Length; i++)
+            var bytes = Encoding.Default.GetBytes(str);
+            bytes = new MD5CryptoServiceProvider().ComputeHash(bytes);
+            var hex = "";
+            for (int i = 0; i < bytes.Length; i++)
             {
                 // Pads each byte to two hex digits, giving 32 characters.
-                X2 += X[i].ToString("x").PadLeft(2, '0');
+                hex += bytes[i].ToString("x").PadLeft(2, '0');
             }
-            return X2;
+            return hex;
         }
 
         public static string Compress(string uncompressedString)
@@ -49,22 +49,22 @@ namespace Secure_zip
             StringBuilder builder = new StringBuilder();
             int totalLength = 0;
             int bytesRead;
-            byte[] compressBeforeByte = Convert.FromBase64String(compressedString);
-            byte[] writeData = new byte[4096];
+            byte[] compressedBytes = Convert.FromBase64String(compressedString);
+            byte[] buffer = new byte[4096];
             // One Decoder kept across reads carries a UTF-16 code unit split between two chunks
             // into the next call.
             Decoder decoder = Encoding.Unicode.GetDecoder();
             // Sized for the worst case of one 4096-byte read, so GetChars never overflows the
-            // buffer.
-            char[] chars = new char[Encoding.Unicode.GetMaxCharCount(writeData.Length)];
-            Stream s2 = new BZip2InputStream(new MemoryStream(compressBeforeByte));
+            // char buffer.
+            char[] chars = new char[Encoding.Unicode.GetMaxCharCount(buffer.Length)];
+            Stream decompressStream = new BZip2InputStream(new MemoryStream(compressedBytes));
             while (true)
             {
-                bytesRead = s2.Read(writeData, 0, writeData.Length);
+                bytesRead = decompressStream.Read(buffer, 0, buffer.Length);
                 if (bytesRead > 0)
                 {
                     totalLength += bytesRead;
-                    int charCount = decoder.GetChars(writeData, 0, bytesRead, chars, 0);
+                    int charCount = decoder.GetChars(buffer, 0, bytesRead, chars, 0);
                     builder.Append(chars, 0, charCount);
                 }
                 else
@@ -72,7 +72,7 @@ namespace Secure_zip
                     break;
                 }
             }
-            s2.Close();
+            decompressStream.Close();
             return builder.ToString();
         }
     }
