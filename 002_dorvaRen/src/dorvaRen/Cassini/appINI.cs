@@ -132,19 +132,19 @@ namespace dorvaRen.Cassini
         /// <summary>
         /// 获取ini文件里的值
         /// </summary>
-        /// <param name="session">节点</param>
+        /// <param name="section">节点</param>
         /// <param name="key">键</param>
         /// <returns>返回值</returns>
-        public string Read(string session, string key)
+        public string Read(string section, string key)
         {
-            return thisINI.IniReadValue(session, key);
+            return thisINI.IniReadValue(section, key);
         }
         /// <summary>
         /// 写入ini文件中的值
         /// </summary>
-        public void Write(string session, string key, string value)
+        public void Write(string section, string key, string value)
         {
-            thisINI.IniWriteValue(session, key, value);
+            thisINI.IniWriteValue(section, key, value);
         }
         /// <summary>
         /// Reset changes only the fields in memory. Nothing reaches the file until Save is called.

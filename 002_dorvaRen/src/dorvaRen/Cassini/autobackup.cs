@@ -86,13 +86,13 @@ namespace dorvaRen.Cassini
         /// </summary>
         private void autoBackupDatabase(Object sender, System.EventArgs eventArgs)
         {
-            DateTime t1 = System.DateTime.Now, last = lastTick, due;
-            lastTick = t1;
+            DateTime now = System.DateTime.Now, last = lastTick, due;
+            lastTick = now;
             // The backup runs on the first tick at or after backupTime, so a late tick or a busy form
             // does not lose the day's backup. The value must be in "HH:mm:ss" form, such as
             // "02:30:00"; "2:30:00" never matches.
             if (DateTime.TryParseExact(backupTime, "HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out due)
-                && (due <= t1 ? due : due.AddDays(-1)) > last)
+                && (due <= now ? due : due.AddDays(-1)) > last)
             {
                 if (!Directory.Exists(backupPath))
                 {
