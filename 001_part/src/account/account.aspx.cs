@@ -558,7 +558,7 @@ namespace 进销存高级版.account
             str.Remove(tableStr.ThStr.Length - 5, 5);
             str.Append("<th class=\"thleftbg thleft\" style=\"width:60px\">操作</th></tr>");
             int state = 0; string stateStr = "";
-            double záaccount=0, gccount=0;
+            double zccount=0, gccount=0;
             DataTable dtwidth = conn.ExDataTable("select 显示宽度 from tableset where 表名='account' and 是否显示=1 order by 排序 asc");
             if (dt.Rows.Count > 0)
             {
@@ -627,7 +627,7 @@ namespace 进销存高级版.account
                                         str.Append("<font color=\"red\">" + up.ToString("C") + "</font>");
                                         if ((int)dt.Rows[i]["状态"] == 1)
                                         {
-                                            záaccount += up;
+                                            zccount += up;
                                         }
                                     }
                                 }
@@ -689,7 +689,7 @@ namespace 进销存高级版.account
                     str.Append("\n\r");
                     if (i == dt.Rows.Count - 1)
                     {
-                        str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前页统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + záaccount.ToString("C") + "</label><label>盈亏：</label><label class=\"ykmoney\">" + (gccount + záaccount).ToString("C") + "</label></div></td></tr>");
+                        str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前页统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + zccount.ToString("C") + "</label><label>盈亏：</label><label class=\"ykmoney\">" + (gccount + zccount).ToString("C") + "</label></div></td></tr>");
                     }
                 }
             }
@@ -698,7 +698,7 @@ namespace 进销存高级版.account
                 str.Append("<tr><td style=\"width:1%\"></td><td>没有数据</td></tr>");
             }
             if (strWhere == "") { strWhere = "1=1"; }
-            záaccount = 0; gccount = 0;
+            zccount = 0; gccount = 0;
             string strSql = "select sum(金额) from account where 状态=1 and 大类='收入类' and " + strWhere;
             dt = conn.ExDataTable(strSql);
             if (dt.Rows.Count > 0 && dt.Rows[0][0].ToString() != "")
@@ -710,11 +710,11 @@ namespace 进销存高级版.account
             dt = conn.ExDataTable(strSql);
             if (dt.Rows.Count > 0 && dt.Rows[0][0].ToString() != "")
             {
-                záaccount = (double)dt.Rows[0][0];
+                zccount = (double)dt.Rows[0][0];
             }
-            str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前条件统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + záaccount.ToString("C") + "</label><label>盈亏：</label><label class=\"ykmoney\">" + (gccount + záaccount).ToString("C") + "</label></div></td></tr>");
+            str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前条件统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + zccount.ToString("C") + "</label><label>盈亏：</label><label class=\"ykmoney\">" + (gccount + zccount).ToString("C") + "</label></div></td></tr>");
 
-            záaccount = 0; gccount = 0;
+            zccount = 0; gccount = 0;
             strSql = "select sum(金额) from account where 状态=1 and 大类='收入类' ";
             dt = conn.ExDataTable(strSql);
             if (dt.Rows.Count > 0 && dt.Rows[0][0].ToString() != "")
@@ -726,9 +726,9 @@ namespace 进销存高级版.account
             dt = conn.ExDataTable(strSql);
             if (dt.Rows.Count > 0 && dt.Rows[0][0].ToString() != "")
             {
-                záaccount = (double)dt.Rows[0][0];
+                zccount = (double)dt.Rows[0][0];
             }
-            str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">所有数据统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + záaccount.ToString("C") + "</label><label>盈亏：</label><label class=" + '"' + "ykmoney" + '"' + ">" + (gccount + záaccount).ToString("C") + "</label></div></td></tr>");
+            str.Append("<tr><td colspan=\"" + (len + 1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">所有数据统计</label><label>收入：</label><label class=\"srmoney\">" + gccount.ToString("C") + "</label><label>支出：</label><label class=\"zcmoney\">" + zccount.ToString("C") + "</label><label>盈亏：</label><label class=\"ykmoney\">" + (gccount + zccount).ToString("C") + "</label></div></td></tr>");
 
             dt.Clear();
             str.Append("<RecordCount>" + pageCount);

@@ -50,8 +50,8 @@ namespace 进销存高级版.account
         /// </summary>
         private string delete(string id)
         {
-            bool canChecka = power.get(((LoginUser)(Session["login"])).UserID, "财务类别管理-删除");
-            if (!canChecka)
+            bool canDelete = power.get(((LoginUser)(Session["login"])).UserID, "财务类别管理-删除");
+            if (!canDelete)
             {
                 return msgbox.show("您没有这个权限!");
             }

@@ -28,8 +28,8 @@ namespace 进销存高级版.account
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool ex = power.get(((LoginUser)Session["login"]).UserID, "银行管理-添加");
-            if (!ex)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "银行管理-添加");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;

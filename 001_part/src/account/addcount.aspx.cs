@@ -28,8 +28,8 @@ namespace 进销存高级版.account
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool result = power.get(((LoginUser)Session["login"]).UserID, "财务管理-添加");
-            if (!result)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "财务管理-添加");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;
@@ -77,7 +77,7 @@ namespace 进销存高级版.account
             {
                 return;
             }
-            LoginUser roleid = (LoginUser)Session["login"];
+            LoginUser loginUser = (LoginUser)Session["login"];
             string big = getBigClass(dr_class.SelectedValue);
             string m = this.tb_money.Text;
             decimal money;
@@ -92,13 +92,13 @@ namespace 进销存高级版.account
                 m = (-money).ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
             string sqlStr = "insert into account (账务类别,银行账户,操作用户,备注,金额,状态,大类) values ({0},{1},'{2}','{3}',{4},{5},'{6}')";
-            sqlStr = string.Format(sqlStr, dr_class.SelectedValue, dr_bank.SelectedValue, roleid.Username, tb_remarks.Text.Replace("'", "''"), m, '0', big);
+            sqlStr = string.Format(sqlStr, dr_class.SelectedValue, dr_bank.SelectedValue, loginUser.Username, tb_remarks.Text.Replace("'", "''"), m, '0', big);
             int r = conn.ExecuteSQL(sqlStr);
 
 
             if (r > 0)
             {
-                string ileaID = "";
+                string newId = "";
 
 
                 DataTable dt1 = conn.ExDataTable("select 直接审核 from config");
@@ -117,14 +117,14 @@ namespace 进销存高级版.account
                 dt1 = conn.ExDataTable("select top 1 id from account order by id desc");
                 if (dt1.Rows.Count > 0)
                 {
-                    ileaID = dt1.Rows[0][0].ToString();
+                    newId = dt1.Rows[0][0].ToString();
                 }
                 string scStr = "";
                 if (autoShenhe)
                 {
                     scStr += "$.ajax({";
                     scStr += "type: 'GET',";
-                    scStr += "url: 'account.aspx?type=shenhe&auto=auto&id='+" + ileaID + ",";
+                    scStr += "url: 'account.aspx?type=shenhe&auto=auto&id='+" + newId + ",";
                     scStr += "cache: false,";
                     scStr += "dataType: 'script'";
                     scStr += "});";

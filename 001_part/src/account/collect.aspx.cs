@@ -22,8 +22,8 @@ namespace 进销存高级版.account
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool ex = power.get(((LoginUser)Session["login"]).UserID, "应收账务-查询");
-            if (!ex)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "应收账务-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -122,7 +122,7 @@ namespace 进销存高级版.account
             SD.Append("</tr>");
             SD.Append("</thead>");
             SD.Append("<tbody>");
-            double ddbs = 0;
+            double totalDebt = 0;
             double qkye = 0;
             double zje2 = 0;
             double skje2 = 0;
@@ -160,7 +160,7 @@ namespace 进销存高级版.account
                 SD.Append("<a href='javascript:payMoney(\"" + dr["单号"] + "\",\"" + dr["类型"] + "\")'>收款</a>");
                 SD.Append("</td>");
                 SD.Append("</tr>");
-                ddbs = ddbs + qkye;
+                totalDebt = totalDebt + qkye;
             }
             SD.Append("</tbody>");
             SD.Append("<tfoot>");
@@ -187,7 +187,7 @@ namespace 进销存高级版.account
             SD.Append(skje2.ToString("C"));
             SD.Append("</td>");
             SD.Append("<td>&nbsp;");
-            SD.Append(ddbs.ToString("C"));
+            SD.Append(totalDebt.ToString("C"));
             SD.Append("</td>");
             SD.Append("<td>");
             SD.Append("&nbsp;");
