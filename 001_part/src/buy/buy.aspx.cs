@@ -25,8 +25,8 @@ namespace 进销存高级版.buy
                 return;
             }
             //验证权限
-            Boolean flag = power.get(((LoginUser)(Session["login"])).UserID, "采购-查询");
-            if (flag == false)
+            Boolean hasPower = power.get(((LoginUser)(Session["login"])).UserID, "采购-查询");
+            if (hasPower == false)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -259,7 +259,7 @@ namespace 进销存高级版.buy
             detailStr.Append("</tr>");
             detailStr.Append("</thead>");
             detailStr.Append("<tbody>");
-            Double hjsl = 0;
+            Double totalMoney = 0;
             foreach (DataRow row in dt.Rows)
             {
                 detailStr.Append("<tr class=\"Detail\">");
@@ -299,7 +299,7 @@ namespace 进销存高级版.buy
 
                 detailStr.Append("</tr>");
 
-                hjsl += (Double)row["小计"];
+                totalMoney += (Double)row["小计"];
             }
             detailStr.Append("</tbody>");
             detailStr.Append("<tfoot>");
@@ -332,7 +332,7 @@ namespace 进销存高级版.buy
             detailStr.Append("合计:");
             detailStr.Append("</td>");
             detailStr.Append("<td>&nbsp;");
-            detailStr.Append(hjsl);
+            detailStr.Append(totalMoney);
             detailStr.Append("</td>");
             detailStr.Append("<td>");
             detailStr.Append("&nbsp;");
@@ -927,8 +927,7 @@ namespace 进销存高级版.buy
                 if (dt.Rows[0][1].ToString() != "") ykmoneyTotal = (Double)dt.Rows[0][1];
             }
 
-            StringBuilder jssr = str;
-            jssr.Append("<tr><td colspan=\"" + (count+1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前条件统计</label><label>成交金额：</label><label class=\"srmoney\">" + srmoneyTotal.ToString("C") + "</label><label>已付款金额：</label><label class=\"ykmoney\">" + ykmoneyTotal.ToString("C") + "</label><label>欠款金额：</label><label class=\"zcmoney\">" + (srmoneyTotal - ykmoneyTotal).ToString("C") + "</label></div></td></tr>");
+            str.Append("<tr><td colspan=\"" + (count+1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">当前条件统计</label><label>成交金额：</label><label class=\"srmoney\">" + srmoneyTotal.ToString("C") + "</label><label>已付款金额：</label><label class=\"ykmoney\">" + ykmoneyTotal.ToString("C") + "</label><label>欠款金额：</label><label class=\"zcmoney\">" + (srmoneyTotal - ykmoneyTotal).ToString("C") + "</label></div></td></tr>");
 
             ykmoneyTotal = 0; srmoneyTotal = 0;
             dt = conn.ExDataTable("select sum(成交金额),sum(付款金额) from receipts where 状态=1 and 类型=1 ");
@@ -940,8 +939,7 @@ namespace 进销存高级版.buy
 
             if (dt.Rows.Count > 0)
             {
-                StringBuilder YHY = str;
-                YHY.Append("<tr><td colspan=\"" + (count+1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">所有数据统计</label><label>成交金额：</label><label class=\"srmoney\">" + srmoneyTotal.ToString("C") + "</label><label>已付款金额：</label><label class=\"ykmoney\">" + ykmoneyTotal.ToString("C") + "</label><label>欠款金额：</label><label class=\"zcmoney\">" + (srmoneyTotal - ykmoneyTotal).ToString("C") + "</label></div></td></tr>");
+                str.Append("<tr><td colspan=\"" + (count+1) + "\" style=\"padding:0\"><div class=\"tj\"><img src=\"../images/tj.gif\"></img><label class=\"tjlabel\">所有数据统计</label><label>成交金额：</label><label class=\"srmoney\">" + srmoneyTotal.ToString("C") + "</label><label>已付款金额：</label><label class=\"ykmoney\">" + ykmoneyTotal.ToString("C") + "</label><label>欠款金额：</label><label class=\"zcmoney\">" + (srmoneyTotal - ykmoneyTotal).ToString("C") + "</label></div></td></tr>");
             }
 
             dt.Clear();

@@ -29,8 +29,8 @@ namespace 进销存高级版.buy
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool bl = power.get(((LoginUser)Session["login"]).UserID, "销售退货-查询");
-            if (!bl)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售退货-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -417,8 +417,8 @@ namespace 进销存高级版.buy
                 conn.WriteLog(user, "将ID:" + id + " 的销售退货单审核失败!登录超时或未登录!");
                 return r;
             }
-            bool bl = power.get(((LoginUser)Session["login"]).UserID, "销售退货-审核");
-            if (!bl)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售退货-审核");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -556,8 +556,8 @@ namespace 进销存高级版.buy
                 conn.WriteLog(user, "将ID:" + id + " 的销售退货单红冲失败!登录超时或未登录!");
                 return r;
             }
-            bool bl = power.get(((LoginUser)Session["login"]).UserID, "销售退货-红冲");
-            if (!bl)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售退货-红冲");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -667,8 +667,8 @@ namespace 进销存高级版.buy
         /// </summary>
         private string zuofei(string id)
         {
-            bool bl = power.get(((LoginUser)Session["login"]).UserID, "销售退货-作废");
-            if (!bl)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售退货-作废");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }

@@ -27,9 +27,9 @@ namespace 进销存高级版.product
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool pd = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-查询");
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-查询");
 
-            if (!pd)
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -202,8 +202,8 @@ namespace 进销存高级版.product
         /// <returns></returns>
         private string copy(string id)
         {
-            bool pd = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-复制");
-            if (!pd)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-复制");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -288,8 +288,8 @@ namespace 进销存高级版.product
         /// <returns></returns>
         private string delete(string id)
         {
-            bool pd = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-删除");
-            if (!pd)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "产品基本信息-删除");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }

@@ -27,8 +27,8 @@ namespace 进销存高级版.reports
 				ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!",  "../default.aspx"), true);
 				return;
 			}
-			bool f = power.get(((LoginUser) Session["login"]).UserID, "模板管理-修改");
-			if (!f)
+			bool hasPower = power.get(((LoginUser) Session["login"]).UserID, "模板管理-修改");
+			if (!hasPower)
 			{
 				ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
 				return;

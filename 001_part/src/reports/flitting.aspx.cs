@@ -133,7 +133,7 @@ namespace 进销存高级版.reports
 
             #region 设置模板信息
             System.Text.StringBuilder strBody = new StringBuilder();
-            double reducedPrice = 0;
+            double totalNumber = 0;
             double dbreducedSumPrice = 0;
             double dbreducednumber = 0;
             double dbreducePrice = 0;
@@ -143,7 +143,7 @@ namespace 进销存高级版.reports
                 if (dr["数量"].ToString() != "")
                 {
                     dbreducednumber = (double)dr["数量"];
-                    reducedPrice+=dbreducednumber;//对合数量进行累加
+                    totalNumber+=dbreducednumber;//对合数量进行累加
                 }
                 dbreducePrice = ((double)dr["调拨单价"] - (double)dr["原成本价"]) * (double)dr["数量"];
                 dbreducedSumPrice += dbreducePrice;//调拨差价进行累加
@@ -165,7 +165,7 @@ namespace 进销存高级版.reports
 
             string str = topTemplate + strBody + bottomTemplate;
 
-            str = str.Replace("{statistics_总数量}", reducedPrice.ToString("0.00"));
+            str = str.Replace("{statistics_总数量}", totalNumber.ToString("0.00"));
             str = str.Replace("{statistics_总差价}", dbreducedSumPrice.ToString("C"));
 
             str = str.Replace("{statistics_大写总差价}", fn._金额小写转大写(dbreducedSumPrice.ToString()));
