@@ -530,12 +530,12 @@ namespace 进销存高级版.sell
             int pageCount;
             tableStr tableString = table.GetTable("expense", true, true);
             tableString.DataStr = "id," + tableString.DataStr;
-            bool need = false;
+            bool noID = false;
             DataTable dt = conn.ExDataTable("select 仓库权限 from config");
             if (dt.Rows.Count > 0)
             {
-                bool power = (bool)dt.Rows[0][0];
-                if (power)
+                bool depotPower = (bool)dt.Rows[0][0];
+                if (depotPower)
                 {
                     dt.Clear();
                     dt = conn.ExDataTable("select b.仓库 from users a left join depotManager b on a.ID = b.管理员 where 管理员=" + ((LoginUser)Session["login"]).UserID);
@@ -554,7 +554,7 @@ namespace 进销存高级版.sell
             if (tableString.DataStr.IndexOf("单号") == -1)
             {
                 tableString.DataStr += ",单号";
-                need = true;
+                noID = true;
             }
             DataTable dtGoods = page.pagination(tbName, tableString.DataStr, fldName, pageSize, pageIndex, orderType, strWhere, out pageCount);
             StringBuilder strTable = new StringBuilder();
@@ -582,7 +582,7 @@ namespace 进销存高级版.sell
                     for (int ih = 1; ih < fieldCount; ih++)
                     {
                         sheetNo = dtGoods.Rows[i]["单号"].ToString();
-                        if (!need || fieldStr[ih] != "单号")
+                        if (!noID || fieldStr[ih] != "单号")
                         {
                             strTable.Append("<td><div class=\"cutDiv\" style=\"width:" + widthDt.Rows[ih - 1][0] + "px\">");
                             if (fieldStr[ih] == "收款日期" || fieldStr[ih] == "制单时间")

@@ -115,7 +115,7 @@ namespace 进销存高级版.sell
                 string yinhangpaymentmodeID = dt.Rows[0]["银行卡支付方式"].ToString();
                 string printtype = dt.Rows[0]["打印方式"].ToString();
                 string depotID = dt.Rows[0]["出货仓库"].ToString();
-                string cangku = dt.Rows[0]["立即审核"].ToString();
+                string shenhe = dt.Rows[0]["立即审核"].ToString();
                 string posID = dt.Rows[0]["id"].ToString();
                 string returnStr = string.Empty;
                 returnStr += "$('#config').attr('业务员','" + yewuyName + "');";
@@ -123,7 +123,7 @@ namespace 进销存高级版.sell
                 returnStr += "$('#config').attr('银行','" + yinhangpaymentmodeID + "');";
                 returnStr += "$('#config').attr('打印','" + printtype + "');";//打印方式
                 returnStr += "$('#config').attr('仓库','" + depotID + "');";
-                returnStr += "$('#config').attr('审核','" + cangku + "');";
+                returnStr += "$('#config').attr('审核','" + shenhe + "');";
                 returnStr += "$('#config').attr('posID','" + posID + "');";
                 returnStr += "hideMask();";
                 returnStr += "$('#login').hide();";
@@ -240,8 +240,8 @@ namespace 进销存高级版.sell
 			string typeStr = string.Empty;
 			if (dt.Rows.Count > 0)
 			{
-				bool f = (bool)dt.Rows[0][0];
-				if (f == true)
+				bool depotPower = (bool)dt.Rows[0][0];
+				if (depotPower == true)
 				{
 					dt.Clear();
 					dt = conn.ExDataTable("select b.仓库 from users a left join depotManager b on a.ID = b.管理员 where 管理员="+((LoginUser) Session["login"]).UserID);

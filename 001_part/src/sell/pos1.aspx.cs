@@ -28,8 +28,8 @@ namespace 进销存高级版.sell
                 ClientScript.RegisterClientScriptBlock(GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool isP = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-查询");
-            if (!isP)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-查询");
+            if (!hasPower)
             {
 
                 ClientScript.RegisterClientScriptBlock(GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
@@ -268,8 +268,8 @@ namespace 进销存高级版.sell
             string auto = Request.QueryString["auto"];
             if (auto != "auto" || !id.Equals(Session["posShenhe"]))//自动审核只给这个会话的POS终端刚付款的单子
             {
-                bool isP = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-审核");
-                if (!isP)
+                bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-审核");
+                if (!hasPower)
                 {
                     return msgbox.show("您没有这个权限!");
                 }
@@ -419,8 +419,8 @@ namespace 进销存高级版.sell
                 conn.WriteLog(remoteUser, "将ID:" + id + " 的POS单红冲失败!登录超时或未登录!");
                 return alertString;
             }
-            bool isP = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-红冲");
-            if (!isP)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-红冲");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -517,8 +517,8 @@ namespace 进销存高级版.sell
         {
             id = SafeId(id);
 
-            bool isP = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-作废");
-            if (!isP)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "POS端销售-作废");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }

@@ -23,8 +23,8 @@ namespace 进销存高级版.sell
                 return;
             }
             //判断权限
-            bool boo = power.get(((LoginUser)(Session["login"])).UserID, "POS端管理-查询");
-            if (!boo)
+            bool hasPower = power.get(((LoginUser)(Session["login"])).UserID, "POS端管理-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "",
                     msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);

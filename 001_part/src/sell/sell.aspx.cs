@@ -23,8 +23,8 @@ namespace 进销存高级版.sell
                 return;
             }
 
-            bool result11 = power.get(((LoginUser)Session["login"]).UserID, "销售-查询");//指定权限为 UserID 的用户是否具有“销售-查询”权限
-            if (!result11)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-查询");//指定权限为 UserID 的用户是否具有“销售-查询”权限
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -376,8 +376,8 @@ namespace 进销存高级版.sell
                 return result4;
             }
 
-            bool result11 = power.get(((LoginUser)Session["login"]).UserID, "销售-审核");
-            if (!result11)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-审核");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -434,7 +434,7 @@ namespace 进销存高级版.sell
                     DateTime maxTime =(DateTime) dt.Rows[0]["最高售价时间"];
                     DateTime minTime = (DateTime)dt.Rows[0]["最低售价时间"];
                     
-                    double nowPrice = Convert.ToDouble(pc.单价);
+                    double nowPrice = pc.单价;
                     if(nowPrice>maxPrice)
                     {
                         maxPrice=nowPrice;
@@ -524,8 +524,8 @@ namespace 进销存高级版.sell
                 return result4;
             }
 
-            bool result11 = power.get(((LoginUser)Session["login"]).UserID, "销售-红冲");
-            if (!result11)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-红冲");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -615,8 +615,8 @@ namespace 进销存高级版.sell
         }
         private string zuofei(string id)
         {
-            bool result11 = power.get(((LoginUser)Session["login"]).UserID, "销售-作废");
-            if (!result11)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-作废");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -657,8 +657,8 @@ namespace 进销存高级版.sell
         private string delete()
         {
             string result = "";
-            DateTime now = DateTime.Now.AddDays(-90);//获取90天前日期
-            string sql = string.Format("delete from expense where 制单时间 <'"+now+"'");
+            DateTime deleteDate = DateTime.Now.AddDays(-90);//获取90天前日期
+            string sql = string.Format("delete from expense where 制单时间 <'"+deleteDate+"'");
             int cs = conn.ExecuteSQL(sql);
             if (cs > 0)
             {
@@ -717,8 +717,7 @@ namespace 进销存高级版.sell
 
             DataTable pageTable = page.pagination(tbName, ts.DataStr, fldName, pageSize, pageIndex, orderType, strWhere, out pageCount);//获得一个分页的数据表
             StringBuilder strret = new StringBuilder();
-            string x = ts.DataStr;
-            string[] arr = x.Split(',');
+            string[] arr = ts.DataStr.Split(',');
             int cols = arr.Length;
             int status = 0;
             string statusStr = "";
