@@ -20,8 +20,8 @@ namespace 进销存高级版.stock
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool b = power.get(((LoginUser)(Session["login"])).UserID, "库存调拨-开单");
-            if (!b)
+            bool hasPower = power.get(((LoginUser)(Session["login"])).UserID, "库存调拨-开单");
+            if (!hasPower)
             { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
 
             string type = Request.QueryString["type"];
@@ -106,8 +106,8 @@ namespace 进销存高级版.stock
                     string sqlStr = "insert into flitting (单号,制单日期,补单,制单人,业务员,调出仓库,调入仓库,备注,状态) values ('{0}','{1}',{2},{3},{4},{5},{6},'{7}',0)";
                     sqlStr = string.Format(sqlStr, sqlText(str_head[0]), sqlText(str_head[1]), (str_head[3].ToLower() == "true" ? 1 : 0), sqlNumber(str_head[4]), sqlNumber(str_head[5]), sqlNumber(str_head[6]), sqlNumber(str_head[7]),
                         sqlText(str_head[8]));
-                    int istrue1 = conn.ExecuteSQL(sqlStr);
-                    if (istrue1 > 0)//头部插入成功
+                    int result = conn.ExecuteSQL(sqlStr);
+                    if (result > 0)//头部插入成功
                     {
                         if (!Convert.ToBoolean(str_head[3]))
                         {

@@ -30,8 +30,8 @@ namespace 进销存高级版.stock
                 return;
             }
             //对当前登陆的用户是否有查看此页面的权限
-            bool power1 = power.get(((进销存高级版.LoginUser)Session["login"]).UserID, "库存查询-查询");
-            if (power1 == false)
+            bool hasPower = power.get(((进销存高级版.LoginUser)Session["login"]).UserID, "库存查询-查询");
+            if (hasPower == false)
             {
                 ClientScript.RegisterClientScriptBlock(GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -472,7 +472,7 @@ namespace 进销存高级版.stock
             }
 
             //库存数量
-            double rprice = 0;
+            double stockCount = 0;
             //数量显示颜色
             string sccolor = "";
 
@@ -508,9 +508,9 @@ namespace 进销存高级版.stock
 
                         if (fldNameArr[j] == "数量")
                         {
-                            rprice = (double)dtclass.Rows[i][j];
+                            stockCount = (double)dtclass.Rows[i][j];
                             
-                            if (rprice < 0)
+                            if (stockCount < 0)
                             {
                                 sccolor = "red";
                             }
@@ -521,12 +521,12 @@ namespace 进销存高级版.stock
 
                             double DefaultUidCount = (double)dtclass.Rows[i]["换算比率"];
 
-                            sb.Append("<div class=\"unitCount\" data=\"" + rprice + "\"><font color=\"" + sccolor + "\">" + (rprice / DefaultUidCount).ToString("0.00") + "</font></div>");
+                            sb.Append("<div class=\"unitCount\" data=\"" + stockCount + "\"><font color=\"" + sccolor + "\">" + (stockCount / DefaultUidCount).ToString("0.00") + "</font></div>");
                         }
                         else if (fldNameArr[j] == "商品ID")
                         {
-                            bool defaultPower = (bool)dtclass.Rows[i]["默认单位"];
-                            if (defaultPower) {
+                            bool isDefaultUnit = (bool)dtclass.Rows[i]["默认单位"];
+                            if (isDefaultUnit) {
                                 sb.Append(HttpUtility.HtmlEncode(Convert.ToString(dtclass.Rows[i][j])));
                             }else{
                                 sb.Append("&nbsp;");  
