@@ -19,15 +19,15 @@ namespace 进销存高级版.plugins
             // No caching, so a logged-out user cannot get the file back from a cache.
             Context.Response.Cache.SetCacheability(HttpCacheability.NoCache);
             //权限验证 
-            bool _pstore = power.get(((LoginUser)Session["login"]).UserID, "财务管理-导出Excel");
-            if (_pstore == false)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "财务管理-导出Excel");
+            if (hasPower == false)
             {
                 Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>");
                 Response.End();
                 return;
             }
 
-            string params1 = Request.QueryString["id"];
+            string ids = Request.QueryString["id"];
             string multitabelname = "account";
 
             XlsDocument xls = new XlsDocument();
@@ -59,7 +59,7 @@ namespace 进销存高级版.plugins
                 }
                 else
                 {
-                    sb.Append("a." + d[i].ToString() + ",");
+                    sb.Append("a." + d[i] + ",");
                 }
             }
             // Drops the trailing comma left by the loop.
@@ -69,7 +69,7 @@ namespace 进销存高级版.plugins
             }
             StringBuilder idList = new StringBuilder();
             // Only tokens that parse as long are kept; "5, x,7" yields "5,7".
-            foreach (string part in (params1 ?? "").Split(','))
+            foreach (string part in (ids ?? "").Split(','))
             {
                 long idValue;
                 if (long.TryParse(part.Trim(), out idValue))
@@ -85,8 +85,8 @@ namespace 进销存高级版.plugins
             sql = string.Format("select {0} from account a,accountClass b,bank c where a.id in ({1}) and a.账务类别=b.ID and a.银行账户 = c.ID", sb, idList);
             DataTable dt = conn.ExDataTable(sql);
 
-            int col = 1;
-            string sheet = "Sheet " + col;
+            int sheetIndex = 1;
+            string sheet = "Sheet " + sheetIndex;
 
             int rw = 1, cl = 1;
 
@@ -112,25 +112,25 @@ namespace 进销存高级版.plugins
                     Cell card;
                     if (f[j] == "状态")
                     {
-                        string cccc = "";
+                        string state = "";
                         // Status codes 0–3 map to labels; any other value gives an empty cell.
                         if (dt.Rows[i][j].ToString() == "0")
                         {
-                            cccc = "未审核";
+                            state = "未审核";
                         }
                         else if (dt.Rows[i][j].ToString() == "1")
                         {
-                            cccc = "已审核";
+                            state = "已审核";
                         }
                         else if (dt.Rows[i][j].ToString() == "2")
                         {
-                            cccc = "已作废";
+                            state = "已作废";
                         }
                         else if (dt.Rows[i][j].ToString() == "3")
                         {
-                            cccc = "已红冲";
+                            state = "已红冲";
                         } 
-                        card = c.Add(rw + i + 1, cl + j,  cccc);
+                        card = c.Add(rw + i + 1, cl + j,  state);
                     }
                     else if (f[j] == "大类")
                     {
@@ -149,21 +149,21 @@ namespace 进销存高级版.plugins
                     {
                         // The direct cast needs the column to be a non-null double; a null or
                         // other type throws.
-                        double b = (double)dt.Rows[i][j];
-                        if (b > 0)
+                        double amount = (double)dt.Rows[i][j];
+                        if (amount > 0)
                         {
                         // Formatted with the server culture's currency symbol, so the cell holds
                         // text, not a number.
-                        card = c.Add(rw + i + 1, cl + j, b.ToString("C")); 
+                        card = c.Add(rw + i + 1, cl + j, amount.ToString("C")); 
                         card.Font.ColorIndex = (ushort)4;
                         }
                         else if ((double)dt.Rows[i][j] == 0)
                         {
-                            card = c.Add(rw + i + 1, cl + j, b.ToString("C"));
+                            card = c.Add(rw + i + 1, cl + j, amount.ToString("C"));
                         }
                         else
                         {
-                            card = c.Add(rw + i + 1, cl + j, b.ToString("C"));
+                            card = c.Add(rw + i + 1, cl + j, amount.ToString("C"));
                             card.Font.ColorIndex = (ushort)2;
                         }
                     }

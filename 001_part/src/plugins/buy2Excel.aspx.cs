@@ -157,19 +157,19 @@ namespace 进销存高级版.plugins
                     }
                     else if (tempfld[j] == "成交金额" || tempfld[j] == "付款金额")//成交金额和付款金额颜色显示不同
                     {
-                        double str1=(double)dt.Rows[i][j];
-                        if (str1 > 0)
+                        double amount=(double)dt.Rows[i][j];
+                        if (amount > 0)
                         {
-                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, str1.ToString("C"));
+                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, amount.ToString("C"));
                             dtcell.Font.ColorIndex = 4;
                         }
                         else if ((double)dt.Rows[i][j] == 0)
                         {
-                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, str1.ToString("C"));
+                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, amount.ToString("C"));
                         }
                         else
                         {
-                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, str1.ToString("C"));
+                            dtcell = cell.Add(rowIndex + (i + 1), colIndex + j, amount.ToString("C"));
                             dtcell.Font.ColorIndex = 2;
                         }
 

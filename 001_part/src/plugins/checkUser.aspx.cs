@@ -15,7 +15,7 @@ namespace 进销存高级版.plugins
             // an empty name.
             if (_Checkvalue != "")
             {
-                String _strLog = "'" + HttpUtility.JavaScriptStringEncode(_CheckId) + "','" + HttpUtility.JavaScriptStringEncode(_CheckError) + "','"; 
+                String _strReply = "'" + HttpUtility.JavaScriptStringEncode(_CheckId) + "','" + HttpUtility.JavaScriptStringEncode(_CheckError) + "','"; 
                 System.Object _fieldValue; 
                 int _sFieldNum;        
                 // Doubling single quotes keeps the name inside the SQL string literal.
@@ -38,15 +38,15 @@ namespace 进销存高级版.plugins
                 // Reply format is the array [id, error, true|false]; true means the name is free.
                 if (_sFieldNum == 0)
                 {
-                    _strLog = _strLog + "true'"; 
-                    string _strShow = "{\"jsonValidateReturn\":[" + _strLog + "]}"; 
+                    _strReply = _strReply + "true'"; 
+                    string _strShow = "{\"jsonValidateReturn\":[" + _strReply + "]}"; 
                     Response.Write(_strShow);
                     Response.End();
                 }
                 else
                 {
-                    _strLog = _strLog + "false'";
-                    string _strShow = "{\"jsonValidateReturn\":[" + _strLog + "]}";
+                    _strReply = _strReply + "false'";
+                    string _strShow = "{\"jsonValidateReturn\":[" + _strReply + "]}";
                     Response.Write(_strShow);
                     Response.End();
                 }

@@ -71,10 +71,10 @@ namespace 进销存高级版.plugins
         /// <returns></returns>
         private string getIdStr(string uid)
         {
-            DataTable a = conn.ExDataTable("select id from depotclass where 上级=" + uid);
+            DataTable dt = conn.ExDataTable("select id from depotclass where 上级=" + uid);
             StringBuilder idStr = new StringBuilder();
 
-            foreach (DataRow dr in a.Rows)
+            foreach (DataRow dr in dt.Rows)
             {
                 idStr.Append(dr["id"] + ",");//记录这个UID
                 idStr.Append(getIdStr(dr["id"].ToString()));//并在这个括号后面加上它子类的UID，

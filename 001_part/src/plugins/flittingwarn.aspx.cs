@@ -21,8 +21,8 @@ namespace 进销存高级版.plugins
             string type = Request.QueryString["name"];
             if (type == "flittingwarn")
             {
-                bool ex = power.get(((LoginUser)Session["login"]).UserID, "库存报警-导出Excel");
-                if (!ex)
+                bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "库存报警-导出Excel");
+                if (!hasPower)
                 {
                     Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>");
                     Response.End();
@@ -40,8 +40,8 @@ namespace 进销存高级版.plugins
             doc.SummaryInformation.Author = "company";
             doc.SummaryInformation.Subject = "company";
             doc.DocumentSummaryInformation.Company = "www.vendor.example";
-            string funit = table.GetShowCor(tbName);
-            funit = "id," + funit;
+            string showCor = table.GetShowCor(tbName);
+            showCor = "id," + showCor;
             List<string> safeIds = new List<string>();
             foreach (string part in (id ?? "").Split(','))
             {
@@ -60,7 +60,7 @@ namespace 进销存高级版.plugins
             int celloffset = worksheet1_row_offset;
             Worksheet sheet1 = doc.Workbook.Worksheets.AddNamed(name);
             Cells cells1 = sheet1.Cells;
-            string[] banner2 = funit.Split(',');
+            string[] banner2 = showCor.Split(',');
             int colcount2 = banner2.Length;
             for (int i = 0; i < colcount2; i++)
             {

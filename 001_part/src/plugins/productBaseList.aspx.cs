@@ -173,7 +173,7 @@ namespace 进销存高级版.plugins
             strTD.Append(ts.ThStr);
             if (dt.Rows.Count > 0)
             {
-                string CreateBy = string.Empty;
+                string lastId = string.Empty;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     strTD.Append("<tr class='overRow'>");
@@ -183,7 +183,7 @@ namespace 进销存高级版.plugins
                         strTD.Append("<td>");
                         if (f[j] == "id")
                         {
-                            if (CreateBy != dt.Rows[i]["id"].ToString())
+                            if (lastId != dt.Rows[i]["id"].ToString())
                             {
                                 strTD.Append("<input type=\"checkbox\" value=\"" + UID + "\" class=\"checkbox\">");
                             }
@@ -194,10 +194,10 @@ namespace 进销存高级版.plugins
                         }
                         else if (f[j] == "商品名称")
                         {
-                            if (CreateBy != dt.Rows[i]["id"].ToString())
+                            if (lastId != dt.Rows[i]["id"].ToString())
                             {
                                 strTD.Append("<div class=\"cutDiv\" style=\"width:140px\">" + dt.Rows[i][f[j]] + "</div>");
-                                CreateBy = dt.Rows[i]["id"].ToString();
+                                lastId = dt.Rows[i]["id"].ToString();
                             }
                             else
                             {

@@ -32,13 +32,13 @@ namespace 进销存高级版.plugins
             // file is always backfactory.xls or expense.xls.
             if (exportNmae == "backfactory")
             {
-                bool b = power.get(((LoginUser)Session["login"]).UserID, "采购退货-导出Excel");
-                if (b==false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
+                bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "采购退货-导出Excel");
+                if (hasPower==false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
             }
             else if (exportNmae == "expense")
             {
-               bool b = power.get(((LoginUser)Session["login"]).UserID, "销售-导出Excel");
-               if (b == false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
+               bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-导出Excel");
+               if (hasPower == false) { Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>"); Response.End(); return; }
             }
             else
             {

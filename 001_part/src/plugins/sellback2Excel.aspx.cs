@@ -35,7 +35,7 @@ namespace 进销存高级版.plugins
             {
                 id = "-1";
             }
-            string tel = "receipts";
+            string tableName = "receipts";
             //创建Excel
             //生成标题
             
@@ -44,7 +44,7 @@ namespace 进销存高级版.plugins
             xls.SummaryInformation.Author = "company";
             xls.SummaryInformation.Subject = "company";
             xls.DocumentSummaryInformation.Company = "www.company.example";
-            string strData = table.GetShowCor(tel);
+            string strData = table.GetShowCor(tableName);
              strData = "id," + strData;
             string[] strColumns = strData.Split(',');
             StringBuilder headArr = new StringBuilder();

@@ -59,7 +59,7 @@ namespace 进销存高级版.plugins
 
             string sheetName = "Sheet " + sheetIndex;
             int gridRow = sheetIndex;
-            int gridCol = dt.Rows.Count;
+            int rowCount = dt.Rows.Count;
             int gridCell = sheetIndex;
             Worksheet sheet = doc.Workbook.Worksheets.AddNamed(sheetName);
             Cells cells = sheet.Cells;
@@ -74,7 +74,7 @@ namespace 进销存高级版.plugins
 
             string[] arr = fileds.Split(',');
             //内容
-            for (int j = 0; j < gridCol; j++)
+            for (int j = 0; j < rowCount; j++)
             {
                 for (int i = 0; i < arr.Length; i++)
                 {
@@ -99,8 +99,8 @@ namespace 进销存高级版.plugins
                     }
                     else if (arr[i] == "进货价")
                     {
-                        bool jhm = power.get(((LoginUser)Session["login"]).UserID, "库存查询-进货价");
-                        if (jhm)
+                        bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "库存查询-进货价");
+                        if (hasPower)
                         {
                             string money = ((double)dt.Rows[j][i] * (double)dt.Rows[j]["换算比率"]).ToString("C");
                             money = "平均:" + money + " " + getinMoney(dt.Rows[j]["商品ID"].ToString(), dt.Rows[j]["换算比率"].ToString());
@@ -142,7 +142,7 @@ namespace 进销存高级版.plugins
             StringBuilder builder = new StringBuilder();
             double maxMoney = 0;
             double minMoney = 0;
-            double lastMaxMoney = 0;
+            double lastMoney = 0;
             foreach (DataRow dr in dt.Rows)
             {
                 if (dr["最低采购价"].ToString() != "")
@@ -155,10 +155,10 @@ namespace 进销存高级版.plugins
                 }
                 if (dr["最近采购价"].ToString() != "")
                 {
-                    lastMaxMoney = (double)dr["最近采购价"];
+                    lastMoney = (double)dr["最近采购价"];
                 }
             }
-            builder.Append("最近:" + lastMaxMoney.ToString("C") + " ");
+            builder.Append("最近:" + lastMoney.ToString("C") + " ");
             builder.Append("最低:" + minMoney.ToString("C") + " ");
             builder.Append("最高:" + maxMoney.ToString("C"));
             return builder.ToString();

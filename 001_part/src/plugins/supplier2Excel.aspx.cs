@@ -21,8 +21,8 @@ namespace 进销存高级版.plugins
 				ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
 				return;
 			}
-			bool f = power.get(((LoginUser) Session["login"]).UserID, "来往单位管理-导出Excel");
-			if (!f)
+			bool hasPower = power.get(((LoginUser) Session["login"]).UserID, "来往单位管理-导出Excel");
+			if (!hasPower)
 			{
 				Response.Write("<script>" + msgbox.show("您没有这个权限!") + "history.back();</script>");
 				Response.End();
@@ -51,18 +51,18 @@ namespace 进销存高级版.plugins
 			//生成sql需要的字段
 			string fldList = table.GetShowCor(tableName);//获取显示的字段
 			fldList = "id," + fldList;
-			string[] idArr = fldList.Split(',');
+			string[] fldArr = fldList.Split(',');
 			StringBuilder different = new StringBuilder();
 
-			for (int i = 0; i < idArr.Length; i++)
+			for (int i = 0; i < fldArr.Length; i++)
 			{
-				if (idArr[i] == "类别")
+				if (fldArr[i] == "类别")
 				{
 					different.Append("b.全称 " + "类别,");
 				}
 				else
 				{
-					different.Append("a." + idArr[i] + ",");
+					different.Append("a." + fldArr[i] + ",");
 				}
 			}
 			if (different.Length > 0)
@@ -73,8 +73,8 @@ namespace 进销存高级版.plugins
 			DataTable dt = conn.ExDataTable(estr);
 			int sheetIndex = 1;
 			string sheetName = "Sheet " + sheetIndex;
-			int Sheet = sheetIndex;
-			int StartRow = dt.Rows.Count;
+			int HeaderRow = sheetIndex;
+			int RowCount = dt.Rows.Count;
 			int StartCol = sheetIndex;
 			Worksheet sheet = xls.Workbook.Worksheets.AddNamed(sheetName);
 			Cells cells = sheet.Cells;
@@ -82,14 +82,14 @@ namespace 进销存高级版.plugins
 			int thArrLen = thArr.Length;
 			for (int k = 0; k < thArrLen; k++) //设置字段名称
 			{
-				cells.Add(Sheet, StartCol + k, thArr[k]).Font.Bold = true;
-				cells.Add(Sheet, StartCol + k, thArr[k]).Font.FontName = "黑体";
+				cells.Add(HeaderRow, StartCol + k, thArr[k]).Font.Bold = true;
+				cells.Add(HeaderRow, StartCol + k, thArr[k]).Font.FontName = "黑体";
 			}
-			for (int k = 0; k < StartRow; k++) //设置其它非字段名称
+			for (int k = 0; k < RowCount; k++) //设置其它非字段名称
 			{
 				for (int l = 0; l < thArrLen; l++)
 				{
-					Cell c = cells.Add(Sheet + (k + 1), StartCol + l, dt.Rows[k][l].ToString());
+					Cell c = cells.Add(HeaderRow + (k + 1), StartCol + l, dt.Rows[k][l].ToString());
 					c.Font.FontName = "宋体";
 				}
 			}
