@@ -20,8 +20,8 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool isht = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-添加");
-            if (!isht) { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-添加");
+            if (!hasPower) { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
 
            
             // The parent list is built only on the first request; view state keeps it on postback,

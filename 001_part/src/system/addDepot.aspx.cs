@@ -24,8 +24,8 @@ namespace 进销存高级版.system
             }
 
             // This page needs the add permission even just to open.
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库管理-添加");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库管理-添加");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;

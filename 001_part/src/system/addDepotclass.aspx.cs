@@ -22,8 +22,8 @@ namespace 进销存高级版.system
 
             // Both the login check and the permission check return before the list is filled, so a
             // refused user sees no categories.
-            bool isht = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库类别管理-添加");
-            if (!isht) { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库类别管理-添加");
+            if (!hasPower) { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
 
 
             // The list is filled only on the first request, because view state keeps the items

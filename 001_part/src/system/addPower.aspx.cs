@@ -18,8 +18,8 @@ namespace 进销存高级版.system
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true); return;
             }
-            bool b = power.get(((LoginUser)(Session["login"])).UserID, "权限组管理-添加");
-            if (!b)
+            bool hasPower = power.get(((LoginUser)(Session["login"])).UserID, "权限组管理-添加");
+            if (!hasPower)
             { ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true); return; }
 
             string str = Server.HtmlDecode(Request.QueryString["str"]);
@@ -38,8 +38,7 @@ namespace 进销存高级版.system
         }
         private string add(string str)
         {
-            string returnStr = str;
-            string[] str_all = returnStr.Split('τ');
+            string[] str_all = str.Split('τ');
             string[] str_mx_1 = str_all[0].Split('Φ');
             int i = conn.ExecuteSQL(string.Format("insert into userpowergroup (groupname,caption) values ('{0}','{1}')", sqlText(str_mx_1[0]), sqlText(str_mx_1[1])));
             if (i > 0)

@@ -24,9 +24,9 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool pd = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-添加");
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-添加");
 
-            if (!pd)
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;

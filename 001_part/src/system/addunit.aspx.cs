@@ -29,8 +29,8 @@ namespace 进销存高级版.system
             }
             // The query permission guards every request type; delete and add also check their own
             // permission.
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-查询");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -76,8 +76,8 @@ namespace 进销存高级版.system
         /// <returns>结果</returns>
         private string delete(string id)
         {
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-删除");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-删除");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -114,8 +114,8 @@ namespace 进销存高级版.system
         /// <returns>string 结果(msgbox.show())</returns>
         private string add(string unit,string py, string code)
         {
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-添加");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "基本单位管理-添加");
+            if (!hasPower)
             {
                 // Returns plain script, not a msgbox.show result like the other branches.
                 return "alert('你没有这个权限');";

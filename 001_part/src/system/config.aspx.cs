@@ -33,8 +33,8 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool ex = power.get(((LoginUser)Session["login"]).UserID, "系统参数设置-修改");
-            if (!ex)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "系统参数设置-修改");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;
@@ -72,8 +72,7 @@ namespace 进销存高级版.system
 
         private string edit(string addStr)
         {
-            string str = addStr;
-            string[] arrStr = str.Split('θ');
+            string[] arrStr = addStr.Split('θ');
             for (int i = 1; i < arrStr.Length; i++)
             {
                 arrStr[i] = (arrStr[i] == "true") ? "1" : "0";

@@ -21,8 +21,8 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool R = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-查询");
-            if (R == false)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-查询");
+            if (hasPower == false)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -50,8 +50,8 @@ namespace 进销存高级版.system
         /// <returns></returns>
         private String delete(String id)
         {
-            bool R = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-删除");
-            if (R == false)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "部门管理-删除");
+            if (hasPower == false)
             {
                 return msgbox.show("您没有这个权限!");
             }
@@ -91,8 +91,8 @@ namespace 进销存高级版.system
             {
                 return 0;
             }
-            DataTable dt_feiyong = conn.ExDataTable("select id from department where 上级 = " + parsedId);
-            foreach (DataRow _d in dt_feiyong.Rows)
+            DataTable dt_children = conn.ExDataTable("select id from department where 上级 = " + parsedId);
+            foreach (DataRow _d in dt_children.Rows)
             {
                 j += _delete(_d["id"].ToString());
             }

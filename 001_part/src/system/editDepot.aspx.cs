@@ -25,9 +25,9 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.loginAlert("还没登录或登录超时!请重新登录!", "../default.aspx"), true);
                 return;
             }
-            bool pd = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库管理-修改");
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "仓库管理-修改");
 
-            if (!pd)
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;
@@ -54,7 +54,7 @@ namespace 进销存高级版.system
                 }
                 DataTable dt = conn.ExDataTable("select * from depot where id = " + ViewState["id"] + "");
 
-                string ManagerID = "";
+                string depotID = "";
                 string classID = "0";
 
                 foreach (DataRow dr in dt.Rows)
@@ -64,7 +64,7 @@ namespace 进销存高级版.system
                     tb_code.Text = dr["编码"].ToString();
                     tb_bz.Text = dr["备注"].ToString();
                     classID = dr["类别"].ToString();
-                    ManagerID = dr["id"].ToString(); ;
+                    depotID = dr["id"].ToString(); ;
                 }
                 dt.Clear();
                 dt = conn.ExDataTable("select * from depotclass");
@@ -73,7 +73,7 @@ namespace 进销存高级版.system
                     depot_class.Items.Add(new ListItem(dr["全称"].ToString(), dr["ID"].ToString()));
                 }
                 depot_class.SelectedValue = classID;
-                loadUsers(ManagerID);
+                loadUsers(depotID);
             }
         }
 
@@ -117,11 +117,11 @@ namespace 进销存高级版.system
         /// <summary>
         /// 加载仓库管理员，并修改为勾选框
         /// </summary>
-        /// <param name="manager"></param>
-        private void loadUsers(string manager)
+        /// <param name="depotID"></param>
+        private void loadUsers(string depotID)
         {
             List<string> manList = new List<string>();
-            manList = getManagerID(manager);
+            manList = getManagerID(depotID);
 
             DataTable dt = conn.ExDataTable("select id,账号 from users");
             //创建一个行
@@ -158,12 +158,12 @@ namespace 进销存高级版.system
         /// <summary>
         /// 获取仓库的管理员ID列表
         /// </summary>
-        /// <param name="manager"></param>
+        /// <param name="depotID"></param>
         /// <returns></returns>
-        private List<string> getManagerID(string manager)
+        private List<string> getManagerID(string depotID)
         {
             List<string> manList = new List<string>();
-            DataTable dt = conn.ExDataTable("select 管理员 from depotManager where 仓库=" + manager + "");
+            DataTable dt = conn.ExDataTable("select 管理员 from depotManager where 仓库=" + depotID + "");
             foreach (DataRow dr in dt.Rows)
             {
                 manList.Add(dr["管理员"].ToString());

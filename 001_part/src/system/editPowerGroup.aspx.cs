@@ -92,35 +92,35 @@ namespace 进销存高级版.system
                 // Dropping the trailing separator keeps Split from yielding an empty last entry.
                 // Non-numeric entries are skipped anyway.
                 st[1]=st[1].TrimEnd('Φ');
-                string[] a1 = st[1].Split('Φ');
-                int B=0;
+                string[] checkedIds = st[1].Split('Φ');
+                int insertCount=0;
                 // Rights are replaced wholesale: all existing rows for the group are deleted
                 // before the checked ids are inserted. An update with no ids therefore leaves the
                 // group with no rights. This only runs when the group row update affected a row.
                 conn.ExecuteSQL("delete from userpower where groupid="+ ViewState["id"]);
                 
-                for (int i = 0; i < a1.Length; i++)
+                for (int i = 0; i < checkedIds.Length; i++)
                 {
                     int powerId;
-                    if (!int.TryParse(a1[i], out powerId))
+                    if (!int.TryParse(checkedIds[i], out powerId))
                     {
                         continue;
                     }
-                    DataTable dt = conn.ExDataTable("select a.PowerName,b.PowerGroupName from PowerBase a left join PowerBaseGroup b on a.PowerGroupID = b.ID where a.ID=" + a1[i]);
+                    DataTable dt = conn.ExDataTable("select a.PowerName,b.PowerGroupName from PowerBase a left join PowerBaseGroup b on a.PowerGroupID = b.ID where a.ID=" + checkedIds[i]);
                     if (dt.Rows.Count > 0)
                     {
                         // PowerContent stores "group-power", so group 权限组管理 and power 修改 give
                         // "权限组管理-修改".
                         String powercontent = dt.Rows[0]["PowerGroupName"] + "-" + dt.Rows[0]["PowerName"];
-                        B += conn.ExecuteSQL(string.Format("insert into userpower (GroupID,PowerContent,PowerID) values ({0},'{1}',{2})", ViewState["id"], powercontent.Replace("'", "''"),a1[i]));
+                        insertCount += conn.ExecuteSQL(string.Format("insert into userpower (GroupID,PowerContent,PowerID) values ({0},'{1}',{2})", ViewState["id"], powercontent.Replace("'", "''"),checkedIds[i]));
                     }
                     dt.Clear();
                     dt = null;
                 }
 
                 String s = "";
-                // B is a running sum of insert counts that starts at 0.
-                if (B > -1)
+                // insertCount is a running sum of insert counts that starts at 0.
+                if (insertCount > -1)
                 {
                     s += js.frames_refresh();
                     s += msgbox.show("修改成功!");

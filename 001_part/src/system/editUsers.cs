@@ -69,8 +69,8 @@ namespace 进销存高级版.system
                 return;
             }
             //权限判断
-            bool flag = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "员工管理-修改");
-            if (!flag)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "员工管理-修改");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower2("您没有这个权限!"), true);
                 return;

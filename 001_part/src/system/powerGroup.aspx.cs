@@ -21,8 +21,8 @@ namespace 进销存高级版.system
                 return;
             }
 
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "权限组管理-查询");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "权限组管理-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -51,8 +51,8 @@ namespace 进销存高级版.system
         /// <returns>结果</returns>
         private string delete(string id)
         {
-            bool power = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "权限组管理-删除");
-            if (!power)
+            bool hasPower = 进销存高级版.power.get(((LoginUser)Session["login"]).UserID, "权限组管理-删除");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }

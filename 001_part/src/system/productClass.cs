@@ -25,8 +25,8 @@ namespace 进销存高级版.system
                 return;
             }
             //权限判断
-            bool flag = power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-查询");
-            if (!flag)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-查询");
+            if (!hasPower)
             {
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.nopower("您没有这个权限!", "../desk.aspx"), true);
                 return;
@@ -51,8 +51,8 @@ namespace 进销存高级版.system
         private string delete(string id)
         {
             //权限判断
-            bool flag = power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-删除");
-            if (!flag)
+            bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "产品类别管理-删除");
+            if (!hasPower)
             {
                 return msgbox.show("您没有这个权限!");
             }
