@@ -270,13 +270,13 @@ namespace 进销存高级版.sell
         {
             if (Session["login"] == null)
             {
-                string message1 = msgbox.show("审核失败!<br>登录超时或未登录!");
+                string message = msgbox.show("审核失败!<br>登录超时或未登录!");
                 LoginUser mLoginUser = new LoginUser();
                 mLoginUser.IP = "未知";
                 mLoginUser.Username = "未知";
                 mLoginUser.UserID = "-1";
                 conn.WriteLog(mLoginUser, "将ID:" + id + " 的采购退货单审核失败!登录超时或未登录!");
-                return message1;
+                return message;
             }
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "采购退货-审核");
             if (!hasPower) return msgbox.show("您没有这个权限!");
@@ -374,13 +374,13 @@ namespace 进销存高级版.sell
         {
             if (Session["login"] == null)
             {
-                string message1 = msgbox.show("审核失败!<br>登录超时或未登录!");
+                string message = msgbox.show("审核失败!<br>登录超时或未登录!");
                 LoginUser mLoginUser = new LoginUser();
                 mLoginUser.IP = "未知";
                 mLoginUser.Username = "未知";
                 mLoginUser.UserID = "-1";
                 conn.WriteLog(mLoginUser, "将ID:" + id + " 的采购退货单红冲失败!登录超时或未登录!");
-                return message1;
+                return message;
             }
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "采购退货-红冲");
             if (!hasPower) return msgbox.show("您没有这个权限!");

@@ -366,14 +366,14 @@ namespace 进销存高级版.sell
             string sql;
             if (Session["login"] == null)//登录超时
             {
-                string result4 = msgbox.show("审核失败!<br>登录超时或未登录!");//审核失败
+                string result = msgbox.show("审核失败!<br>登录超时或未登录!");//审核失败
                 LoginUser lu = new LoginUser();
 
                 lu.IP = "未知";
                 lu.Username = "未知";
                 lu.UserID = "-1";
                 conn.WriteLog(lu, "将ID:" + id + " 的销售单审核失败!登录超时或未登录!");
-                return result4;
+                return result;
             }
 
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-审核");
@@ -484,24 +484,24 @@ namespace 进销存高级版.sell
 
                 string auto = Request.QueryString["auto"];
 
-                string result2 = "";
+                string result = "";
 
                 if (auto != "auto")//批量审核时取消显示
                 {
-                    result2 = msgbox.show("审核成功!");
-                    result2 += "refresh();";//刷新数据
+                    result = msgbox.show("审核成功!");
+                    result += "refresh();";//刷新数据
                 }
 
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单审核成功!");
-                return result2;
+                return result;
 
             }
             catch (Exception)
             {
                 transaction.Rollback("transaction");//回滚数据
-                string result3 = msgbox.show("审核失败!");//审核失败
+                string result = msgbox.show("审核失败!");//审核失败
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单审核失败!");
-                return result3;
+                return result;
             }
             finally
             {
@@ -514,14 +514,14 @@ namespace 进销存高级版.sell
             string sql;
             if (Session["login"] == null)//登录超时
             {
-                string result4 = msgbox.show("审核失败!<br>登录超时或未登录!");//审核失败
+                string result = msgbox.show("审核失败!<br>登录超时或未登录!");//审核失败
                 LoginUser lu = new LoginUser();
 
                 lu.IP = "未知";
                 lu.Username = "未知";
                 lu.UserID = "-1";
                 conn.WriteLog(lu, "将ID:" + id + " 的销售单红冲失败!登录超时或未登录!");
-                return result4;
+                return result;
             }
 
             bool hasPower = power.get(((LoginUser)Session["login"]).UserID, "销售-红冲");
@@ -594,19 +594,19 @@ namespace 进销存高级版.sell
                     cmd.ExecuteNonQuery();
                 }
                 transaction.Commit();
-                string result2 = msgbox.show("红冲成功!");
-                result2 += "refresh();";//刷新数据
+                string result = msgbox.show("红冲成功!");
+                result += "refresh();";//刷新数据
 
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单红冲成功!");
-                return result2;
+                return result;
 
             }
             catch (Exception)
             {
                 transaction.Rollback("transaction");//回滚数据
-                string result3 = msgbox.show("红冲失败!");//红冲失败
+                string result = msgbox.show("红冲失败!");//红冲失败
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单红冲失败!");
-                return result3;
+                return result;
             }
             finally
             {
@@ -635,9 +635,9 @@ namespace 进销存高级版.sell
             }
             else
             {
-                string result2 = msgbox.show("作废失败!");
+                string result = msgbox.show("作废失败!");
                 conn.WriteLog(((LoginUser)Session["login"]), "将单号:" + pihao + " 的销售单作废失败!");
-                return result2;
+                return result;
             }
         }
         private string getSearchDr()

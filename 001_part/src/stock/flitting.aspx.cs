@@ -290,7 +290,7 @@ namespace 进销存高级版.stock
             //验证登录
             if (Session["login"] == null)
             {
-                string str1 = msgbox.show("审核失败!<br>登录超时或未登录!");
+                string str = msgbox.show("审核失败!<br>登录超时或未登录!");
                 LoginUser logU = new LoginUser();
                 logU.IP = "未知";
                 logU.Username = "未知";
@@ -298,7 +298,7 @@ namespace 进销存高级版.stock
                 string sql2 = "select 单号 from flitting where id=" + sqlID(id);
                 DataTable table = conn.ExDataTable(sql2);
                 conn.WriteLog(logU, "将单号:" + table.Rows[0][0] + " 的调拨单审核失败!登录超时或未登录!");
-                return str1;
+                return str;
             }
             bool havepower = power.get(((LoginUser)Session["login"]).UserID, "库存调拨-审核");
             if (!havepower) return msgbox.show("您没有这个权限!");
@@ -404,7 +404,7 @@ namespace 进销存高级版.stock
             //验证登录
             if (Session["login"] == null)
             {
-                string str1 = msgbox.show("红冲失败!<br>登录超时或未登录!");
+                string str = msgbox.show("红冲失败!<br>登录超时或未登录!");
                 LoginUser logU = new LoginUser();
                 logU.IP = "未知";
                 logU.Username = "未知";
@@ -412,7 +412,7 @@ namespace 进销存高级版.stock
                 string sql2 = "select 单号 from flitting where id=" + sqlID(id);
                 DataTable table = conn.ExDataTable(sql2);
                 conn.WriteLog(logU, "将单号:" + table.Rows[0][0] + " 的调拨单红冲失败!登录超时或未登录!");
-                return str1;
+                return str;
             }
             bool havepower = power.get(((LoginUser)Session["login"]).UserID, "库存调拨-红冲");
             if (!havepower) return msgbox.show("您没有这个权限!");

@@ -183,26 +183,26 @@ namespace 进销存高级版.system
                 ClientScript.RegisterClientScriptBlock(this.GetType(), "", msgbox.show("修改失败!"), true);
                 return;
             }
-            int res2 = 0;
-            string sql2 = ""; 
+            int res = 0;
+            string sql = ""; 
 
-            sql2 = string.Format("update users set 账号='{0}',拼音码='{1}',编码='{2}',权限组={3},所属部门={4},出生日期='{5}',性别='{6}',证件号码='{7}',移动电话='{8}',固定电话='{9}',联系地址='{10}',备注='{11}',允许登录={12},扩展1='{13}',扩展2='{14}',扩展3='{15}',扩展4='{16}',基本工资={17},Email='{18}',QQ='{19}',MSN='{20}',加密狗='{21}' where id={22}"
+            sql = string.Format("update users set 账号='{0}',拼音码='{1}',编码='{2}',权限组={3},所属部门={4},出生日期='{5}',性别='{6}',证件号码='{7}',移动电话='{8}',固定电话='{9}',联系地址='{10}',备注='{11}',允许登录={12},扩展1='{13}',扩展2='{14}',扩展3='{15}',扩展4='{16}',基本工资={17},Email='{18}',QQ='{19}',MSN='{20}',加密狗='{21}' where id={22}"
             , sqlText(tb_name.Value), sqlText(tb_py.Text), sqlText(tb_code.Text), dr_power.SelectedValue, dr_department.SelectedValue, sqlText(tb_birthday.Text), sqlText(dr_sex.SelectedValue), sqlText(tb_pass.Text), sqlText(tb_mobile.Text), sqlText(tb_telephone.Text), sqlText(tb_address.Text), sqlText(tb_remarks.Text), dr_canLogin.SelectedValue, sqlText(tb_k1.Text), sqlText(tb_k2.Text), sqlText(tb_k3.Text), sqlText(tb_k4.Text), money.ToString(System.Globalization.CultureInfo.InvariantCulture),sqlText(tb_email.Text),sqlText(tb_QQ.Text),sqlText(tb_MSN.Text),sqlText(dog.Text),ViewState["id"]);
-            res2 = conn.ExecuteSQL(sql2); 
-            string str2 = "";
+            res = conn.ExecuteSQL(sql); 
+            string str = "";
 
-            if (res2 > 0)
+            if (res > 0)
             {
-                str2 = msgbox.show("修改成功!");
-                str2 += js.frames_refresh();
+                str = msgbox.show("修改成功!");
+                str += js.frames_refresh();
                 conn.WriteLog((LoginUser)Session["login"], "修改员工:" + tb_name.Value + " 成功");
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str2, true);
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str, true);
             }
             else
             {
-                str2 = msgbox.show("修改失败!");
+                str = msgbox.show("修改失败!");
                 conn.WriteLog((LoginUser)Session["login"], "修改员工:" + tb_name.Value + " 失败");
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str2, true);
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str, true);
             }
 
         }
@@ -218,21 +218,21 @@ namespace 进销存高级版.system
             {
                 return;
             }
-            int res3 = conn.ExecuteSQL("update users set 密码='123456' where id=" + ViewState["id"]);
-            string str3 = "";
+            int res = conn.ExecuteSQL("update users set 密码='123456' where id=" + ViewState["id"]);
+            string str = "";
 
-            if (res3 > 0)
+            if (res > 0)
             {
-                str3 = msgbox.show("重置密码成功!");
-                str3 += js.frames_refresh();
+                str = msgbox.show("重置密码成功!");
+                str += js.frames_refresh();
                 conn.WriteLog((LoginUser)Session["login"], "重置员工:" + tb_name.Value + " 密码成功");
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str3, true);
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str, true);
             }
             else
             {
-                str3 = msgbox.show("重置密码失败!");
+                str = msgbox.show("重置密码失败!");
                 conn.WriteLog((LoginUser)Session["login"], "重置员工:" + tb_name.Value + " 密码失败");
-                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str3, true);
+                ClientScript.RegisterClientScriptBlock(this.GetType(), "", str, true);
             }
 
         }
